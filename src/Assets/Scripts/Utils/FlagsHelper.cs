@@ -1,0 +1,33 @@
+using System.Runtime.CompilerServices;
+
+namespace Assets.Scripts.Utils
+{
+    /// <summary>
+    /// Works by boxing to int. T must be an enum backed by int, or the unboxing casts throw
+    /// InvalidCastException.
+    /// </summary>
+    public static class FlagsHelper
+    {
+        public static bool IsSet<T>(T flags, T flag) where T : struct
+        {
+            int num = (int)(object)(flags);
+            int num2 = (int)(object)(flag);
+            // True if any bit of flag is set. For example, flags 0x5 with flag 0x4 gives true.
+            return (num & num2) != 0;
+        }
+
+        public static void Set<T>(ref T flags, T flag) where T : struct
+        {
+            int num = (int)(object)(flags);
+            int num2 = (int)(object)(flag);
+            flags = (T)(object)(num | num2);
+        }
+
+        public static void Unset<T>(ref T flags, T flag) where T : struct
+        {
+            int num = (int)(object)(flags);
+            int num2 = (int)(object)(flag);
+            flags = (T)(object)(num & ~num2);
+        }
+    }
+}

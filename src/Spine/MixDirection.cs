@@ -1,0 +1,6 @@
+namespace Spine {
+	/// <summary>
+	/// In is 0 and Out is 1. default(MixDirection) is In.
+	/// </summary>
+	public enum MixDirection { In, Out }
+}

@@ -1,0 +1,6 @@
+namespace Spine {
+	/// <summary>
+	/// MirroredRepeat is 0, so an unset wrap means mirrored repeat.
+	/// </summary>
+	public enum TextureWrap { MirroredRepeat, ClampToEdge, Repeat }
+}
