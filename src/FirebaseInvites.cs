@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Firebase;
 using Firebase.Invites;
 using UnityEngine;
 using Assets.Scripts.Network;

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.MiniGames;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.UI.Network;
 using Assets.Scripts.UI.SlotsUI;
 using Assets.Scripts.UI.SlotsUI.BottomPanel;
 using UnityEngine;

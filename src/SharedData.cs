@@ -2,16 +2,10 @@ using Assets.Scripts.Components.BarSpinning;
 using Assets.Scripts.Components.Skin;
 using Assets.Scripts.Network.Protocol;
 using Assets.Scripts.Network.Protocol.IAPs;
-using Assets.Scripts.Network.Protocol.LoadBalancer;
-using Assets.Scripts.UI.Background;
 using System;
 using System.Collections.Generic;
-using UI;
-using UI.Lobby;
-using UI.Slot;
 using UnityEngine;
 using UnityEngine.UI;
-using ResourceManager;
 
 /// <summary>
 /// Process-wide static state filled from server data. Getters assume the matching setters have
@@ -109,7 +103,7 @@ public static class SharedData
     public static float LastUsedBet { get; set; }
     public static Tips Tips { get; set; }
     public static List<BonusTiming> PeriodicBonuses { get; set; }
-    public static IAPs.TextData[] SpinOMeterText { get; set; }
+    public static TextData[] SpinOMeterText { get; set; }
 
     // game configs
 

@@ -9,7 +9,6 @@ using Assets.Scripts.Network.Protocol;
 using Assets.Scripts.Network.Protocol.IAPs;
 using Assets.Scripts.UI.Popup;
 using DG.Tweening;
-using GameUtils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

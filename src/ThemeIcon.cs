@@ -4,21 +4,15 @@ using Spine;
 using Spine.Unity;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Components.BaseGame;
 using Assets.Scripts.Components.MiniGames;
 using Assets.Scripts.Components.Skin;
-using Assets.Scripts.Components.Tutorial;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Network.Protocol.HandlerProtocol;
-using Assets.Scripts.Network.Protocol.LevelProtocol;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Popup;
-using Assets.UniversalCore;
 using TMPro;
 using UnityEngine.Analytics;
 using UnityEngine.EventSystems;
-using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// Lobby tile for one game. It shows locked, not downloaded, downloading or ready, downloads the

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Components.Skin.ThemeIconsData;
+using static Assets.Scripts.Components.Skin.ThemeIconsData;
 using Assets.Scripts.Network.Protocol;
 using Assets.Scripts.Network;
 using DG.Tweening;
@@ -155,8 +155,9 @@ public class ThemesFiller : ScrollRect
 		WebRequestManager.Instance.Send<BaseGameRequest, PrepareGameResponse>(Commands.PrepareGame, baseGameRequest, OnPrepareGameResponse);
 	}
 
-	private void OnDisable()
+	protected override void OnDisable()
 	{
+		base.OnDisable();
 		ThemesRecived = false;
 		if (tIcon != null)
 		{

@@ -1,4 +1,3 @@
-using FullSerializer.Internal;
 
 namespace FullSerializer {
     /// <summary>

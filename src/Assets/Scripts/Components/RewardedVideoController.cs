@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Scripts.UI.Popups;
 using ChartboostSDK;
 using UnityEngine;
 

@@ -1,16 +1,10 @@
 using System;
 using System.Diagnostics;
-using Assets.Scripts.Components.Configs;
-using Assets.Scripts.Components.GameState;
 using Assets.Scripts.Components.MiniGames;
-using Assets.Scripts.Components.Modifiers;
-using Assets.Scripts.Components.SimbolsData;
 using Assets.Scripts.Network.Protocol;
 using Assets.Scripts.Network;
 using Assets.Scripts.Utils;
-using FullSerializer.Internal;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

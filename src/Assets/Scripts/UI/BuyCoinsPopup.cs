@@ -309,7 +309,7 @@ namespace Assets.Scripts.UI
         public void GetBonus()
         {
             _getBonusBtn.SetInteger("btnState", 0);
-            _cachedHourlyBonusUi.GetBonus();
+            _cachedHourlyBonusUi.GetBonus(false);
             _watchAdsBtnAndMult.SetBool("IsActive", false);
             StartCoroutine(InitCollectBtn());
             FindObjectOfType<OffersShower>().ShowOffer(OfferLocation.Cashier, OfferTrigger.AfterPeriodicBonusRecieved);
@@ -340,7 +340,7 @@ namespace Assets.Scripts.UI
             Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
             // If the video fails to load, the plain bonus is still granted so the player is not
             // left without it.
-            _cachedHourlyBonusUi.GetBonus();
+            _cachedHourlyBonusUi.GetBonus(false);
             StartCoroutine(InitCollectBtn());
         }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using DG.Tweening;
-using GameUtils;
 
 namespace Assets.Scripts.UI
 {

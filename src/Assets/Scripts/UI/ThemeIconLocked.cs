@@ -1,8 +1,6 @@
 using Assets.Scripts.Network;
 using Assets.Scripts.UI.Popup;
-using Assets.UniversalCore;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 namespace Assets.Scripts.UI
 {

@@ -8,7 +8,7 @@ namespace Assets.Scripts.Utils
     /// </summary>
     public static class FlagsHelper
     {
-        public static bool IsSet<T>(T flags, T flag) where T : struct
+        public static bool IsSet<T>(this T flags, T flag) where T : struct
         {
             int num = (int)(object)(flags);
             int num2 = (int)(object)(flag);
@@ -16,14 +16,14 @@ namespace Assets.Scripts.Utils
             return (num & num2) != 0;
         }
 
-        public static void Set<T>(ref T flags, T flag) where T : struct
+        public static void Set<T>(ref this T flags, T flag) where T : struct
         {
             int num = (int)(object)(flags);
             int num2 = (int)(object)(flag);
             flags = (T)(object)(num | num2);
         }
 
-        public static void Unset<T>(ref T flags, T flag) where T : struct
+        public static void Unset<T>(ref this T flags, T flag) where T : struct
         {
             int num = (int)(object)(flags);
             int num2 = (int)(object)(flag);

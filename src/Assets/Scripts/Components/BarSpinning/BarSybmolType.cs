@@ -1,5 +1,3 @@
-using Assets.Scripts.Components.BarSpinning.Transformation;
-using Assets.Scripts.Components.SimbolsData;
 using Assets.Scripts.Components.WinCombo;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Components.BarSpinning.Transformation;
 using Assets.Scripts.Components.WinCombo;
 using UnityEngine;
 

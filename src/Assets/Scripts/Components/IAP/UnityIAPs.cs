@@ -1,6 +1,5 @@
 namespace Assets.Scripts.Components.IAP
 {
-    using Facebook.Unity;
     using System;
     using System.Collections.Generic;
     using UnityEngine;

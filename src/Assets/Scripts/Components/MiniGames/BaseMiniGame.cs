@@ -1,6 +1,6 @@
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Network.Protocol.SpinResult;
+using static Assets.Scripts.Network.Protocol.SpinResult;
 using Assets.Scripts.UI.Popup;
 using System;
 using System.Collections;

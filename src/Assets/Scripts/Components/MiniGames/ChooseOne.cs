@@ -1,5 +1,5 @@
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Network.Protocol.SpinResult;
+using static Assets.Scripts.Network.Protocol.SpinResult;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

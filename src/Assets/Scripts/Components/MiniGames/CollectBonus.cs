@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Components.MiniGames.UI;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Network.Protocol.SpinResult;
+using static Assets.Scripts.Network.Protocol.SpinResult;
 using TMPro;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -4,7 +4,7 @@ namespace Assets.Scripts.Components.MiniGames
     using System.Collections;
     using System.Collections.Generic;
     using Assets.Scripts.Components.MiniGames.UI;
-    using Assets.Scripts.Network.Protocol.SpinResult;
+    using static Assets.Scripts.Network.Protocol.SpinResult;
     using TMPro;
     using UnityEngine;
 

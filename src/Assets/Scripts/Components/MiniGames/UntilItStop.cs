@@ -2,7 +2,7 @@ namespace Assets.Scripts.Components.MiniGames
 {
     using System;
     using System.Collections.Generic;
-    using Assets.Scripts.Network.Protocol.SpinResult;
+    using static Assets.Scripts.Network.Protocol.SpinResult;
     using DG.Tweening;
     using TMPro;
     using UnityEngine;

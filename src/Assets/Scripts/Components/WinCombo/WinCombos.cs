@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Components.BarSpinning;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Network.Protocol.HistoryLoader;
 using Assets.Scripts.UI.Popup;
 using Assets.Scripts.UI.SlotsUI;
 using DG.Tweening;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Network.Protocol.FBs;
-using Facebook.Unity;
 using UnityEngine;
 
 namespace Assets.Scripts.UI.FacebookUI

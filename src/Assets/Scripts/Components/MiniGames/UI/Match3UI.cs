@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Scripts.Network.Protocol.SpinResult;
+using static Assets.Scripts.Network.Protocol.SpinResult;
 using UnityEngine;
 
 namespace Assets.Scripts.Components.MiniGames.UI

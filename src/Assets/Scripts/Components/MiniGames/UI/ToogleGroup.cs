@@ -1,4 +1,4 @@
-using Assets.Scripts.Network.Protocol.SpinResult;
+using static Assets.Scripts.Network.Protocol.SpinResult;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using Assets.Scripts.Components;
 using Assets.Scripts.Components.BarSpinning;
 using Assets.Scripts.Network.Protocol;
-using Assets.Scripts.Specific;
 using Assets.Scripts.UI.Popup;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,157 @@
+// Stands in for the game's scene files: scene 0 (the loader) and scene 1 (the main scene) are
+// built in code. Only the root objects with the game's components, the names and lists the code
+// reads are set here; every other reference is a blank placeholder made by the engine stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.BarSpinning;
+using Assets.Scripts.Components.BigAnimation;
+using Assets.Scripts.Components.IAP;
+using Assets.Scripts.Components.MiniGames;
+using Assets.Scripts.Components.WinCombo;
+using Assets.Scripts.Network;
+using Assets.Scripts.Offers;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.Popup;
+using Assets.Scripts.UI.SlotsUI;
+using Assets.Scripts.UI.SlotsUI.BottomPanel;
+using Newtonsoft.Json;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        /// <summary>Registers both scenes and loads scene 0.</summary>
+        public static void Start()
+        {
+            Register();
+            EngineRuntime.RunOnMainThread(() => EngineRuntime.LoadScene(0));
+        }
+
+        public static void Register()
+        {
+            var store = Path.Combine(AppContext.BaseDirectory, "store.json");
+            if (File.Exists(store)) StandInStore.Prices = JsonConvert.DeserializeObject<Dictionary<string, decimal>>(File.ReadAllText(store));
+            EngineRuntime.RegisterScene(0, () => Root<MainSceneLoader>("MainSceneLoader"));
+            EngineRuntime.RegisterScene(1, BuildMain);
+        }
+
+        private static void BuildMain()
+        {
+            Root<WebRequestManager>("WebRequestManager");
+            Root<CheckInternetConnection>("CheckInternetConnection");
+            var screens = Root<ScreensManager>("ScreensManager");
+            var switcher = Root<ScreenObjectsSwitcher>("ScreenObjectsSwitcher");
+            Root<AssetBundleDownloader>("AssetBundleDownloader");
+            Root<SoundsForUI>("SoundsForUI");
+            Root<ClicksDetector>("ClicksDetector");
+            Root<BigAnimationsController>("BigAnimationsController");
+            Root<WinComboSounds>("WinComboSounds");
+            Root<WinCombos>("WinCombos");
+            Root<BaseBarSpinner>("BaseBarSpinner");
+            Root<ReelSounds>("ReelSounds");
+            Root<AutoSpinsRunner>("AutoSpinsRunner");
+            Root<FreeSpinsRunner>("FreeSpinsRunner");
+            Root<FreeSpinsController>("FreeSpinsController");
+            Root<UnityIAPs>("UnityIAPs");
+            Root<PurchaseController>("PurchaseController");
+            Root<FBHelper>("FBHelper");
+            Root<FBServerController>("FBServerController");
+            Root<FirebaseInvites>("FirebaseInvites");
+            Root<OneSignalInit>("OneSignalInit");
+            Root<RateUs>("RateUs");
+            Root<RewardedVideoController>("RewardedVideoController");
+            Root<OffersShower>("OffersShower");
+            var popups = Root<PopupManager>("PopupManager");
+            Popup<AnimationPopup>(popups, "_startFreeSpinsPopup", "FreeSpinsPopup");
+            Popup<AnimationPopup>(popups, "_startBonusGamePopup", "BonusGamePopup");
+            Popup<LevelUpPopup>(popups, "_levelUpPopup", "LevelUpPopup");
+            Popup<LevelUpPopup>(popups, "_levelUpPopupAndNewTheme", "LevelUpPopupNewTheme");
+            Popup<BuyCoinsPopup>(popups, "_buyCoinsPopup", "BuyCoinsPopup");
+            Root<MiniGameRunner>("MiniGameRunner");
+            Root<SpinOMeterUI>("SpinOMeterUI");
+            Root<SettingsUI>("SettingsUI");
+
+            var player = Root<PlayerInfoUi>("PlayerInfo");
+            Set(player, "_balanceTexts", new[] { Child<TextMeshProUGUI>(player, "Balance") });
+            var bonus = Root<HourlyBonusUi>("HourlyBonus");
+            Set(bonus, "_timerTexts", new[] { Child<TextMeshProUGUI>(bonus, "Timer") });
+
+            var loading = Child<Transform>(screens, "LoadingScreen");
+            Set(screens, "_loadingScreen", loading.gameObject);
+            var lobby = Root<LobbyEmu>("Lobby");
+            Set(lobby, "_loadingProgress", Child<Image>(loading, "LoadingProgress"));
+            var themes = Root<ThemesFiller>("Themes");
+            Set(themes, "_themeIconPrefab", ThemeIconPrefab());
+            var facebook = Root<FacebookStatusUI>("Facebook");
+            var loginCoins = Child<Transform>(facebook, "CoinsForLogin");
+            Set(facebook, "_coinsForLogin", loginCoins.gameObject);
+            Child<TextMeshProUGUI>(loginCoins, "Text");
+
+            var slots = new List<Component>
+            {
+                Root<SlotsUI>("SlotsUI"), Root<BetsBlock>("BetsBlock"), Root<SpinsBlock>("SpinsBlock"), Root<WinsBlock>("WinsBlock"),
+                Root<Paytable>("Paytable"), Root<CollectBonusThemeUI>("CollectBonusThemeUI"), Root<AutoTestSpinner>("AutoTestSpinner"),
+                Root<WinController>("WinController")
+            };
+            var miniGames = new List<Component>
+            {
+                Root<ChooseOne>("ChooseOne"), Root<Match3>("Match3"), Root<UntilItStop>("UntilItStop"),
+                Root<TwoMultipliers>("TwoMultiplier"), Root<CollectBonus>("CollectBonus")
+            };
+            foreach (var c in slots.Concat(miniGames)) c.gameObject.SetActive(false);
+            Set(switcher, "_lobbyObjects", new List<GameObject> { lobby.gameObject, themes.gameObject, facebook.gameObject });
+            Set(switcher, "_slotsObjects", slots.Select(c => c.gameObject).ToList());
+            Set(switcher, "_miniGameObjects", miniGames.Select(c => c.gameObject).ToList());
+
+            EngineRuntime.FillPlaceholders();
+            // The scene's popups are saved closed, each with the Animator that opens and closes it.
+            foreach (var go in EngineRuntime.SceneObjects())
+            {
+                if (go.GetComponent<AnimationPopup>() == null) continue;
+                if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+                go.SetActive(false);
+            }
+        }
+
+        /// <summary>A lobby tile: an inactive frame with a Button around the ThemeIcon.</summary>
+        private static GameObject ThemeIconPrefab()
+        {
+            var tile = EngineRuntime.NewPrefab("ThemeTile");
+            tile.AddComponent<Button>();
+            tile.SetActive(false);
+            var icon = EngineRuntime.NewPrefab("Icon");
+            icon.transform.SetParent(tile.transform, false);
+            icon.AddComponent<ThemeIcon>();
+            return tile;
+        }
+
+        private static T Root<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
+        private static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        private static void Popup<T>(PopupManager popups, string field, string name) where T : AnimationPopup
+        {
+            Set(popups, field, Child<T>(popups, name));
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            EngineRuntime.FindField(target.GetType(), field).SetValue(target, value);
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Player;
+using Server;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One run of the game: the server stand-in on a copy of its data, a fresh persistent data
+    /// folder, the player's scenes, and the player's commands.
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        public readonly StandInServer Server;
+        public readonly string DataDir;
+        public readonly string PersistentDir;
+        public readonly List<string> Log = new List<string>();
+        private readonly Commands _commands = new Commands(TextWriter.Null);
+
+        /// <param name="editData">Changes the copy of the server data before the start.</param>
+        /// <param name="serverUrl">Points the game elsewhere instead of at the stand-in.</param>
+        public GameSession(Action<GameSession> editData = null, string serverUrl = null, string persistentDir = null)
+        {
+            DataDir = Directory.CreateTempSubdirectory("data").FullName;
+            CopyFolder(StandInServer.FindDefaultDataDir(), DataDir);
+            PersistentDir = persistentDir ?? Directory.CreateTempSubdirectory("prefs").FullName;
+            Server = new StandInServer(DataDir) { Log = null };
+            editData?.Invoke(this);
+            Server.Start();
+
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", PersistentDir);
+            EngineRuntime.Reset();
+            Debug.Output = line => Log.Add(line);
+            PlayerPrefs.SetString("ServerUrl", serverUrl ?? Server.Url);
+            Scenes.Start();
+        }
+
+        public void Run(string command) { _commands.Execute(command); }
+
+        public List<string> Screen() { return Commands.Screen(); }
+
+        public bool Shows(string pathEnd, string text)
+        {
+            return Screen().Any(l => l.Split(": ")[0].EndsWith(pathEnd) && l.Contains(text));
+        }
+
+        public string[] Requests(string command) { return Server.RequestsSnapshot().Where(r => r.Split(' ')[0] == command).ToArray(); }
+
+        /// <summary>Rewrites a JSON file of the server data copy.</summary>
+        public void EditData(string file, Func<string, string> edit)
+        {
+            var path = Path.Combine(DataDir, file);
+            File.WriteAllText(path, edit(File.ReadAllText(path)));
+        }
+
+        public void Dispose()
+        {
+            EngineRuntime.Reset();
+            Server.Dispose();
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (var dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(dir.Replace(from, to));
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                File.Copy(file, file.Replace(from, to), true);
+        }
+    }
+}
