@@ -229,12 +229,12 @@ public class LobbyEmu : MonoBehaviour
 
         SharedData.SetLevelsConfig(levels);
 
-        var currentLevel = new LevelConfig();
-        var k = 0;
+        // Levels must be sorted by needed_experience. Experience at or above the last threshold
+        // keeps the last level, which is then its own next level.
+        var k = levels.Count - 1;
+        var currentLevel = levels[k];
 
-        // Levels must be sorted by needed_experience. The check reads levels[i + 1], so the loop
-        // only works while a matching level is found before the last index.
-        for (var i = 0; i < levels.Count; i++)
+        for (var i = 0; i < levels.Count - 1; i++)
         {
             if (_currentExp >= levels[i].needed_experience && _currentExp < levels[i + 1].needed_experience)
             {
@@ -243,9 +243,7 @@ public class LobbyEmu : MonoBehaviour
             }
         }
         var currentLevelName = currentLevel.name;
-        // When no level matches, k stays 0, and the first level's successor is used as the next
-        // level.
-        var nextLevel = levels[k + 1];
+        var nextLevel = levels[Math.Min(k + 1, levels.Count - 1)];
 
         SharedData.SetPlayerLevel(currentLevel, nextLevel);
 

@@ -71,10 +71,8 @@ public class PlayerInfoUi : MonoBehaviour
     {
         Exp = current;
         // Share of the level filled, e.g. current 30, max 120 gives 1 - 90/120 = 0.25; values
-        // above 1 are clamped so the bar and text never overshoot.
-        var newExpInPercent = 1 - Mathf.Abs((float)(max - current) / max);
-        if (newExpInPercent > 1f)
-            newExpInPercent = 1f;
+        // outside 0..1 are clamped so the bar and text never overshoot.
+        var newExpInPercent = Mathf.Clamp01(1 - (float)(max - current) / max);
 
         // Only one text count-up runs at a time; a new call restarts it from the last target
         // percentage.
@@ -281,6 +279,9 @@ public class PlayerInfoUi : MonoBehaviour
 
     private void ExpUpdate(float currentExpValue)
     {
+        // Server experience is total; the current level's threshold is subtracted to get progress
+        // within the level, the unit of Exp and _preLvlExp.
+        currentExpValue -= SharedData.PlayerLevel.needed_experience;
         if (Math.Abs(Exp - currentExpValue) < 0.01f)
             return;
 
@@ -291,9 +292,7 @@ public class PlayerInfoUi : MonoBehaviour
             _preLvlExp = currentExpValue;
         }
 
-        // Server experience is total; the current level's threshold is subtracted to get progress
-        // within the level.
-        SetExpTxt(currentExpValue - (float)SharedData.PlayerLevel.needed_experience, SharedData.PlayerNextLevel.needed_experience - SharedData.PlayerLevel.needed_experience);
+        SetExpTxt(currentExpValue, SharedData.PlayerNextLevel.needed_experience - SharedData.PlayerLevel.needed_experience);
     }
 
     public void ShowFakeBalanceAndExp()

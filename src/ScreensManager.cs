@@ -71,6 +71,8 @@ public class ScreensManager : MonoBehaviour
     public void SwitchToLobby()
     {
         SwitchTo(Screen.Lobby);
+        // Themes opened by a level reached meanwhile show up.
+        FindObjectOfType<LobbyEmu>().ReNewThemes();
     }
 
     public void PrepareSwitchToSlots()

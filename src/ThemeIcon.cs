@@ -182,8 +182,19 @@ public class ThemeIcon : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A failed download frees the tile, so a later tap tries again.
+	/// </summary>
 	private void OnError(string msg)
 	{
+		FindObjectOfType<AssetBundleDownloader>().OnDownloaded -= OnThemeDownloaded;
+		FindObjectOfType<AssetBundleDownloader>().OnDownloaded -= OnMiniGameDownloaded;
+		FindObjectOfType<AssetBundleDownloader>().Error -= OnError;
+		_downloading = false;
+		_mgDownloading = false;
+		if (_animator != null) {
+			_animator.SetInteger("State", 3);
+		}
 		PopupManager.Instance.ShowErrorPopup("Oops, something went worng, please try again later\n" + msg);
 	}
 

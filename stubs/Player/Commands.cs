@@ -79,6 +79,8 @@ namespace Player
                 foreach (var image in go.GetComponents<Image>()) if (image.fillAmount < 1f) shown.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
                 foreach (var toggle in go.GetComponents<Toggle>()) shown.Add(toggle.isOn ? "[on]" : "[off]");
                 foreach (var button in go.GetComponents<Selectable>()) if (!button.interactable) shown.Add("(not interactable)");
+                foreach (var animator in go.GetComponents<Animator>())
+                    if (animator.StandInParameters.Any()) shown.Add("{" + string.Join(" ", animator.StandInParameters.Select(p => p.Key + "=" + p.Value)) + "}");
                 if (shown.Count > 0) lines.Add(Path(go) + ": " + string.Join(" ", shown));
             }
             return lines;

@@ -19,7 +19,7 @@ namespace Player
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (!commands.Execute(line)) break;
+                if (!commands.Execute(line) || Application.QuitRequested) break;
             }
             return 0;
         }

@@ -43,6 +43,17 @@ namespace Game.Tests
 
         public void Run(string command) { _commands.Execute(command); }
 
+        /// <summary>Runs game time until the condition holds or the real-time limit passes (for
+        /// the game's countdowns, which follow the wall clock).</summary>
+        public bool RunUntil(Func<bool> condition, double realSeconds = 5)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < realSeconds) EngineRuntime.Run(0.1f);
+            return condition();
+        }
+
+        public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
         public List<string> Screen() { return Commands.Screen(); }
 
         public bool Shows(string pathEnd, string text)

@@ -143,6 +143,7 @@ namespace Assets.Scripts.UI
                 // ready, and stacked listeners would fire once per call.
                 _getBonusBtn.onClick.RemoveAllListeners();
                 _getBonusBtn.onClick.AddListener(() => OnGetBonus());
+                _getBonusBtn.gameObject.SetActive(true);
 
                 _bottomPanelAnimator.SetInteger("state", 3);
 

@@ -141,6 +141,7 @@ namespace Assets.Scripts.UI.Popup
                 this.GetComponent<Animator>().SetInteger("StateParametr", 2);
             OnClosed();
             PopupManager.Instance.CloseById(PopupType, this);
+            gameObject.SetActive(false);
             return true;
         }
         public void Close(bool igoneMayClosing = false)
@@ -166,6 +167,7 @@ namespace Assets.Scripts.UI.Popup
                 this.GetComponent<Animator>().SetInteger("StateParametr", 2);
             OnClosed();
             PopupManager.Instance.CloseById(PopupType, this);
+            gameObject.SetActive(false);
         }
         private IEnumerator AutoClose()
         {

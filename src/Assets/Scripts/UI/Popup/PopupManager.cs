@@ -496,7 +496,10 @@ namespace Assets.Scripts.UI.Popup
 
         public void ShowUpdateVersionPopup()
         {
-            _gameUpdatePopup.Init(SharedData.UITexts["ERR_OldVersion"], false);
+            // A fallback text is used because the version check runs before UI texts are loaded.
+            _gameUpdatePopup.Init(SharedData.UITexts != null && SharedData.UITexts.ContainsKey("ERR_OldVersion") ?
+                SharedData.UITexts["ERR_OldVersion"] :
+                "A new version of the game is available. Please update to continue", false);
             _gameUpdatePopup.Open();
         }
 
