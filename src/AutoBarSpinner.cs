@@ -98,7 +98,7 @@ public class AutoBarSpinner : MonoBehaviour
         }
         // RemainingSpins actually counts spins done and rises toward MaxSpins; the series ends
         // when they are equal.
-        for (var i = RemainingSpins; i < MaxSpins; i++)
+        while (RemainingSpins < MaxSpins)
         {
             while (Pause)
             {

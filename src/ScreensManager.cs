@@ -1,4 +1,14 @@
 using System;
+using System.Collections;
+using Assets.Scripts.Components;
+using Assets.Scripts.Components.BarSpinning;
+using Assets.Scripts.Components.MiniGames;
+using Assets.Scripts.Components.Skin;
+using Assets.Scripts.Components.WinCombo;
+using Assets.Scripts.Offers;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.SlotsUI;
+using Assets.Scripts.UI.SlotsUI.BottomPanel;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,11 +32,14 @@ public class ScreensManager : MonoBehaviour
     private const int StartupRequests = 3;
 
     [SerializeField] private GameObject _loadingScreen;
+    [SerializeField] private GameObject _miniGameSplash;
+    [SerializeField] private float _miniGameSplashTime = 1f;
     [SerializeField] private SpriteRenderer _slotsFieldShadow;
     [SerializeField] private Image _downloadProgressImage;
 
     private int _completedRequests;
     private Screen _currentScreen = Screen.Lobby;
+    private bool _waitSwitchToSlots;
 
     public event Action<Screen> ScreenChanged;
 
@@ -56,6 +69,7 @@ public class ScreensManager : MonoBehaviour
     {
         IsLoading = true;
         _loadingScreen.SetActive(true);
+        _miniGameSplash.SetActive(false);
     }
 
     public void OnRequestComplete()
@@ -66,33 +80,113 @@ public class ScreensManager : MonoBehaviour
         IsLoading = false;
         _loadingScreen.SetActive(false);
         SwitchTo(Screen.Lobby);
+        FindObjectOfType<SpinOMeterUI>().GetData();
     }
 
+    /// <summary>
+    /// Leaves the slots or a mini game: the slot screen is cleaned up, and themes opened by a level
+    /// reached meanwhile show up.
+    /// </summary>
     public void SwitchToLobby()
     {
+        if (_currentScreen != Screen.Lobby)
+        {
+            FindObjectOfType<SlotsUI>().Reset();
+            FindObjectOfType<WinsBlock>().ToLobby();
+            FindObjectOfType<WinCombos>().ResetData();
+            FindObjectOfType<MiniGameRunner>().BackToLobby();
+            FindObjectOfType<Paytable>().Destroy();
+            FindObjectOfType<ReelSounds>().StopAllSounds();
+            FindObjectOfType<BaseBarSpinner>().ClearField();
+            FindObjectOfType<SoundsForUI>().SwitchMusicToLobby();
+        }
         SwitchTo(Screen.Lobby);
-        // Themes opened by a level reached meanwhile show up.
         FindObjectOfType<LobbyEmu>().ReNewThemes();
     }
 
+    /// <summary>
+    /// A theme was chosen in the lobby; the switch waits for its PrepareGame reply.
+    /// </summary>
     public void PrepareSwitchToSlots()
     {
+        SharedData.ThemeId = PlayerPrefs.GetString("LobbyThemeId");
+        _waitSwitchToSlots = true;
     }
 
+    /// <summary>
+    /// The PrepareGame reply is in: the theme's skin is loaded, then the slot screen opens.
+    /// </summary>
     public void CancelWaitSwitchToSlots()
     {
+        if (!_waitSwitchToSlots) return;
+        _waitSwitchToSlots = false;
+
+        var url = SharedData.GetPackUrl(SharedData.GetGameData(SharedData.ThemeId).visualPack.localUrl, SharedData.ResourceFor.theme);
+        var downloader = FindObjectOfType<AssetBundleDownloader>();
+        Action<UnityEngine.Object[], object> onSkin = null;
+        onSkin = (assets, tag) =>
+        {
+            if (!url.Equals(tag)) return;
+            downloader.OnAssetsDownloaded -= onSkin;
+            EnterSlots((SkinData)assets[0]);
+        };
+        downloader.OnAssetsDownloaded += onSkin;
+        downloader.QueueBundleDownload<SkinData>(url, false, url);
     }
 
+    private void EnterSlots(SkinData skin)
+    {
+        var themeId = SharedData.ThemeId;
+        FindObjectOfType<MiniGameRunner>().SetMiniGameConfig(SharedData.GetGameData(themeId).bonusGame);
+        SwitchTo(Screen.Slots);
+
+        SkinManager.Instance.SetSkin(skin);
+        FindObjectOfType<BaseBarSpinner>().CreateField();
+        var slotsUI = FindObjectOfType<SlotsUI>();
+        slotsUI.Init();
+        slotsUI.ChangeState(SlotMachineState.Ready);
+        slotsUI.ChangeState(SlotMachineState.Spins);
+
+        var freeSpins = SharedData.GetFreeSpins(themeId);
+        if (freeSpins != null && freeSpins.Count > 0)
+            FindObjectOfType<FreeSpinsController>().ActivateFreeSpins(freeSpins);
+        FindObjectOfType<SpinOMeterUI>().GetData();
+        FindObjectOfType<SoundsForUI>().PlayThemeMusic(skin.Music);
+        FindObjectOfType<OffersShower>().ShowOffer(OfferTrigger.OnThemeOpen);
+    }
+
+    /// <summary>
+    /// Shows the splash, then lets the mini game load; MiniGameIsReady shows it.
+    /// </summary>
     public void SwitchToMiniGame()
     {
+        MayMGInit = false;
+        _miniGameSplash.SetActive(true);
+        StartCoroutine(WaitSplash());
+    }
+
+    private IEnumerator WaitSplash()
+    {
+        yield return new WaitForSeconds(_miniGameSplashTime);
+        MayMGInit = true;
     }
 
     public void MiniGameIsReady()
     {
+        MayMGInit = false;
+        _miniGameSplash.SetActive(false);
+        SwitchTo(Screen.MiniGame);
     }
 
+    /// <summary>
+    /// Back on the slots after a bonus game: free spins it won start, and paused auto spins go on.
+    /// </summary>
     public void SwitchToSlotsFromMiniGame()
     {
+        SwitchTo(Screen.Slots);
+        if (MiniGameSharedData.NeedRequestFreeSpins)
+            FindObjectOfType<FreeSpinsController>().ActivateFreeSpins(null);
+        FindObjectOfType<SlotsUI>().UnPauseAutoSpins();
     }
 
     private void SwitchTo(Screen screen)

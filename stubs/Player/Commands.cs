@@ -74,6 +74,7 @@ namespace Player
                 if (!go.activeInHierarchy) continue;
                 var shown = new List<string>();
                 if (go.GetComponent<Assets.Scripts.UI.Popup.AnimationPopup>() != null) shown.Add("[popup]");
+                foreach (var bar in go.GetComponents<Assets.Scripts.Components.BarSpinning.BaseBar>()) shown.Add("symbol " + bar.ID);
                 foreach (var text in go.GetComponents<TMP_Text>()) if (text.enabled && text.text.Length > 0) shown.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
                 foreach (var text in go.GetComponents<Text>()) if (text.enabled && text.text.Length > 0) shown.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
                 foreach (var image in go.GetComponents<Image>()) if (image.fillAmount < 1f) shown.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
@@ -105,9 +106,10 @@ namespace Player
             foreach (var c in go.GetComponents<Component>())
             {
                 var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length >= args.Length
+                        && x.GetParameters().Count(p => !p.IsOptional) <= args.Length);
                 if (m == null) continue;
-                var values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+                var values = m.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
                 m.Invoke(c, values);
                 return;
             }

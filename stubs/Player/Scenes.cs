@@ -54,7 +54,7 @@ namespace Player
             Root<BigAnimationsController>("BigAnimationsController");
             Root<WinComboSounds>("WinComboSounds");
             Root<WinCombos>("WinCombos");
-            Root<BaseBarSpinner>("BaseBarSpinner");
+            var spinner = Root<BaseBarSpinner>("BaseBarSpinner");
             Root<ReelSounds>("ReelSounds");
             Root<AutoSpinsRunner>("AutoSpinsRunner");
             Root<FreeSpinsRunner>("FreeSpinsRunner");
@@ -71,9 +71,16 @@ namespace Player
             var popups = Root<PopupManager>("PopupManager");
             Popup<AnimationPopup>(popups, "_startFreeSpinsPopup", "FreeSpinsPopup");
             Popup<AnimationPopup>(popups, "_startBonusGamePopup", "BonusGamePopup");
-            Popup<LevelUpPopup>(popups, "_levelUpPopup", "LevelUpPopup");
-            Popup<LevelUpPopup>(popups, "_levelUpPopupAndNewTheme", "LevelUpPopupNewTheme");
+            foreach (var levelUp in new[] { Popup<LevelUpPopup>(popups, "_levelUpPopup", "LevelUpPopup"),
+                Popup<LevelUpPopup>(popups, "_levelUpPopupAndNewTheme", "LevelUpPopupNewTheme") })
+            {
+                var watchAds = Child<Animator>(levelUp, "WatchAdsBtn");
+                watchAds.gameObject.AddComponent<Button>();
+                Set(levelUp, "_watchAdsBtn", watchAds);
+            }
             Popup<BuyCoinsPopup>(popups, "_buyCoinsPopup", "BuyCoinsPopup");
+            Popup<AnimationPopup>(popups, "_spinOMeterNextDay", "FreeSpinsBonusPopup");
+            Popup<AnimationPopup>(popups, "_spinOMeterUnlocked", "FreeSpinsCollectOpenPopup");
             Root<MiniGameRunner>("MiniGameRunner");
             Root<SpinOMeterUI>("SpinOMeterUI");
             Root<SettingsUI>("SettingsUI");
@@ -94,11 +101,14 @@ namespace Player
             Set(facebook, "_coinsForLogin", loginCoins.gameObject);
             Child<TextMeshProUGUI>(loginCoins, "Text");
 
+            var field = Root<Transform>("SlotField");
+            Set(spinner, "_field", field);
+            Set(spinner, "_barPrefab", BarPrefab());
             var slots = new List<Component>
             {
                 Root<SlotsUI>("SlotsUI"), Root<BetsBlock>("BetsBlock"), Root<SpinsBlock>("SpinsBlock"), Root<WinsBlock>("WinsBlock"),
-                Root<Paytable>("Paytable"), Root<CollectBonusThemeUI>("CollectBonusThemeUI"), Root<AutoTestSpinner>("AutoTestSpinner"),
-                Root<WinController>("WinController")
+                Paytable(), Root<CollectBonusThemeUI>("CollectBonusThemeUI"), AutoTestSpinner(),
+                Root<WinController>("WinController"), field
             };
             var miniGames = new List<Component>
             {
@@ -111,13 +121,64 @@ namespace Player
             Set(switcher, "_miniGameObjects", miniGames.Select(c => c.gameObject).ToList());
 
             EngineRuntime.FillPlaceholders();
-            // The scene's popups are saved closed, each with the Animator that opens and closes it.
+            // The scene's popups are saved closed, each with the Animator that opens and closes it,
+            // and may show on any screen.
             foreach (var go in EngineRuntime.SceneObjects())
             {
-                if (go.GetComponent<AnimationPopup>() == null) continue;
+                var popup = go.GetComponent<AnimationPopup>();
+                if (popup == null) continue;
                 if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+                popup.Screen = ScreensManager.Screen.Both;
                 go.SetActive(false);
             }
+        }
+
+        /// <summary>
+        /// The pay table: symbol row templates with their payout columns, the lines page with its
+        /// grid, and each first-page description icon inside its own block.
+        /// </summary>
+        private static Paytable Paytable()
+        {
+            var paytable = Root<Paytable>("Paytable");
+            foreach (var template in new[] { "_symbol", "_spineSymbol" })
+            {
+                var symbol = Child<PayTableSymbol>(paytable, template);
+                var payout = Child<Transform>(symbol, "PayoutLine");
+                Child<TextMeshProUGUI>(payout, "Count");
+                Child<TextMeshProUGUI>(payout, "Win");
+                Set(symbol, "_payoutLine", payout.gameObject);
+                symbol.gameObject.SetActive(false);
+                Set(paytable, template, symbol.gameObject);
+            }
+            var symbolsPage = Child<Transform>(paytable, "SymbolsPage");
+            Set(paytable, "_symbolsPage", symbolsPage);
+            var mask = Child<Transform>(paytable, "Mask");
+            Set(paytable, "_maskRectTransform", mask);
+            var lines = Child<Transform>(mask, "LinesPage");
+            Child<Transform>(lines, "LinesGrid");
+            Set(paytable, "_linesPage", lines.gameObject);
+            for (int i = 1; i <= 3; i++)
+                Set(paytable, "_page1Symbol" + i + "Icon", Child<Image>(Child<Transform>(paytable, "Page1Symbol" + i), "Icon"));
+            return paytable;
+        }
+
+        /// <summary>A reel symbol whose win animation lasts a second on the 5x3 field.</summary>
+        private static BaseBar BarPrefab()
+        {
+            var bar = EngineRuntime.NewPrefab("Bar").AddComponent<BaseBar>();
+            var animator = EngineRuntime.NewPrefab("BarAnimator").AddComponent<Animator>();
+            animator.transform.SetParent(bar.transform, false);
+            animator.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "bar_win_on_5x3", length = 1f } };
+            Set(bar, "_barAnimator", animator);
+            return bar;
+        }
+
+        /// <summary>The auto test runs one short wave of spins.</summary>
+        private static AutoTestSpinner AutoTestSpinner()
+        {
+            var tester = Root<AutoTestSpinner>("AutoTestSpinner");
+            Set(tester, "_spinsWaves", new[] { new AutoTestSpinner.SpinsWaveData { SpinsCount = 4, MinClickTime = 0.3f, MaxClickTime = 0.6f } });
+            return tester;
         }
 
         /// <summary>A lobby tile: an inactive frame with a Button around the ThemeIcon.</summary>
@@ -144,9 +205,11 @@ namespace Player
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
-        private static void Popup<T>(PopupManager popups, string field, string name) where T : AnimationPopup
+        private static T Popup<T>(PopupManager popups, string field, string name) where T : AnimationPopup
         {
-            Set(popups, field, Child<T>(popups, name));
+            var popup = Child<T>(popups, name);
+            Set(popups, field, popup);
+            return popup;
         }
 
         private static void Set(object target, string field, object value)

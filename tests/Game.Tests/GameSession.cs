@@ -36,6 +36,8 @@ namespace Game.Tests
 
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", PersistentDir);
             EngineRuntime.Reset();
+            // A new run of the app: the skin singleton from an earlier run goes.
+            typeof(Assets.Scripts.Components.BarSpinning.SkinManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Debug.Output = line => Log.Add(line);
             PlayerPrefs.SetString("ServerUrl", serverUrl ?? Server.Url);
             Scenes.Start();
@@ -53,6 +55,22 @@ namespace Game.Tests
         }
 
         public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+        /// <summary>Loads the lobby, downloads the theme from its tile and opens it.</summary>
+        public void OpenTheme(string theme)
+        {
+            Run("wait 5");
+            Run("call " + theme + "/Icon OnBtnClick");
+            Run("call " + theme + "/Icon OnBtnClick");
+            Run("wait 2");
+        }
+
+        /// <summary>The spin results the server answers in turn, picked from its data by index.</summary>
+        public void UseSpins(params int[] items)
+        {
+            var all = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(StandInServer.FindDefaultDataDir(), "SpinResult.json")));
+            File.WriteAllText(Path.Combine(DataDir, "SpinResult.json"), new Newtonsoft.Json.Linq.JArray(items.Select(i => all[i])).ToString());
+        }
 
         public List<string> Screen() { return Commands.Screen(); }
 

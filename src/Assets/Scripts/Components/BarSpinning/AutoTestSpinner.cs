@@ -108,6 +108,12 @@ namespace Assets.Scripts.Components.BarSpinning
                     }                
                 }
             }
+
+            // A pause left by the last toggle would hold the auto spins for good.
+            if (_barsSystem.IsPaused)
+            {
+                _barsSystem.UnPauseSpinning();
+            }
         }
 
         /// <summary>

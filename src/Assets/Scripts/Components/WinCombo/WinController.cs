@@ -244,8 +244,8 @@ namespace Assets.Scripts.Components.WinCombo
 				}
 
 				winBars[key].AddRange(_forceWinBars);
-				// Stored win data is cleared once used, so a later spin without a WasWin event
-				// does not replay it. _winValue is kept and credited again.
+				// Stored win data is cleared once used; the spinner's WasWin on the next spin
+				// replaces _winValue.
 				_forceWinBars = null;
 			}
 

@@ -448,9 +448,15 @@ namespace Assets.Scripts.UI.Popup
             return _startFreeSpinsPopup.CloseFromCode(false);
         }
 
+        /// <summary>
+        /// Closes whichever level-up variant is open.
+        /// </summary>
         public void CloseLevelUpPopup()
         {
-            _levelUpPopup.Close(true);
+            if (_levelUpPopupAndNewTheme.isActiveAndEnabled)
+                _levelUpPopupAndNewTheme.Close(true);
+            else
+                _levelUpPopup.Close(true);
         }
 
         /// <summary>

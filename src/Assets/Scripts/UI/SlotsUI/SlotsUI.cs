@@ -548,6 +548,7 @@ namespace Assets.Scripts.UI.SlotsUI
 					// Auto-spins paused for free spins resume only after the free spins end
 					// without another round queued.
 					_cachedAutoSpinner.UnPause();
+					_pausedAutoSpins = 0;
 				}
 				else
 				{
@@ -582,7 +583,10 @@ namespace Assets.Scripts.UI.SlotsUI
 			// Auto-spins are stopped before a bonus game popup opens. The bet buttons stay locked
 			// until the bonus flow unlocks them.
 			if(FlagsHelper.IsSet(_slotsMachineStates, SlotMachineState.AutoSpins))
+			{
 				_cachedAutoSpinner.Stop();
+				FlagsHelper.Unset(ref _slotsMachineStates, SlotMachineState.AutoSpins);
+			}
 
 			if (isCollectBonus)
 				ChangeState(SlotMachineState.WillRunCollectBonusGame);
@@ -710,12 +714,12 @@ namespace Assets.Scripts.UI.SlotsUI
 		public void UnLockSpinBtn()
 		{
 			_SpinBtn.gameObject.SetActive(true);
-			_SpinBtn.LockBtn();
+			_SpinBtn.UnLockBtn();
 		}
 
 		public void DisableSpinBtn()
 		{
-			_SpinBtn.UnLockBtn();
+			_SpinBtn.LockBtn();
 		}
 
 		public void SwitchToStopAll()
