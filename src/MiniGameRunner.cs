@@ -241,8 +241,8 @@ public class MiniGameRunner : MonoBehaviour
     }
 
     /// <summary>
-    /// Queues all specials, then processes only the first; later ones are taken by further
-    /// СheckBonuses calls.
+    /// Queues all specials, then processes only the first; the next one is taken when a bonus game
+    /// or a free-spin round ends.
     /// </summary>
     public void SetSpecials(List<SpecialSymbolData> specials)
     {

@@ -179,13 +179,16 @@ public class ScreensManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Back on the slots after a bonus game: free spins it won start, and paused auto spins go on.
+    /// Back on the slots after a bonus game: free spins it won start, else the next queued special
+    /// runs, and paused auto spins go on.
     /// </summary>
     public void SwitchToSlotsFromMiniGame()
     {
         SwitchTo(Screen.Slots);
         if (MiniGameSharedData.NeedRequestFreeSpins)
             FindObjectOfType<FreeSpinsController>().ActivateFreeSpins(null);
+        else
+            FindObjectOfType<MiniGameRunner>().СheckBonuses();
         FindObjectOfType<SlotsUI>().UnPauseAutoSpins();
     }
 

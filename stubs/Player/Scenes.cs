@@ -107,7 +107,7 @@ namespace Player
             var slots = new List<Component>
             {
                 Root<SlotsUI>("SlotsUI"), Root<BetsBlock>("BetsBlock"), Root<SpinsBlock>("SpinsBlock"), Root<WinsBlock>("WinsBlock"),
-                Paytable(), Root<CollectBonusThemeUI>("CollectBonusThemeUI"), AutoTestSpinner(),
+                Paytable(), CollectBonusThemeUI(), AutoTestSpinner(),
                 Root<WinController>("WinController"), field
             };
             var miniGames = new List<Component>
@@ -115,6 +115,7 @@ namespace Player
                 Root<ChooseOne>("ChooseOne"), Root<Match3>("Match3"), Root<UntilItStop>("UntilItStop"),
                 Root<TwoMultipliers>("TwoMultiplier"), Root<CollectBonus>("CollectBonus")
             };
+            miniGames.Add(MiniGameScreen(miniGames.Cast<BaseMiniGame>()));
             foreach (var c in slots.Concat(miniGames)) c.gameObject.SetActive(false);
             Set(switcher, "_lobbyObjects", new List<GameObject> { lobby.gameObject, themes.gameObject, facebook.gameObject });
             Set(switcher, "_slotsObjects", slots.Select(c => c.gameObject).ToList());
@@ -171,6 +172,39 @@ namespace Player
             animator.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "bar_win_on_5x3", length = 1f } };
             Set(bar, "_barAnimator", animator);
             return bar;
+        }
+
+        /// <summary>
+        /// What every mini game shares, outside the game objects (which destroy their children
+        /// when disabled): the win popup, the field and bottom panel holders, the sounds.
+        /// </summary>
+        private static Transform MiniGameScreen(IEnumerable<BaseMiniGame> games)
+        {
+            var screen = Root<Transform>("MiniGameScreen");
+            var winPopup = Child<AnimationPopup>(screen, "WinPopup");
+            var fields = new Dictionary<string, object>
+            {
+                { "_winPopup", winPopup }, { "_winTypeText", Child<TextMeshProUGUI>(winPopup, "WinType") },
+                { "_winCountText", Child<TextMeshProUGUI>(winPopup, "WinCount") }, { "_sounds", Child<MiniGameSounds>(screen, "Sounds") },
+                { "_fieldRoot", Child<Transform>(screen, "FieldRoot") }, { "_bottomPanelHolder", Child<Transform>(screen, "BottomPanelHolder") }
+            };
+            foreach (var game in games)
+                foreach (var field in fields) Set(game, field.Key, field.Value);
+            return screen;
+        }
+
+        /// <summary>The collect meter, with its flying token prefab carrying a text.</summary>
+        private static CollectBonusThemeUI CollectBonusThemeUI()
+        {
+            var collect = Root<CollectBonusThemeUI>("CollectBonusThemeUI");
+            var crystal = EngineRuntime.NewPrefab("Crystal");
+            var text = EngineRuntime.NewPrefab("Text");
+            text.AddComponent<TextMeshProUGUI>();
+            text.transform.SetParent(crystal.transform, false);
+            Set(collect, "_crystallPrefab", crystal);
+            Set(collect, "_increaseCoinsEffectTime", 1f);
+            Set(collect, "_crystallFlyingDuration", 1f);
+            return collect;
         }
 
         /// <summary>The auto test runs one short wave of spins.</summary>

@@ -81,6 +81,17 @@ namespace Game.Tests
 
         public string[] Requests(string command) { return Server.RequestsSnapshot().Where(r => r.Split(' ')[0] == command).ToArray(); }
 
+        /// <summary>Changes the reply content of a command in the server data copy.</summary>
+        public void EditContent(string command, Action<Newtonsoft.Json.Linq.JToken> edit)
+        {
+            EditData(command + ".json", s =>
+            {
+                var reply = Newtonsoft.Json.Linq.JToken.Parse(s);
+                edit(reply["content"]);
+                return reply.ToString();
+            });
+        }
+
         /// <summary>Rewrites a JSON file of the server data copy.</summary>
         public void EditData(string file, Func<string, string> edit)
         {

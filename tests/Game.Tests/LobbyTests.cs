@@ -202,7 +202,7 @@ namespace Game.Tests
                 game.Run("wait 10");
 
                 Assert.True(game.Shows("PlayerInfo/_levelText", "\"4\""));
-                Assert.Equal(3, game.Screen().Count(l => l.Contains("/Icon/_loadingText")));
+                Assert.Equal(5, game.Screen().Count(l => l.Contains("/Icon/_loadingText")));
             }
         }
     }

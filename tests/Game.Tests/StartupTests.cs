@@ -19,7 +19,7 @@ namespace Game.Tests
                 Assert.True(game.Shows("PlayerInfo/_expText", "50.00 %"));
                 Assert.True(game.Shows("HourlyBonus/Timer", "in 01:"));
                 Assert.True(game.Shows("_themeIconsRoot/g3/Icon/_avaibleText", "\"2\""));
-                Assert.Equal(3, game.Screen().Count(l => l.Contains("_themeIconsRoot/g") && l.Contains("/Icon/_loadingText")));
+                Assert.Equal(5, game.Screen().Count(l => l.Contains("_themeIconsRoot/g") && l.Contains("/Icon/_loadingText")));
                 Assert.DoesNotContain(game.Screen(), l => l.Contains("LoadingProgress"));
                 Assert.Single(game.Requests("GetLevelsConfig"));
                 Assert.Single(game.Requests("GetPeriodicBonusTimings"));

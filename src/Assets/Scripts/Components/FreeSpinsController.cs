@@ -90,7 +90,7 @@ namespace Assets.Scripts.Components
                     _cachedFSRunner.Current,
                     _cachedFSRunner.Max,
                     FindObjectOfType<WinsBlock>().FSWinTemp,
-                    0,
+                    _freeSpinsData[_currentFreeSpinsPortion].value.winMultiplier,
                     FindObjectOfType<BaseBarSpinner>().GetStickySymbolsMap(),
                     !FindObjectOfType<BetsBlock>().ResetBetAfterFreeSpins ? SharedData.PlayerLevel.name : FindObjectOfType<BetsBlock>().ResetedFreeSpinsLevel,
                     !FindObjectOfType<BetsBlock>().ResetBetAfterFreeSpins ? FindObjectOfType<BetsBlock>().BetIndex : FindObjectOfType<BetsBlock>().ResetedFreeSpinsBet
@@ -103,10 +103,18 @@ namespace Assets.Scripts.Components
             ChangeFSState(false);
         }
 
+        /// <summary>
+        /// The finished portion leaves the theme's list; the next one runs, else a queued special.
+        /// </summary>
         private void OnFreeSpinsComplete()
         {
             SharedData.UpdateFreeSpinsPortionCount(SharedData.ThemeId, new FreeSpinPortion(_freeSpinsData[_currentFreeSpinsPortion].id,null));
             ChangeFSState(false);
+            var next = SharedData.GetFreeSpins(SharedData.ThemeId);
+            if (next != null && next.Count > 0)
+                ActivateFreeSpins(next);
+            else
+                FindObjectOfType<MiniGameRunner>().СheckBonuses();
         }
 
         private void FreeSpinsResponseCallback(FreeSpinDataResponse freeSpinDataResponse)

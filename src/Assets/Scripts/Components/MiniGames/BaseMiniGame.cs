@@ -166,8 +166,8 @@ namespace Assets.Scripts.Components.MiniGames
             foreach (var prize in bonusPrizes)
             {
                 // skipping win prize
-                if (prize.type == WinResultType && Math.Abs(prize.current_bet_mult * lastUsedBet - WinResultValue) < 0.1f ||
-                    Math.Abs(prize.count - WinResultValue) < 0.1f)
+                if (prize.type == WinResultType && (Math.Abs(prize.current_bet_mult * lastUsedBet - WinResultValue) < 0.1f ||
+                    Math.Abs(prize.count - WinResultValue) < 0.1f))
                 {
                     continue;
                 }
@@ -236,7 +236,7 @@ namespace Assets.Scripts.Components.MiniGames
                 MiniGameSharedData.PrizeCoinsId = string.Empty;
                 WebRequestManager.Instance.Send<CollectPrizeCoinsRequest>(Commands.CollectPrizeCoinsById, request);
             }
-            else
+            else if (MiniGameSharedData.WinType == MiniGameResultType.freespins)
             {
                 MiniGameSharedData.NeedRequestFreeSpins = true;
             }

@@ -144,7 +144,7 @@ namespace Assets.Scripts.Components.MiniGames
             }
 
             // Pairs each found product with the next one, and the last with the first. Only pairs
-            // not already seen are kept.
+            // not already seen that divide the win are kept.
             for (int i = 0; i < avaibleMults.Count; i++)
             {
                 var pair = new MultsPair(0, 0);
@@ -158,7 +158,7 @@ namespace Assets.Scripts.Components.MiniGames
                     pair = new MultsPair(avaibleMults[i], avaibleMults[0]);
                 }
 
-                if (_multsPairs.Contains(pair))
+                if (_multsPairs.Contains(pair) || winValue % (pair.One * pair.Two) != 0)
                 {
                     continue;
                 }
@@ -171,9 +171,8 @@ namespace Assets.Scripts.Components.MiniGames
                 _multsPairs.Add(new MultsPair(avaibleMults[0], 1));
             }
 
-            // The base value uses integer division, so it can be below the win value divided by
-            // both multipliers. For example, 30 with pair (3,5) gives 2, and 2×3×5 = 30. With pair
-            // (25,1) it gives 1, and 1×25×1 is not 30.
+            // Every kept pair divides the win, so the base times both multipliers gives it back.
+            // For example, 30 with pair (3,5) gives 2, and 2×3×5 = 30.
             var targetPair = _multsPairs[UnityEngine.Random.Range(0, _multsPairs.Count)];
             var value = winValue / (targetPair.One * targetPair.Two);               
             

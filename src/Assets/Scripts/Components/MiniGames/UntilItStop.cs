@@ -39,6 +39,8 @@ namespace Assets.Scripts.Components.MiniGames
         protected override void OnInit(CellsPositionsHolder cellsPosition)
         {
             _clicksCount = 0;
+            _wasStop = false;
+            _win = 0;
 
             _clickedSlots = new List<int>(_coumns * _rows);
             _slotArtInstances = new GameObject[_coumns * _rows];
@@ -75,6 +77,7 @@ namespace Assets.Scripts.Components.MiniGames
 
                     go.SetActive(true);
                     go.transform.SetParent(this.gameObject.transform);
+                    go.transform.localPosition = new Vector3(i * (shift.x + _slotsPadding.x), -j * (shift.y + _slotsPadding.y));
 
                     _slotArtInstances[lastCellIndx] = go;
                     SwitchToIdle(lastCellIndx, true);
@@ -157,7 +160,7 @@ namespace Assets.Scripts.Components.MiniGames
                         item.enabled = true;
                 }
 
-                txtCount.text = divisionraw.ToString();
+                txtCount.text = Mathf.RoundToInt(divisionraw).ToString();
                 simpleTxt.text = WinResultType.ToString();
             }
 
