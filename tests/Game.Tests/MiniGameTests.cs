@@ -186,7 +186,7 @@ namespace Game.Tests
                 game.OpenTheme("g3");
                 for (int round = 0; round < 2; round++)
                 {
-                    UnityEngine.Random.InitState(9);
+                    UnityEngine.Random.InitState(round == 0 ? 9 : 7);
                     StartBonus(game);
                     var shares = 0;
                     for (int i = 0; i < 15 && !game.Screen().Any(l => l.Contains("\"Stop!\"")); i++)

@@ -121,17 +121,14 @@ namespace Assets.Scripts.Components.MiniGames
             // lost before the float conversion.
             float divisionraw = WinResultValue / _clicksForEnd;
 
-            if (WinResultType == MiniGameResultType.freespins)
-            {
-                // For free spins, the rounded shares are added up so the last paying cell can take
-                // whatever remainder is left. For example, 10 spins over 3 cells shows 3, 3, then
-                // 3+1 = 4.
-                _win += Mathf.RoundToInt(divisionraw);
+            // The rounded shares are added up so the last paying cell takes whatever is left and
+            // the shares add up to the win. For example, 10 spins over 3 cells shows 3, 3, then
+            // 3+1 = 4.
+            _win += Mathf.RoundToInt(divisionraw);
 
-                if (_clicksCount == _clicksForEnd && _win < WinResultValue)
-                {
-                    divisionraw += WinResultValue - _win;
-                }
+            if (_clicksCount == _clicksForEnd && _win != WinResultValue)
+            {
+                divisionraw += WinResultValue - _win;
             }
 
             var txtCount = WinResultType != MiniGameResultType.freespins ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
