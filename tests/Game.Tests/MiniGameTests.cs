@@ -18,6 +18,14 @@ namespace Game.Tests
             g.EditData("GetAppStartupData.json", s => s.Replace("closedByLevel", "open"));
         }
 
+        /// <summary>Every spin starts the bonus game with a prize of 10 free spins.</summary>
+        private static void UseFreeSpinsBonus(GameSession g)
+        {
+            g.UseSpins(Bonus);
+            g.EditData("SpinResult.json", s => s.Replace("\"current_bet_mult\": 20", "\"current_bet_mult\": 0")
+                .Replace("\"count\": 0,", "\"count\": 10,").Replace("\"coins\"", "\"freespins\""));
+        }
+
         /// <summary>Spins, waits for the bonus popup, then taps to start the game.</summary>
         private static void StartBonus(GameSession game)
         {
@@ -114,8 +122,7 @@ namespace Game.Tests
         [Fact]
         public void BonusFreeSpinsStartFreeSpinsBackOnTheSlots()
         {
-            using (var game = new GameSession(g => g.EditData("SpinResult.json", s => "[" + Newtonsoft.Json.Linq.JArray.Parse(s)[Bonus].ToString()
-                .Replace("\"current_bet_mult\": 20", "\"current_bet_mult\": 0").Replace("\"count\": 0,", "\"count\": 10,").Replace("\"coins\"", "\"freespins\"") + "]")))
+            using (var game = new GameSession(UseFreeSpinsBonus))
             {
                 game.OpenTheme("g1");
                 StartBonus(game);
@@ -179,8 +186,7 @@ namespace Game.Tests
                 OpenLockedThemes(g);
                 g.EditContent("FreeSpinStatus", c => c["portions"][0]["value"]["currentCount"] = 2);
                 g.EditData("FreeSpinResult.json", s => "[" + Newtonsoft.Json.Linq.JArray.Parse(s)[0] + "]");
-                g.EditData("SpinResult.json", s => "[" + Newtonsoft.Json.Linq.JArray.Parse(s)[Bonus].ToString()
-                    .Replace("\"current_bet_mult\": 20", "\"current_bet_mult\": 0").Replace("\"count\": 0,", "\"count\": 10,").Replace("\"coins\"", "\"freespins\"") + "]");
+                UseFreeSpinsBonus(g);
             }))
             {
                 game.OpenTheme("g3");
