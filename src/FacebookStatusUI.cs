@@ -247,6 +247,14 @@ public class FacebookStatusUI : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Deactivates the leaderboard popup once its close has played.
+	/// </summary>
+	private void DisableLeaderboardPopup()
+	{
+		_leaderboard.GetComponentInParent<AnimationPopup>().gameObject.SetActive(false);
+	}
+
+	/// <summary>
 	/// Toggles the main block between closed (0) and the friends view (1); any other open view
 	/// switches to friends.
 	/// </summary>

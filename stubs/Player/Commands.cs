@@ -78,6 +78,7 @@ namespace Player
                 foreach (var text in go.GetComponents<TMP_Text>()) if (text.enabled && text.text.Length > 0) shown.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
                 foreach (var text in go.GetComponents<Text>()) if (text.enabled && text.text.Length > 0) shown.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
                 foreach (var image in go.GetComponents<Image>()) if (image.fillAmount < 1f) shown.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                foreach (var raw in go.GetComponents<RawImage>()) if (raw.texture != null) shown.Add("<" + raw.texture.name + ">");
                 foreach (var toggle in go.GetComponents<Toggle>()) shown.Add(toggle.isOn ? "[on]" : "[off]");
                 foreach (var button in go.GetComponents<Selectable>()) if (!button.interactable) shown.Add("(not interactable)");
                 foreach (var animator in go.GetComponents<Animator>())

@@ -14,6 +14,7 @@ using Assets.Scripts.Components.WinCombo;
 using Assets.Scripts.Network;
 using Assets.Scripts.Offers;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.FacebookUI;
 using Assets.Scripts.UI.Popup;
 using Assets.Scripts.UI.SlotsUI;
 using Assets.Scripts.UI.SlotsUI.BottomPanel;
@@ -100,6 +101,18 @@ namespace Player
             var loginCoins = Child<Transform>(facebook, "CoinsForLogin");
             Set(facebook, "_coinsForLogin", loginCoins.gameObject);
             Child<TextMeshProUGUI>(loginCoins, "Text");
+            // The gift count sits in the badge the code hides; each list block carries the list it
+            // fills; the leaderboard list sits in the popup its close deactivates.
+            Set(facebook, "_giftsCountText", Child<TextMeshProUGUI>(Child<Transform>(facebook, "GiftsBadge"), "Count"));
+            var friendsBlock = Child<Animator>(facebook, "FriendsBlock");
+            Set(facebook, "_friendsBlockAnimator", friendsBlock);
+            Set(friendsBlock.gameObject.AddComponent<FriendsUI>(), "_friendSlot", Template<FriendUI>("FriendSlot"));
+            var giftsBlock = Child<Animator>(facebook, "GiftsBlock");
+            Set(facebook, "_giftsBlockAnimator", giftsBlock);
+            Set(giftsBlock.gameObject.AddComponent<GiftsUI>(), "_giftSlot", Template<GiftUI>("GiftSlot"));
+            var leaderboard = Child<LeaderboardUI>(Popup<AnimationPopup>(popups, "_leaderboardPopup", "LeaderboardPopup"), "Leaderboard");
+            Set(leaderboard, "_userSlot", Template<LeaderboardUserUI>("LeaderboardRow"));
+            Set(facebook, "_leaderboard", leaderboard);
 
             var field = Root<Transform>("SlotField");
             Set(spinner, "_field", field);
@@ -191,6 +204,12 @@ namespace Player
             icon.transform.SetParent(tile.transform, false);
             icon.AddComponent<ThemeIcon>();
             return tile;
+        }
+
+        /// <summary>A list row the code instantiates, with the component it reads.</summary>
+        private static GameObject Template<T>(string name) where T : Component
+        {
+            return EngineRuntime.NewPrefab(name).AddComponent<T>().gameObject;
         }
 
         private static T Root<T>(string name) where T : Component

@@ -313,7 +313,6 @@ namespace Assets.Scripts.Components
                     foreach (var key in new List<string>(SendFriendsDelay.Keys))
                     {
                         var delay = SendFriendsDelay[key] - DateTime.Now;
-                        SendFriendsDelay[key] = SendFriendsDelay[key] - new TimeSpan(0, 0, 0, 1);
                         if (delay <= TimeSpan.Zero)
                         {
                             SendFriendsDelay.Remove(key);

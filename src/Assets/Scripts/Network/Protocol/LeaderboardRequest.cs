@@ -9,8 +9,8 @@ namespace Assets.Scripts.Network.Protocol
     public class LeaderboardRequest : BaseFacebookRequest
     {   
         /// <summary>
-        /// Mode=facebook use top of your FB firends.
-        /// Mode=global use all top.
+        /// Mode=friends use top of your FB firends.
+        /// Mode=all use all top.
         /// </summary>
         public string mode;
     }
