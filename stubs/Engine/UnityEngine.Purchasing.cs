@@ -149,11 +149,11 @@ namespace UnityEngine.Purchasing
     {
         /// <summary>
         /// Answers the listener at once: OnInitialized, or OnInitializeFailed when
-        /// StandInStore.Initializes is false.
+        /// StandInStore.Initializes is false or no product was configured (as the real store does).
         /// </summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            if (!StandInStore.Initializes)
+            if (!StandInStore.Initializes || builder.Products.Count == 0)
             {
                 Debug.Log("[StandInStore] Initialize failed: " + InitializationFailureReason.NoProductsAvailable);
                 listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);

@@ -78,7 +78,11 @@ namespace Player
                 watchAds.gameObject.AddComponent<Button>();
                 Set(levelUp, "_watchAdsBtn", watchAds);
             }
-            Popup<BuyCoinsPopup>(popups, "_buyCoinsPopup", "BuyCoinsPopup");
+            // The cashier's pack slot, a template it copies per pack, is saved inactive.
+            var cashier = Popup<BuyCoinsPopup>(popups, "_buyCoinsPopup", "BuyCoinsPopup");
+            var iapSlot = Child<IapSlot>(cashier, "IapSlot");
+            iapSlot.gameObject.SetActive(false);
+            Set(cashier, "_iapSlot", iapSlot);
             Popup<AnimationPopup>(popups, "_spinOMeterNextDay", "FreeSpinsBonusPopup");
             Popup<AnimationPopup>(popups, "_spinOMeterUnlocked", "FreeSpinsCollectOpenPopup");
             Root<MiniGameRunner>("MiniGameRunner");

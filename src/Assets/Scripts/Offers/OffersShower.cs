@@ -166,14 +166,14 @@ namespace Assets.Scripts.Offers
 #if !PRODUCTION
                     Debug.LogError(offsers[i].offerName + " Offer not have UI");
 #endif
-                    return;
+                    continue;
                 }
                 if (string.IsNullOrEmpty(offsers[i].origin.ui.packUrl))
                 {
 #if !PRODUCTION
                     Debug.LogError(offsers[i].offerName + " Offer not have pack url!");
 #endif
-                    return;
+                    continue;
                 }
                 var offersInfo = new OfferForShow();
                 offersInfo.OfferName = offsers[i].offerName;
@@ -338,12 +338,14 @@ namespace Assets.Scripts.Offers
         /// </summary>
         /// <param name="location">Location where offer is requested</param>
         /// <param name="trigger">Trigger which trigered Offer to Show</param>
-        public void ShowOffer(OfferLocation location, OfferTrigger trigger)
+        /// <returns>true when an offer was requested from the server</returns>
+        public bool ShowOffer(OfferLocation location, OfferTrigger trigger)
         {
             if (_avaibleOffers == null)
             {
-                return;
+                return false;
             }
+            var requested = false;
             foreach (var avaibleOffer in _avaibleOffers)
             {
                 if (avaibleOffer.locations == null || !avaibleOffer.locations.Contains(location))
@@ -363,7 +365,7 @@ namespace Assets.Scripts.Offers
                     if (enabled == 0)
                     {
                         Debug.LogError("User not want show offer " + avaibleOffer.OfferName);
-                        return;
+                        continue;
                     }
                 }
 
@@ -394,8 +396,10 @@ namespace Assets.Scripts.Offers
                     request.userId = SharedData.FBUserId;
                 }
                 WebRequestManager.Instance.Send<ShowOfferRequest, ShowOfferResponse>(Commands.ShowOffer, request, OfferResponseCallback);
+                requested = true;
             }
             SaveEventsCounter();
+            return requested;
         }
 
         /// <summary>
@@ -424,7 +428,7 @@ namespace Assets.Scripts.Offers
                     var enabled = PlayerPrefs.GetInt(avaibleOffer.OfferName + "_isEnabled", 1);
                     if (enabled == 0)
                     {
-                        return;
+                        continue;
                     }
                 }
                 if (triger.EventsCount != 0)

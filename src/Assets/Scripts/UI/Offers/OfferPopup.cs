@@ -27,6 +27,7 @@ namespace Assets.Scripts.UI.Offers
 
         private bool _timerActived;
         private string _expiresTimeText;
+        private IEnumerator _timer;
 
         public virtual void Init(OfferData data)
         {
@@ -52,7 +53,7 @@ namespace Assets.Scripts.UI.Offers
                     _timerActived = true;
                     // timeToLive is in milliseconds, e.g. 7 200 000 gives a two-hour countdown.
                     _expireTime = TimeSpan.FromMilliseconds(data.timeToLive);
-                    StartCoroutine(StartTimer(textField, offerTextData.text));
+                    _timer = StartTimer(textField, offerTextData.text);
                 }
                 else if (offerTextData.text.Contains("%RUC%"))
                 {
@@ -100,6 +101,16 @@ namespace Assets.Scripts.UI.Offers
             
             Analytics.CustomEvent("Offer." + _offerName + ".shown");
             GoogleAnalyticsV4.instance.LogEvent(new EventHitBuilder().SetEventCategory("Offer."+_offerName).SetEventAction("shown"));
+        }
+
+        /// <summary>
+        /// The countdown starts here, because the popup waits inactive in the queue after Init.
+        /// </summary>
+        public override void Open()
+        {
+            base.Open();
+            if (_timer != null)
+                StartCoroutine(_timer);
         }
 
         private IEnumerator StartTimer(TextMeshProUGUI text, string txt)

@@ -72,8 +72,7 @@ namespace Assets.Scripts.UI.Offers
         {
             Debug.Log("Buy SpecialOffer " + _sku + " from " + _offerName);
             var purchaseController = FindObjectOfType<PurchaseController>();
-            // The handler is added on every purchase and never removed, so repeated buys add more
-            // subscriptions.
+            // The handler is added on every purchase and removes itself when it runs.
             purchaseController.PurchaseSuccessfull += PurchaseControllerOnPurchaseSuccessfull;
             purchaseController.Purchase(_sku, _skuIndex, _offerName);
 
@@ -85,6 +84,7 @@ namespace Assets.Scripts.UI.Offers
 
         private void PurchaseControllerOnPurchaseSuccessfull()
         {
+            FindObjectOfType<PurchaseController>().PurchaseSuccessfull -= PurchaseControllerOnPurchaseSuccessfull;
             PopupManager.Instance.ShowPurchaseCompletePopup();
             FindObjectOfType<PlayerInfoUi>().GetBalanceAndExp();
         }

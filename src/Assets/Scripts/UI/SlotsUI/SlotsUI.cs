@@ -642,11 +642,9 @@ namespace Assets.Scripts.UI.SlotsUI
 			if (_balanceEndExpUi.Balance < _cachedBetsBlock.GetUsedTotalBet() && !WillChangeFromSpins &&
 				!_cachedBarsSystem.SpinInProgres)
 			{
-				FindObjectOfType<OffersShower>().ShowOffer(OfferLocation.Slots, OfferTrigger.NoCoins);
-
-				// The buy-coins popup and its events appear only when the offer system has no
+				// The buy-coins popup and its events appear only when the offer system requests no
 				// no-coins offer for the slots screen.
-				if (!FindObjectOfType<OffersShower>().HasOffer(OfferLocation.Slots,OfferTrigger.NoCoins))
+				if (!FindObjectOfType<OffersShower>().ShowOffer(OfferLocation.Slots, OfferTrigger.NoCoins))
 				{
 					PopupManager.Instance.ShowBuyCoinsPopup();
 
