@@ -96,7 +96,10 @@ namespace Game.Tests
         public void EditData(string file, Func<string, string> edit)
         {
             var path = Path.Combine(DataDir, file);
-            File.WriteAllText(path, edit(File.ReadAllText(path)));
+            var text = File.ReadAllText(path);
+            var edited = edit(text);
+            if (edited == text) throw new InvalidOperationException("The edit changed nothing in " + file);
+            File.WriteAllText(path, edited);
         }
 
         public void Dispose()

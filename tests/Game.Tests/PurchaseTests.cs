@@ -42,7 +42,7 @@ namespace Game.Tests
                 Assert.Equal(3, game.Screen().Count(l => l.Contains("/_coinsCountTxt")));
                 Assert.False(SpinnerShown());
             }
-            using (var game = new GameSession(g => g.EditData("GetAppStartupData.json", s => s.Replace("\"skus\": [\"c1\", \"c2\", \"c3\"]", "\"skus\": []"))))
+            using (var game = new GameSession(g => g.EditContent("GetAppStartupData", c => c["skus"] = new Newtonsoft.Json.Linq.JArray())))
             {
                 OpenCashier(game);
 
