@@ -7,8 +7,9 @@ using UnityEngine;
 
 /// <summary>
 /// Downloads asset bundles into the pack cache (persistentDataPath/Packs, one flat folder named by
-/// the URL's file name), at most MaxDownloads at a time, and loads their assets. Each request ends
-/// in exactly one success event or one Error.
+/// the URL's file name), at most MaxDownloads at a time, and loads their assets; a bundle that is
+/// only loaded, never cached, is downloaded anew each time. Each request ends in exactly one
+/// success event or one Error.
 /// </summary>
 public class AssetBundleDownloader : MonoBehaviour
 {
@@ -48,7 +49,8 @@ public class AssetBundleDownloader : MonoBehaviour
 
     /// <summary>
     /// cacheOnly: only puts the bundle in the cache and raises OnDownloaded(tag). Otherwise loads the
-    /// bundle (from the cache when it is there) and raises OnAssetsDownloaded with the T first.
+    /// bundle (from the cache when it is there, else from the web without caching it) and raises
+    /// OnAssetsDownloaded with the T first.
     /// </summary>
     public void QueueBundleDownload<T>(string url, bool cacheOnly, object tag, Action<float> progress = null) where T : UnityEngine.Object
     {
@@ -68,6 +70,7 @@ public class AssetBundleDownloader : MonoBehaviour
     private IEnumerator Download(Request request)
     {
         var file = CachePath(request.Url);
+        byte[] downloaded = null;
         if (!File.Exists(file))
         {
             var www = new WWW(request.Url);
@@ -85,11 +88,15 @@ public class AssetBundleDownloader : MonoBehaviour
                 yield break;
             }
 
-            Directory.CreateDirectory(CacheFolder);
-            File.WriteAllBytes(file, www.bytes);
-            DateTime modified;
-            if (www.responseHeaders.ContainsKey("LAST-MODIFIED") && TryParseWebTime(www.responseHeaders["LAST-MODIFIED"], out modified))
-                File.SetLastWriteTimeUtc(file, modified);
+            downloaded = www.bytes;
+            if (request.CacheOnly)
+            {
+                Directory.CreateDirectory(CacheFolder);
+                File.WriteAllBytes(file, downloaded);
+                DateTime modified;
+                if (www.responseHeaders.ContainsKey("LAST-MODIFIED") && TryParseWebTime(www.responseHeaders["LAST-MODIFIED"], out modified))
+                    File.SetLastWriteTimeUtc(file, modified);
+            }
         }
         if (request.Progress != null) request.Progress(1f);
 
@@ -103,7 +110,8 @@ public class AssetBundleDownloader : MonoBehaviour
         UnityEngine.Object[] assets;
         try
         {
-            var all = new List<UnityEngine.Object>(AssetBundle.LoadFromFile(file).LoadAllAssets());
+            var bundle = downloaded != null ? AssetBundle.LoadFromMemory(downloaded) : AssetBundle.LoadFromFile(file);
+            var all = new List<UnityEngine.Object>(bundle.LoadAllAssets());
             // The asset of the requested type comes first.
             all.Sort((a, b) => request.AssetType.IsInstanceOfType(b).CompareTo(request.AssetType.IsInstanceOfType(a)));
             assets = all.ToArray();

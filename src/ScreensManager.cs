@@ -80,7 +80,9 @@ public class ScreensManager : MonoBehaviour
         IsLoading = false;
         _loadingScreen.SetActive(false);
         SwitchTo(Screen.Lobby);
-        FindObjectOfType<SpinOMeterUI>().GetData();
+        // The update gate ends loading without the start-up data.
+        if (SharedData.SpinOMeterText != null)
+            FindObjectOfType<SpinOMeterUI>().GetData();
     }
 
     /// <summary>

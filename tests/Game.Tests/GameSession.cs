@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Player;
 using Server;
 using UnityEngine;
@@ -17,6 +18,22 @@ namespace Game.Tests
     /// </summary>
     public sealed class GameSession : IDisposable
     {
+        /// <summary>
+        /// The static fields of the game and its stand-ins as a new start of the program has them;
+        /// each session leaves them so, for the next test. Types with readonly statics keep theirs
+        /// (the engine's own state is reset by EngineRuntime.Reset).
+        /// </summary>
+        private static readonly List<(FieldInfo, object)> FreshStatics;
+
+        static GameSession()
+        {
+            FreshStatics = new[] { typeof(SharedData).Assembly, typeof(Debug).Assembly }
+                .SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition && !t.Name.Contains('<'))
+                .Select(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral).ToList())
+                .Where(fields => fields.Count > 0 && !fields.Any(f => f.IsInitOnly))
+                .SelectMany(fields => fields).Select(f => (f, f.GetValue(null))).ToList();
+        }
+
         public readonly StandInServer Server;
         public readonly string DataDir;
         public readonly string PersistentDir;
@@ -36,8 +53,6 @@ namespace Game.Tests
 
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", PersistentDir);
             EngineRuntime.Reset();
-            // A new run of the app: the skin singleton from an earlier run goes.
-            typeof(Assets.Scripts.Components.BarSpinning.SkinManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Debug.Output = line => Log.Add(line);
             PlayerPrefs.SetString("ServerUrl", serverUrl ?? Server.Url);
             Scenes.Start();
@@ -106,6 +121,8 @@ namespace Game.Tests
         {
             EngineRuntime.Reset();
             Server.Dispose();
+            foreach (var (field, value) in FreshStatics) field.SetValue(null, value);
+            UnityEngine.Purchasing.StandInStore.PayNext = false;
         }
 
         private static void CopyFolder(string from, string to)

@@ -124,6 +124,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondStartShowsWhatTheServersIconsPackHoldsNow()
+        {
+            var prefs = Directory.CreateTempSubdirectory("prefs").FullName;
+            using (var game = new GameSession(persistentDir: prefs))
+                game.Run("wait 5");
+            using (var game = new GameSession(g =>
+            {
+                g.EditData("res/s1/AssetBundles/Android/ETC2RGBA.lobby/icons", s => s.Replace("\"StateId\": \"Hot\"", "\"StateId\": \"Sale\""));
+                g.EditData("GetAppStartupData.json", s => s.Replace("\"label\": \"Hot\"", "\"label\": \"Sale\""));
+            }, persistentDir: prefs))
+            {
+                game.Run("wait 5");
+
+                Assert.True(game.Shows("g2/Icon/_labelText", "Sale"));
+                Assert.DoesNotContain(game.Screen(), l => l.Contains("LoadingProgress"));
+            }
+        }
+
+        [Fact]
         public void AFailedDownloadShowsTheErrorAndTheTileCanTryAgain()
         {
             var pack = "res/s1/AssetBundles/Android/ETC2RGBA.minigame/mg_g2";
