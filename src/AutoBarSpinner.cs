@@ -97,8 +97,8 @@ public class AutoBarSpinner : MonoBehaviour
             yield break;
         }
         // RemainingSpins actually counts spins done and rises toward MaxSpins; the series ends
-        // when they are equal.
-        while (RemainingSpins < MaxSpins)
+        // when they are equal, at one of the checks below.
+        while (true)
         {
             while (Pause)
             {
@@ -162,7 +162,7 @@ public class AutoBarSpinner : MonoBehaviour
     private bool CheckSpinsComplete()
     {
         // if current auto spin is the last for auto spins
-        if (RemainingSpins == MaxSpins)
+        if (RemainingSpins >= MaxSpins)
         {
             _cachedWinCombos.AutoSpinsMode = false;
             if (SpinsComplete != null)

@@ -77,7 +77,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PendingFreeSpinsResumeWhenTheThemeOpens()
+        public void PendingFreeSpinsResumeWhenTheThemeOpensAndCreditOnlyWhatIsWonAfter()
         {
             using (var game = new GameSession(g => g.EditContent("GetAppStartupData", c =>
             {
@@ -92,6 +92,33 @@ namespace Game.Tests
 
                 Assert.Equal(3, game.Requests("FreeSpinResult").Length);
                 Assert.Contains("\"portionId\":\"f9\"", game.Requests("FreeSpinResult")[0]);
+            }
+            // 10 won, then the theme is left (crediting it) and opened again: the rest wins nothing.
+            using (var game = new GameSession(g =>
+            {
+                g.UseSpins(FreeSpins);
+                g.EditData("FreeSpinResult.json", s =>
+                {
+                    var items = Newtonsoft.Json.Linq.JArray.Parse(s);
+                    return new Newtonsoft.Json.Linq.JArray(new[] { items[1] }.Concat(Enumerable.Repeat(items[0], 12))).ToString();
+                });
+            }))
+            {
+                game.OpenTheme("g1");
+                game.Run("click _SpinBtn");
+                game.Run("wait 4");
+                game.Run("click _SpinBtn");
+                Assert.True(game.RunUntil(() => game.Shows("WinsBlock/_currentWinText", "\"10\"")));
+                game.Run("call SlotsUI BackToLobby");
+                game.Run("call ScreensManager SwitchToLobby");
+                game.Run("wait 3");
+                Assert.True(game.Shows("PlayerInfo/Balance", "250,001"));
+
+                game.Run("call g1/Icon OnBtnClick");
+                Assert.True(game.Shows("WinsBlock/_currentWinText", "\"10\""));
+                Assert.True(game.RunUntil(() => !GameSession.Find<Assets.Scripts.Components.FreeSpinsController>().FreeSpins));
+                game.Run("wait 3");
+                Assert.True(game.Shows("PlayerInfo/Balance", "250,001"));
             }
         }
 
@@ -187,6 +214,7 @@ namespace Game.Tests
                 g.EditContent("FreeSpinStatus", c => c["portions"][0]["value"]["currentCount"] = 2);
                 g.EditData("FreeSpinResult.json", s => "[" + Newtonsoft.Json.Linq.JArray.Parse(s)[0] + "]");
                 UseFreeSpinsBonus(g);
+                g.EditData("SpinResult.json", s => s.Replace("\"count\": 10,", "\"count\": 21,"));
             }))
             {
                 game.OpenTheme("g3");
@@ -194,15 +222,16 @@ namespace Game.Tests
                 {
                     UnityEngine.Random.InitState(round == 0 ? 9 : 7);
                     StartBonus(game);
-                    var shares = 0;
+                    var shares = new System.Collections.Generic.List<int>();
                     for (int i = 0; i < 15 && !game.Screen().Any(l => l.Contains("\"Stop!\"")); i++)
                     {
                         game.Run("touch " + i);
                         var text = Text("UntilItStop/" + i + "/freespins_count_txt");
-                        if (text != "Stop!") shares += int.Parse(text);
+                        if (text != "Stop!") shares.Add(int.Parse(text));
                     }
 
-                    Assert.Equal(10, shares);
+                    Assert.Equal(21, shares.Sum());
+                    Assert.All(shares, share => Assert.True(share >= 21 / shares.Count));
                     game.Run("wait 6");
                     game.Run("call WinPopup Close");
                     Assert.True(game.RunUntil(() => !GameSession.Find<Assets.Scripts.Components.FreeSpinsController>().FreeSpins

@@ -110,11 +110,19 @@ namespace Game.Tests
                 Assert.True(game.Requests("SpinResult").Length >= 3);
                 Assert.True(game.Shows("AutoSpinsRunner/_spinCounterText", "\"" + game.Requests("SpinResult").Length + "\""));
 
+                // A tap between two spins ends them; a later hold starts them again.
+                game.RunUntil(() => !GameSession.Find<BaseBarSpinner>().SpinInProgres);
                 game.Run("click _SpinBtn");
                 game.Run("wait 3");
                 var stopped = game.Requests("SpinResult").Length;
                 game.Run("wait 5");
                 Assert.Equal(stopped, game.Requests("SpinResult").Length);
+                Assert.Equal(250000 - 9 * stopped, GameSession.Find<PlayerInfoUi>().Balance);
+                Assert.False(game.Shows("AutoSpinsRunner/_spinCounterText", "\""));
+                Assert.False(game.Shows("BetsBlock/_plusBetBtn", "(not interactable)"));
+                game.Run("hold _SpinBtn");
+                game.Run("wait 3");
+                Assert.True(game.Requests("SpinResult").Length > stopped);
             }
             using (var game = new GameSession(g =>
             {
@@ -128,6 +136,33 @@ namespace Game.Tests
 
                 Assert.Equal(2, game.Requests("SpinResult").Length);
                 Assert.True(game.Shows("PopupManager/BuyCoinsPopup", "[popup]"));
+            }
+        }
+
+        [Fact]
+        public void LeavingDuringASpinOrItsWinShowRaisesNothingAndTheThemeSpinsAgain()
+        {
+            using (var game = new GameSession(g => g.UseSpins(OneLine)))
+            {
+                game.OpenTheme("g1");
+                game.Run("click _SpinBtn");
+                game.Run("call SlotsUI BackToLobby");
+                game.Run("call ScreensManager SwitchToLobby");
+                game.Run("wait 3");
+                game.Run("call g1/Icon OnBtnClick");
+                game.Run("hold _SpinBtn");
+                game.Run("wait 3");
+                game.Run("call SlotsUI BackToLobby");
+                game.Run("call ScreensManager SwitchToLobby");
+                game.Run("wait 3");
+                game.Run("call g1/Icon OnBtnClick");
+                var spins = game.Requests("SpinResult").Length;
+                game.Run("click _SpinBtn");
+                game.Run("wait 4");
+
+                Assert.DoesNotContain(game.Log, l => l.StartsWith("[Exception]"));
+                Assert.Equal(spins + 1, game.Requests("SpinResult").Length);
+                Assert.True(game.Shows("WinsBlock/_currentWinText", "\"5\""));
             }
         }
 

@@ -97,6 +97,7 @@ namespace Assets.Scripts.Components.BarSpinning
 
 		public void ClearField()
 		{
+			StopAllCoroutines();
 			FieldCreated = false;
 			SpinInProgres = false;
 			_stickers.Clear();

@@ -117,12 +117,11 @@ namespace Assets.Scripts.Components.MiniGames
             _slotArtInstances[i].GetComponent<Animator>().SetBool("Open", true);
             _slotArtInstances[i].GetComponent<Animator>().SetInteger("WinState", 1);
 
-            // If WinResultValue is an integer type, this is integer division and the remainder is
-            // lost before the float conversion.
-            float divisionraw = WinResultValue / _clicksForEnd;
+            // Each paying cell gets the rounded-down equal share.
+            float divisionraw = Mathf.FloorToInt(WinResultValue / _clicksForEnd);
 
-            // The rounded shares are added up so the last paying cell takes whatever is left and
-            // the shares add up to the win. For example, 10 spins over 3 cells shows 3, 3, then
+            // The shares are added up so the last paying cell takes whatever is left and the
+            // shares add up to the win. For example, 10 spins over 3 cells shows 3, 3, then
             // 3+1 = 4.
             _win += Mathf.RoundToInt(divisionraw);
 

@@ -474,6 +474,7 @@ namespace Assets.Scripts.Components.WinCombo
         /// </summary>
         public void ResetData()
         {
+            StopAllCoroutines();
             _fieldShadow = null;
             _shadowFadeInValue = 0.0f;
             _simpleComboShowing = false;

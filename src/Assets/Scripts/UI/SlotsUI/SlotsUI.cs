@@ -128,9 +128,9 @@ namespace Assets.Scripts.UI.SlotsUI
 			_balanceEndExpUi.SetLevelTxt(SharedData.PlayerLevel.name);
 
 			// Free-spin winnings not yet added to the balance are added before leaving.
-			if (_cachedWinsBlock.FSWinTemp > 0)
+			if (_cachedWinsBlock.FSWinNotCredited > 0)
 			{
-				_balanceEndExpUi.SetBalanceTxtWhithEffects(_balanceEndExpUi.Balance + _cachedWinsBlock.FSWinTemp);
+				_balanceEndExpUi.SetBalanceTxtWhithEffects(_balanceEndExpUi.Balance + _cachedWinsBlock.FSWinNotCredited);
 			}
 
 			if (FlagsHelper.IsSet(_slotsMachineStates, SlotMachineState.WaitLevelUp))

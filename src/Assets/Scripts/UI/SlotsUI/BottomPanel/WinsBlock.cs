@@ -48,6 +48,11 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
         /// total.
         /// </summary>
         private float _freeSpinsBalance;
+        /// <summary>
+        /// The part of the free-spin total that a resumed round brought along; it was credited
+        /// when the theme was left.
+        /// </summary>
+        private float _freeSpinsCredited;
 
         public float WinTemp
         {
@@ -57,6 +62,14 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
         public float FSWinTemp
         {
             get { return _freeSpinsBalance; }
+        }
+
+        /// <summary>
+        /// Free-spin winnings not yet added to the balance.
+        /// </summary>
+        public float FSWinNotCredited
+        {
+            get { return _freeSpinsBalance - _freeSpinsCredited; }
         }
 
         private void Awake()
@@ -200,6 +213,7 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
                     _titleText.text = "Total Win";
                     _allWin = fsData.totalWin;
                     _freeSpinsBalance = fsData.totalWin;
+                    _freeSpinsCredited = fsData.totalWin;
                     // A total below 0.01 counts as no win, so tips are shown in place of "0".
                     if (Math.Abs(_freeSpinsBalance) < 0.01f)
                     {
@@ -269,9 +283,9 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
                 return;
             }
 
-            if (_freeSpinsBalance > 0)
+            if (FSWinNotCredited > 0)
             {
-                _balanceEndExpUi.SetBalanceTxtWhithEffects(_balanceEndExpUi.Balance + _freeSpinsBalance);
+                _balanceEndExpUi.SetBalanceTxtWhithEffects(_balanceEndExpUi.Balance + FSWinNotCredited);
                 if (!_winCoins.gameObject.activeInHierarchy)
                 {
                     _winCoins.gameObject.SetActive(true);
