@@ -134,11 +134,14 @@ namespace Player
             };
             miniGames.Add(MiniGameScreen(miniGames.Cast<BaseMiniGame>()));
             foreach (var c in slots.Concat(miniGames)) c.gameObject.SetActive(false);
-            Set(switcher, "_lobbyObjects", new List<GameObject> { lobby.gameObject, themes.gameObject, facebook.gameObject });
+            var lobbyObjects = new List<GameObject> { themes.gameObject };
+            Set(switcher, "_lobbyObjects", lobbyObjects);
             Set(switcher, "_slotsObjects", slots.Select(c => c.gameObject).ToList());
             Set(switcher, "_miniGameObjects", miniGames.Select(c => c.gameObject).ToList());
 
             EngineRuntime.FillPlaceholders();
+            lobbyObjects.Add(Panel(lobby));
+            lobbyObjects.Add(Panel(facebook));
             // The scene's popups are saved closed, each with the Animator that opens and closes it,
             // and may show on any screen.
             foreach (var go in EngineRuntime.SceneObjects())
@@ -149,6 +152,19 @@ namespace Player
                 popup.Screen = ScreensManager.Screen.Both;
                 go.SetActive(false);
             }
+        }
+
+        /// <summary>
+        /// A script that the code finds, or that stays subscribed, on every screen keeps its object
+        /// active; what it shows moves under a panel, which only the lobby shows.
+        /// </summary>
+        private static GameObject Panel(Component owner)
+        {
+            var panel = new GameObject("Panel");
+            foreach (var child in Enumerable.Range(0, owner.transform.childCount).Select(owner.transform.GetChild).ToList())
+                child.SetParent(panel.transform, false);
+            panel.transform.SetParent(owner.transform, false);
+            return panel;
         }
 
         /// <summary>

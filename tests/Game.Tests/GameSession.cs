@@ -19,13 +19,14 @@ namespace Game.Tests
     public sealed class GameSession : IDisposable
     {
         /// <summary>
-        /// The static fields of the game and its stand-ins as a new start of the program has them;
-        /// each session leaves them so, for the next test. Types with readonly statics keep theirs
-        /// (the engine's own state is reset by EngineRuntime.Reset).
+        /// The static fields of the game and its stand-ins as a new start of the program has them,
+        /// read when the tests load; each session leaves them so, for the next test. Types with
+        /// readonly statics keep theirs (the engine's own state is reset by EngineRuntime.Reset).
         /// </summary>
-        private static readonly List<(FieldInfo, object)> FreshStatics;
+        private static List<(FieldInfo, object)> FreshStatics;
 
-        static GameSession()
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ReadFreshStatics()
         {
             FreshStatics = new[] { typeof(SharedData).Assembly, typeof(Debug).Assembly }
                 .SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition && !t.Name.Contains('<'))

@@ -190,6 +190,29 @@ namespace Game.Tests
                 Assert.DoesNotContain(game.Screen(), l => l.Contains("LevelUpPopup"));
                 Assert.True(game.Shows("PlayerInfo/_levelText", "\"2\""));
             }
+            // Without a video the popup is closed; a later video from the cashier claims only its own bonus.
+            using (var game = new GameSession(g =>
+            {
+                g.UseSpins(4);
+                g.EditData("GetAppStartupData.json", s => s.Replace("Ads\": false", "Ads\": true"));
+                g.EditData("GetPeriodicBonusTimings.json", s => s.Replace("\"timeout\": 120", "\"timeout\": 0"));
+            }))
+            {
+                game.OpenTheme("g1");
+                game.Run("click _SpinBtn");
+                game.Run("wait 4");
+                game.Run("call SlotsUI ShowAds");
+                game.Run("call LevelUpPopupNewTheme Close");
+                game.Run("wait 2");
+                var claims = game.Requests("CollectPrizeCoinsById").Length;
+                Chartboost.StandInHasVideo = true;
+                game.Run("call PopupManager ShowBuyCoinsPopup");
+                game.Run("wait 1");
+                game.Run("call BuyCoinsPopup GetBonusAndMult");
+
+                Assert.Contains("\"adsShown\":true", game.Requests("GetPeriodicBonusReward").Single());
+                Assert.Equal(claims, game.Requests("CollectPrizeCoinsById").Length);
+            }
         }
 
         [Fact]
@@ -260,6 +283,31 @@ namespace Game.Tests
                 }
                 Assert.True(game.Shows("_purchaseComplete/_valueTxt", Thanks));
                 Assert.True(game.Shows("PlayerInfo/Balance", "\"5\""));
+            }
+        }
+
+        [Fact]
+        public void APaidBuyCompletesOnceWhetherTheCashierOrAnUnpaidOfferBuyCameBefore()
+        {
+            using (var game = new GameSession())
+            {
+                OpenCashier(game);
+                game.Run("call PopupManager CloseBuyCoins");
+                game.Run("wait 2");
+                StandInStore.PayNext = true;
+                game.Run("call o1(Clone)/Slot1 Buy");
+                game.Run("wait 2");
+                Assert.Single(game.Requests("GetPlayerBalance"));
+
+                game.Run("call PopupManager ShowBuyCoinsPopup");
+                game.Run("call PopupManager CloseBuyCoins");
+                game.Run("wait 2");
+                game.Run("call o1(Clone)/Slot1 Buy");
+                game.Run("call PopupManager ShowBuyCoinsPopup");
+                StandInStore.PayNext = true;
+                game.Run("click c1/_buyBtn");
+                game.Run("wait 1");
+                Assert.Equal(2, game.Requests("GetPlayerBalance").Length);
             }
         }
 

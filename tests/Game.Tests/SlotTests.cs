@@ -263,7 +263,7 @@ namespace Game.Tests
                 game.Run("wait 4");
                 game.Run("call ScreensManager SwitchToLobby");
 
-                Assert.True(game.Shows("Lobby/_buildVersion", "v1.8.602"));
+                Assert.True(game.Shows("Lobby/Panel/_buildVersion", "v1.8.602"));
                 Assert.DoesNotContain(game.Screen(), l => l.StartsWith("SlotField") || l.StartsWith("BetsBlock"));
 
                 game.Run("call g1/Icon OnBtnClick");

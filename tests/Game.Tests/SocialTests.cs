@@ -49,7 +49,7 @@ namespace Game.Tests
                 game.Run("wait 2");
                 Assert.True(game.Shows("PlayerInfo/Balance", "255,000"));
                 Assert.Equal(new[] { "2" }, Texts(game, "GiftsBadge/Count"));
-                Assert.True(game.Shows("Lobby/_fbUserId", "FB ID: f1"));
+                Assert.True(game.Shows("Lobby/Panel/_fbUserId", "FB ID: f1"));
                 Assert.True(game.Shows("_fbToogle", "[off]"));
             }
             using (var game = new GameSession(persistentDir: dir))
@@ -60,9 +60,26 @@ namespace Game.Tests
 
                 game.Run("click _fbToogle");
                 Assert.True(game.Shows("_fbLoginBtnAnimator", "Status=1"));
-                Assert.True(game.Shows("Facebook/CoinsForLogin/Text", "Login"));
+                Assert.True(game.Shows("Facebook/Panel/CoinsForLogin/Text", "Login"));
                 Assert.Empty(Texts(game, "GiftsBadge/Count"));
                 Assert.True(game.Shows("_fbToogle", "[on]"));
+            }
+        }
+
+        [Fact]
+        public void TheSettingsToggleLogsInOnTheSlotScreenAndTheLobbyThenShowsTheFbId()
+        {
+            using (var game = new GameSession())
+            {
+                game.OpenTheme("g1");
+                game.Run("click _fbToogle");
+                game.Run("wait 1");
+                Assert.Single(game.Requests("GetSocialAccount"));
+                Assert.True(game.Shows("_fbToogle", "[off]"));
+
+                game.Run("call SlotsUI BackToLobby");
+                game.Run("call ScreensManager SwitchToLobby");
+                Assert.True(game.Shows("Lobby/Panel/_fbUserId", "FB ID: f1"));
             }
         }
 
@@ -77,7 +94,7 @@ namespace Game.Tests
 
                 Assert.Empty(game.Requests("GetSocialAccount"));
                 Assert.True(game.Shows("_fbToogle", "[on]"));
-                Assert.True(game.Shows("Facebook/FriendsBlock", "State=2"));
+                Assert.True(game.Shows("Facebook/Panel/FriendsBlock", "State=2"));
             }
         }
 
@@ -100,7 +117,7 @@ namespace Game.Tests
                 // Five seconds of game time pass in well under five real ones.
                 game.Run("wait 6");
                 game.Run("call FriendSlot(Clone) SendGift");
-                Assert.True(game.Shows("Facebook/_sendGiftButton", "(not interactable)"));
+                Assert.True(game.Shows("Facebook/Panel/_sendGiftButton", "(not interactable)"));
                 Assert.True(game.Shows("_giftsInfoText", "Next gift to this friend will be available in 00:0"));
 
                 var dana = GameSession.Find<FriendsUI>().GetComponentsInChildren<FriendUI>()[2];

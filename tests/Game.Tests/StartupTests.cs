@@ -12,8 +12,8 @@ namespace Game.Tests
             {
                 game.Run("wait 10");
 
-                Assert.True(game.Shows("Lobby/_userName", "ID: "));
-                Assert.True(game.Shows("Lobby/_buildVersion", "v1.8.602"));
+                Assert.True(game.Shows("Lobby/Panel/_userName", "ID: "));
+                Assert.True(game.Shows("Lobby/Panel/_buildVersion", "v1.8.602"));
                 Assert.True(game.Shows("PlayerInfo/Balance", "250,000"));
                 Assert.True(game.Shows("PlayerInfo/_levelText", "\"1\""));
                 Assert.True(game.Shows("PlayerInfo/_expText", "50.00 %"));

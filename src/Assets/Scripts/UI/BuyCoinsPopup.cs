@@ -81,10 +81,6 @@ namespace Assets.Scripts.UI
             _cachedHourlyBonusUi = FindObjectOfType<HourlyBonusUi>();
             _cachedIAPs = FindObjectOfType<UnityIAPs>();
             _cachedPurchaseController = FindObjectOfType<PurchaseController>();
-            // Subscribed in Awake with no matching removal, so the handlers stay attached to the
-            // controller after the popup is disabled.
-            _cachedPurchaseController.PurchaseSuccessfull += OnSereverPurchaseOk;
-            _cachedPurchaseController.PurchaseFail += OnProductPurchaseFail;
         }
 
         private void Start()
@@ -370,6 +366,9 @@ namespace Assets.Scripts.UI
             }
 
             _spinnerObject.gameObject.SetActive(true);
+            // The handlers follow this purchase only.
+            _cachedPurchaseController.PurchaseSuccessfull += OnSereverPurchaseOk;
+            _cachedPurchaseController.PurchaseFail += OnProductPurchaseFail;
             _cachedPurchaseController.Purchase(sku, skuIndx, string.Empty);
         }
 
@@ -398,14 +397,24 @@ namespace Assets.Scripts.UI
 
         private void OnProductPurchaseFail()
         {
-            _spinnerObject.gameObject.SetActive(false);
+            EndPurchase();
         }
 
         private void OnSereverPurchaseOk()
         {
-            _spinnerObject.gameObject.SetActive(false);
+            EndPurchase();
             PopupManager.Instance.ShowPurchaseCompletePopup();
             FindObjectOfType<PlayerInfoUi>().GetBalanceAndExp();
+        }
+
+        /// <summary>
+        /// Hides the spinner and stops following the purchase.
+        /// </summary>
+        private void EndPurchase()
+        {
+            _cachedPurchaseController.PurchaseSuccessfull -= OnSereverPurchaseOk;
+            _cachedPurchaseController.PurchaseFail -= OnProductPurchaseFail;
+            _spinnerObject.gameObject.SetActive(false);
         }
     }
 }

@@ -72,8 +72,9 @@ namespace Assets.Scripts.UI.Offers
         {
             Debug.Log("Buy SpecialOffer " + _sku + " from " + _offerName);
             var purchaseController = FindObjectOfType<PurchaseController>();
-            // The handler is added on every purchase and removes itself when it runs.
+            // The handlers are added on every purchase and follow that purchase only.
             purchaseController.PurchaseSuccessfull += PurchaseControllerOnPurchaseSuccessfull;
+            purchaseController.PurchaseFail += StopFollowingPurchase;
             purchaseController.Purchase(_sku, _skuIndex, _offerName);
 
             // The offer is closed before the purchase result is known.
@@ -82,9 +83,15 @@ namespace Assets.Scripts.UI.Offers
             GetComponentInParent<OfferPopup>().Close(true);
         }
 
-        private void PurchaseControllerOnPurchaseSuccessfull()
+        private void StopFollowingPurchase()
         {
             FindObjectOfType<PurchaseController>().PurchaseSuccessfull -= PurchaseControllerOnPurchaseSuccessfull;
+            FindObjectOfType<PurchaseController>().PurchaseFail -= StopFollowingPurchase;
+        }
+
+        private void PurchaseControllerOnPurchaseSuccessfull()
+        {
+            StopFollowingPurchase();
             PopupManager.Instance.ShowPurchaseCompletePopup();
             FindObjectOfType<PlayerInfoUi>().GetBalanceAndExp();
         }

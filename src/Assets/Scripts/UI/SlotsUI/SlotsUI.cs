@@ -853,6 +853,8 @@ namespace Assets.Scripts.UI.SlotsUI
 			FlagsHelper.Unset(ref _slotsMachineStates, SlotMachineState.WaitLevelUp);
 
 			PopupManager.Instance.LevelUpPopupClosed -= InstanceOnLevelUpPopupClosed;
+			// A video asked for from the closed popup no longer claims its prize.
+			Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
 			if (goToNewTheme)
 				return;
 
