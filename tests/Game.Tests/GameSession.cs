@@ -81,6 +81,13 @@ namespace Game.Tests
             Run("wait 2");
         }
 
+        /// <summary>Leaves the slots as their back button does, calling both of its targets.</summary>
+        public void LeaveTheme()
+        {
+            Run("call SlotsUI BackToLobby");
+            Run("call ScreensManager SwitchToLobby");
+        }
+
         /// <summary>The spin results the server answers in turn, picked from its data by index.</summary>
         public void UseSpins(params int[] items)
         {

@@ -109,8 +109,7 @@ namespace Game.Tests
                 game.Run("wait 4");
                 game.Run("click _SpinBtn");
                 Assert.True(game.RunUntil(() => game.Shows("WinsBlock/_currentWinText", "\"10\"")));
-                game.Run("call SlotsUI BackToLobby");
-                game.Run("call ScreensManager SwitchToLobby");
+                game.LeaveTheme();
                 game.Run("wait 3");
                 Assert.True(game.Shows("PlayerInfo/Balance", "250,001"));
 

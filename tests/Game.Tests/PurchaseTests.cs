@@ -206,8 +206,7 @@ namespace Game.Tests
                 game.Run("wait 2");
                 var claims = game.Requests("CollectPrizeCoinsById").Length;
                 Chartboost.StandInHasVideo = true;
-                game.Run("call PopupManager ShowBuyCoinsPopup");
-                game.Run("wait 1");
+                OpenCashier(game);
                 game.Run("call BuyCoinsPopup GetBonusAndMult");
 
                 Assert.Contains("\"adsShown\":true", game.Requests("GetPeriodicBonusReward").Single());

@@ -146,14 +146,12 @@ namespace Game.Tests
             {
                 game.OpenTheme("g1");
                 game.Run("click _SpinBtn");
-                game.Run("call SlotsUI BackToLobby");
-                game.Run("call ScreensManager SwitchToLobby");
+                game.LeaveTheme();
                 game.Run("wait 3");
                 game.Run("call g1/Icon OnBtnClick");
                 game.Run("hold _SpinBtn");
                 game.Run("wait 3");
-                game.Run("call SlotsUI BackToLobby");
-                game.Run("call ScreensManager SwitchToLobby");
+                game.LeaveTheme();
                 game.Run("wait 3");
                 game.Run("call g1/Icon OnBtnClick");
                 var spins = game.Requests("SpinResult").Length;

@@ -77,8 +77,7 @@ namespace Game.Tests
                 Assert.Single(game.Requests("GetSocialAccount"));
                 Assert.True(game.Shows("_fbToogle", "[off]"));
 
-                game.Run("call SlotsUI BackToLobby");
-                game.Run("call ScreensManager SwitchToLobby");
+                game.LeaveTheme();
                 Assert.True(game.Shows("Lobby/Panel/_fbUserId", "FB ID: f1"));
             }
         }
