@@ -167,6 +167,16 @@ namespace Game.Tests
                 game.Run("wait 5");
                 Assert.False(GameSession.Find<BuyCoinsPopup>().transform.Find("_watchAdsBtn").gameObject.activeSelf);
             }
+            // A video cached before the startup data brings the ads settings waits for them.
+            var prefs = Directory.CreateTempSubdirectory("prefs").FullName;
+            File.WriteAllText(Path.Combine(prefs, "PlayerPrefs.json"), "{\"LastRewardedVideoIn\": \"" + System.DateTime.Now.Ticks + "\"}");
+            Chartboost.StandInHasVideo = true;
+            using (var game = new GameSession(g => g.EditContent("GetAppStartupData", c => c["ads"] = null), persistentDir: prefs))
+            {
+                game.Run("wait 7");
+                Assert.DoesNotContain(game.Log, l => l.StartsWith("[Exception]"));
+                Assert.False(GameSession.Find<Assets.Scripts.Components.RewardedVideoController>().IsAvaible);
+            }
         }
 
         [Fact]

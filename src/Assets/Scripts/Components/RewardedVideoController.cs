@@ -66,7 +66,8 @@ namespace Assets.Scripts.Components
 
                 var lastRewardedVideoInDate = new DateTime(lastRewardedVideoInLong);
                 var lastRewardedVideoInDiff = DateTime.Now - lastRewardedVideoInDate;
-                if (lastRewardedVideoInDiff.TotalSeconds > SharedData.AdsConfiguration.showAdDelay)
+                if (SharedData.AdsConfiguration != null
+                    && lastRewardedVideoInDiff.TotalSeconds > SharedData.AdsConfiguration.showAdDelay)
                 {
                     IsAvaible = _chartBoostAdsAvaible;
                     if (OnRewardedVideoAvaible != null && IsAvaible)
@@ -76,7 +77,8 @@ namespace Assets.Scripts.Components
                 {
                     IsAvaible = false;
                     // Passes the elapsed seconds so the wait covers only the remainder. With a
-                    // delay of 300 and 120 s elapsed, it waits 180 s.
+                    // delay of 300 and 120 s elapsed, it waits 180 s. Without the ads settings yet,
+                    // the cooldown waits for them.
                     StartCoroutine(WaitCooldown((int)lastRewardedVideoInDiff.TotalSeconds));
                 }
             }
@@ -101,10 +103,10 @@ namespace Assets.Scripts.Components
         {
             // Only one cooldown runs at a time, and later starts are dropped.
             if (_cooldownInProcess) yield break;
+            _cooldownInProcess = true;
             // Ad callbacks can arrive before AdsConfiguration is set, so wait for it.
             while (SharedData.AdsConfiguration == null)
                 yield return new WaitForEndOfFrame();
-            _cooldownInProcess = true;
             yield return new WaitForSeconds(SharedData.AdsConfiguration.showAdDelay - minusSec);
             
             // Clearing the marker lets the next cache check treat the ad as available.
