@@ -16,6 +16,7 @@ namespace Assets.Scripts.Components
         public event Action OnRewardedVideoUnAvaible;
 
         private bool _cooldownInProcess;
+        private int _cooldownCount;
         private bool _chartBoostAdsAvaible;
         public bool IsAvaible { get; private set; }
         public bool IsAvaibleForMults { get; private set; }
@@ -50,6 +51,7 @@ namespace Assets.Scripts.Components
         {
             // IsAvaibleForMults only needs a cached ad, while IsAvaible also needs the cooldown to
             // have passed.
+            _chartBoostAdsAvaible = Chartboost.hasRewardedVideo(CBLocation.Default);
             IsAvaibleForMults = _chartBoostAdsAvaible;
             var lastRewardedVideoIn = PlayerPrefs.GetString("LastRewardedVideoIn", "0");
             long lastRewardedVideoInLong = 0;
@@ -96,18 +98,22 @@ namespace Assets.Scripts.Components
             if (OnRewardedVideoUnAvaible != null)
                 OnRewardedVideoUnAvaible.Invoke();
             
+            _cooldownInProcess = false;
             StartCoroutine(WaitCooldown());
         }
 
         private IEnumerator WaitCooldown(int minusSec = 0)
         {
-            // Only one cooldown runs at a time, and later starts are dropped.
+            // Only one cooldown runs at a time, and later starts are dropped; a completed view
+            // starts a new one, which replaces the running one.
             if (_cooldownInProcess) yield break;
             _cooldownInProcess = true;
+            var cooldown = ++_cooldownCount;
             // Ad callbacks can arrive before AdsConfiguration is set, so wait for it.
             while (SharedData.AdsConfiguration == null)
                 yield return new WaitForEndOfFrame();
             yield return new WaitForSeconds(SharedData.AdsConfiguration.showAdDelay - minusSec);
+            if (cooldown != _cooldownCount) yield break;
             
             // Clearing the marker lets the next cache check treat the ad as available.
             PlayerPrefs.SetString("LastRewardedVideoIn", "0");
