@@ -263,7 +263,7 @@ namespace Assets.Scripts.Components.WinCombo
 			}
 
 			//Then process another winnings
-			if (_winLines != null && _winLines.Length > 0)
+			if (_winLines != null && _winLines.Length > 0 || winBars.Count > 0)
 			{
 				_winCombos.StartWinCombos(winBars);
 				_winLines = null;
