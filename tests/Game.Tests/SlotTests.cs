@@ -56,8 +56,11 @@ namespace Game.Tests
                 Assert.True(game.Shows("PlayerInfo/Balance", "249,987"));
                 Assert.False(game.Shows("SlotsUI/_SpinBtn", "(not interactable)"));
 
+                // A loss after the win credits nothing again.
                 game.Run("click _SpinBtn");
                 Assert.Equal(3, game.Requests("SpinResult").Length);
+                game.Run("wait 4");
+                Assert.True(game.Shows("PlayerInfo/Balance", "249,978"));
             }
         }
 
@@ -276,7 +279,7 @@ namespace Game.Tests
         [Fact]
         public void ARevealShowsTheRealSymbolsBeforeTheWinAndALockedTapSkipsIt()
         {
-            using (var game = new GameSession(g => g.UseSpins(Reveal)))
+            using (var game = new GameSession(g => g.UseSpins(Reveal, Loss)))
             {
                 game.OpenTheme("g1");
                 game.Run("click _SpinBtn");
@@ -288,6 +291,13 @@ namespace Game.Tests
                 Assert.Contains(game.Log, l => l.Contains("LockSpinBtnClicked"));
                 Assert.True(game.Shows("WinsBlock/_currentWinText", "\"15\""));
                 Assert.Single(game.Requests("SpinResult"));
+
+                // The next spin, without placeholders, reveals nothing again.
+                game.Run("wait 3");
+                game.Run("click _SpinBtn");
+                game.Run("wait 4");
+                Assert.Equal(2, SymbolAt(0, 1));
+                Assert.False(game.Shows("Reel0/RevealBar", "symbol 3"));
             }
         }
 
