@@ -58,11 +58,11 @@ namespace Assets.Scripts.Components.WinCombo
             {
                 // Checked after the start clip has begun, so a combo with both clips normally
                 // plays its loop clip on a temporary source, at the same time as the start clip.
-                // The loop clip also has loop set to false.
+                // The loop clip loops until Stop.
                 if (_cachedAudioSource.isPlaying)
                 {
                     var newAudioSource = AddNewAudioSource();
-                    newAudioSource.loop = false;
+                    newAudioSource.loop = true;
                     newAudioSource.clip = winLoopClip;
                     newAudioSource.name = winLoopClip.name;
                     StartCoroutine(DestoryTempAudioSource(newAudioSource));
@@ -71,7 +71,7 @@ namespace Assets.Scripts.Components.WinCombo
                 }
                 else
                 {
-                    _cachedAudioSource.loop = false;
+                    _cachedAudioSource.loop = true;
                     _cachedAudioSource.clip = winLoopClip;
                     _cachedAudioSource.Play();
                     _playedSounds.Add(_cachedAudioSource);

@@ -469,12 +469,14 @@ namespace Assets.Scripts.Components.WinCombo
         }
 
         /// <summary>
-        /// Returns to the idle, cancellable state and drops queued combos. The shadow reference and
-        /// its captured alpha are looked up again on the next show.
+        /// Returns to the idle, cancellable state, drops queued combos and stops their sounds. The
+        /// shadow reference and its captured alpha are looked up again on the next show.
         /// </summary>
         public void ResetData()
         {
             StopAllCoroutines();
+            if (_cachedWinComboSounds != null)
+                _cachedWinComboSounds.Stop();
             _fieldShadow = null;
             _shadowFadeInValue = 0.0f;
             _simpleComboShowing = false;
