@@ -62,6 +62,12 @@ namespace Assets.Scripts.Components
 
         #region Methods
 
+        private void Start()
+        {
+            if (!PlayerPrefs.HasKey("FirstUsed"))
+                FirstUsed = DateTime.Now;
+        }
+
         public float LeftRemindDays {
             get
             {
@@ -110,8 +116,13 @@ namespace Assets.Scripts.Components
                 return false;
             }
 
-            // With no saved reminder date the period check is skipped, so a first-time player can
-            // be prompted at once; _daysUntilPrompt and FirstUsed are not consulted here.
+            // A player is first prompted _daysUntilPrompt days after FirstUsed; with no saved
+            // reminder date the period check is skipped.
+            if ((DateTime.Now - FirstUsed).TotalSeconds < _daysUntilPrompt*SecondsInADay)
+            {
+                return false;
+            }
+
             if (LastReminded != DateTime.MaxValue)
             {
                 if ((DateTime.Now - LastReminded).TotalSeconds < _remindPeriod*SecondsInADay)
@@ -128,9 +139,8 @@ namespace Assets.Scripts.Components
             LastReminded = DateTime.Now;
             var remindedCount = PlayerPrefs.GetInt("RemindedCount", 0);
             remindedCount++;
-            // No PlayerPrefs.Save here; the count is flushed by the Save inside the LastReminded
-            // setter only if a later save happens, since it is set after that setter runs.
             PlayerPrefs.SetInt("RemindedCount", remindedCount);
+            PlayerPrefs.Save();
         }
 
         public void Rate()
