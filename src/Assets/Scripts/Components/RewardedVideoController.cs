@@ -16,6 +16,7 @@ namespace Assets.Scripts.Components
         public event Action OnRewardedVideoUnAvaible;
 
         private bool _cooldownInProcess;
+        private int _cooldownCount;
         private bool _chartBoostAdsAvaible;
         public bool IsAvaible { get; private set; }
         public bool IsAvaibleForMults { get; private set; }
@@ -50,6 +51,7 @@ namespace Assets.Scripts.Components
         {
             // IsAvaibleForMults only needs a cached ad, while IsAvaible also needs the cooldown to
             // have passed.
+            _chartBoostAdsAvaible = Chartboost.hasRewardedVideo(CBLocation.Default);
             IsAvaibleForMults = _chartBoostAdsAvaible;
             var lastRewardedVideoIn = PlayerPrefs.GetString("LastRewardedVideoIn", "0");
             long lastRewardedVideoInLong = 0;
@@ -66,7 +68,8 @@ namespace Assets.Scripts.Components
 
                 var lastRewardedVideoInDate = new DateTime(lastRewardedVideoInLong);
                 var lastRewardedVideoInDiff = DateTime.Now - lastRewardedVideoInDate;
-                if (lastRewardedVideoInDiff.TotalSeconds > SharedData.AdsConfiguration.showAdDelay)
+                if (SharedData.AdsConfiguration != null
+                    && lastRewardedVideoInDiff.TotalSeconds > SharedData.AdsConfiguration.showAdDelay)
                 {
                     IsAvaible = _chartBoostAdsAvaible;
                     if (OnRewardedVideoAvaible != null && IsAvaible)
@@ -76,7 +79,8 @@ namespace Assets.Scripts.Components
                 {
                     IsAvaible = false;
                     // Passes the elapsed seconds so the wait covers only the remainder. With a
-                    // delay of 300 and 120 s elapsed, it waits 180 s.
+                    // delay of 300 and 120 s elapsed, it waits 180 s. Without the ads settings yet,
+                    // the cooldown waits for them.
                     StartCoroutine(WaitCooldown((int)lastRewardedVideoInDiff.TotalSeconds));
                 }
             }
@@ -94,18 +98,22 @@ namespace Assets.Scripts.Components
             if (OnRewardedVideoUnAvaible != null)
                 OnRewardedVideoUnAvaible.Invoke();
             
+            _cooldownInProcess = false;
             StartCoroutine(WaitCooldown());
         }
 
         private IEnumerator WaitCooldown(int minusSec = 0)
         {
-            // Only one cooldown runs at a time, and later starts are dropped.
+            // Only one cooldown runs at a time, and later starts are dropped; a completed view
+            // starts a new one, which replaces the running one.
             if (_cooldownInProcess) yield break;
+            _cooldownInProcess = true;
+            var cooldown = ++_cooldownCount;
             // Ad callbacks can arrive before AdsConfiguration is set, so wait for it.
             while (SharedData.AdsConfiguration == null)
                 yield return new WaitForEndOfFrame();
-            _cooldownInProcess = true;
             yield return new WaitForSeconds(SharedData.AdsConfiguration.showAdDelay - minusSec);
+            if (cooldown != _cooldownCount) yield break;
             
             // Clearing the marker lets the next cache check treat the ad as available.
             PlayerPrefs.SetString("LastRewardedVideoIn", "0");
