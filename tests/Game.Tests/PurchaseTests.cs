@@ -228,7 +228,15 @@ namespace Game.Tests
                 var o0 = offers[0].DeepClone();
                 o0["offerName"] = "o0";
                 o0["origin"]["ui"]["packUrl"] = "";
+                var t1 = offers[0].DeepClone();
+                t1["offerName"] = "t1";
+                t1["origin"]["triggers"] = JArray.Parse("[{\"event\": \"OnThemeOpen\", \"every\": -1}]");
+                t1["origin"]["locations"] = new JArray("g1");
+                var t2 = t1.DeepClone();
+                t2["offerName"] = "t2";
                 offers.Add(o2);
+                offers.Add(t1);
+                offers.Add(t2);
                 offers.Insert(0, o0);
                 return startup.ToString();
             })))
@@ -255,6 +263,12 @@ namespace Game.Tests
                 Assert.Equal(0, PlayerPrefs.GetInt("o1_isEnabled", 1));
                 Assert.Contains("\"offerName\":\"o2\"", game.Requests("ShowOffer").Last());
                 Assert.Equal(2, game.Requests("ShowOffer").Length);
+
+                // A turned-off theme offer leaves the theme's next one.
+                PlayerPrefs.SetInt("t1_isEnabled", 0);
+                game.OpenTheme("g1");
+                Assert.Contains("\"offerName\":\"t2\"", game.Requests("ShowOffer").Last());
+                Assert.Equal(3, game.Requests("ShowOffer").Length);
             }
         }
 

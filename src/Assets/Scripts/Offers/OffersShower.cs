@@ -147,6 +147,11 @@ namespace Assets.Scripts.Offers
             if (offsers == null)
             {
                 Debug.Log("No offers");
+                if (OnOffersDownloads != null)
+                {
+                    OnOffersDownloads.Invoke(1);
+                }
+                ContinuGameLoading();
                 return;
             }
             _assetBundleDownloader.OnDownloaded += OnPopupDownloaded;
@@ -325,9 +330,9 @@ namespace Assets.Scripts.Offers
                     {
                         continue;
                     }
-
-                    return true;
                 }
+
+                return true;
             }
 
             return false;
