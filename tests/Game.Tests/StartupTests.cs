@@ -1,4 +1,9 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Network;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -23,6 +28,25 @@ namespace Game.Tests
                 Assert.DoesNotContain(game.Screen(), l => l.Contains("LoadingProgress"));
                 Assert.Single(game.Requests("GetLevelsConfig"));
                 Assert.Single(game.Requests("GetPeriodicBonusTimings"));
+            }
+
+            // A bare levels reply and no offer list load it too; so does a main scene with a second
+            // manager, one of the two being left.
+            var buildMain = (Action)typeof(Player.Scenes).GetMethod("BuildMain", BindingFlags.NonPublic | BindingFlags.Static).CreateDelegate(typeof(Action));
+            foreach (var (edit, secondManager) in new (Action<GameSession>, bool)[]
+            {
+                (g => g.EditData("GetLevelsConfig.json", s => JObject.Parse(s)["content"].ToString()), false),
+                (g => g.EditContent("GetAppStartupData", c => c["offers"] = null), false),
+                (null, true),
+            })
+            using (var game = new GameSession(edit))
+            {
+                if (secondManager) EngineRuntime.RegisterScene(1, () => { buildMain(); new GameObject("WebRequestManager").AddComponent<WebRequestManager>(); });
+                game.Run("wait 10");
+
+                Assert.True(game.Shows("PlayerInfo/_expText", "50.00 %"));
+                Assert.DoesNotContain(game.Screen(), l => l.Contains("LoadingProgress"));
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<WebRequestManager>());
             }
         }
 

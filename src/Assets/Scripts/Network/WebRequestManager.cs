@@ -52,13 +52,13 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>
-        /// The first manager survives; extra copies from reloaded scenes are destroyed. Another
-        /// Awake can run before _instance is set, so the list is compared against _instance.
+        /// The first manager to wake survives; extra copies from reloaded scenes, or woken after it
+        /// in the same scene, are destroyed. Until _instance is set, this one becomes it.
         /// </summary>
         private void Awake()
         {
             var instances = FindObjectsOfType<WebRequestManager>();
-            if (instances.Length > 1)
+            if (instances.Length > 1 && _instance != null)
             {
                 for (int i = 0; i < instances.Length; i++)
                 {
@@ -193,7 +193,11 @@ namespace Assets.Scripts.Network
                 while (!webRequest.isDone)
                 {
                     // Disabling the component drops the request mid-flight.
-                    if (!_working) yield break;
+                    if (!_working)
+                    {
+                        webRequest.Dispose();
+                        yield break;
+                    }
 
                     DownloadProgress(webRequest.progress);
                     yield return new WaitForEndOfFrame();
@@ -207,7 +211,11 @@ namespace Assets.Scripts.Network
                 yield return webRequest;
             }
 
-            if (!_working) yield break;
+            if (!_working)
+            {
+                webRequest.Dispose();
+                yield break;
+            }
 
             if (!string.IsNullOrEmpty(webRequest.error))
             {
@@ -226,7 +234,8 @@ namespace Assets.Scripts.Network
 
             if (callback != null)
             {
-                var response = Deserialize<BaseResponse<TResponse>>(txt);
+                // Unknown fields are let through here, since a bare reply has none of the envelope's.
+                var response = Deserialize<BaseResponse<TResponse>>(txt, true);
 
                 if (response == null)
                 {
@@ -253,7 +262,8 @@ namespace Assets.Scripts.Network
                         yield break;
                     }
 
-                    InvokeResponseCallback(callback, cmd, response.content);
+                    // Parsed again strictly, since the first parse let unknown fields through.
+                    InvokeResponseCallback(callback, cmd, Deserialize<BaseResponse<TResponse>>(txt).content);
                 }
             }
         }
@@ -287,12 +297,14 @@ namespace Assets.Scripts.Network
             return fsJsonPrinter.CompressedJson(data);
         }
 
-        private T Deserialize<T>(string serializedState)
+        private T Deserialize<T>(string serializedState, bool unknownFieldsAllowed = false)
         {
             fsData data = fsJsonParser.Parse(serializedState);
             object deserialized = null;
-            // Throws on any warning, including for unknown fields in the reply.
-            _serializer.TryDeserialize(data, typeof(T), ref deserialized).AssertSuccessWithoutWarnings();
+            // Throws on failure, and on any warning, including for unknown fields in the reply,
+            // unless they are allowed.
+            var result = _serializer.TryDeserialize(data, typeof(T), ref deserialized);
+            if (result.Failed || !unknownFieldsAllowed) result.AssertSuccessWithoutWarnings();
 
             return (T)deserialized;
         }
