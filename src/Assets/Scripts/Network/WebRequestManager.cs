@@ -262,8 +262,7 @@ namespace Assets.Scripts.Network
                         yield break;
                     }
 
-                    // Parsed again strictly, since the first parse let unknown fields through.
-                    InvokeResponseCallback(callback, cmd, Deserialize<BaseResponse<TResponse>>(txt).content);
+                    InvokeResponseCallback(callback, cmd, response.content);
                 }
             }
         }
