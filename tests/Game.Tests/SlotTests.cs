@@ -170,6 +170,17 @@ namespace Game.Tests
             using (var game = new GameSession(g => g.UseSpins(BigWin)))
             {
                 game.OpenTheme("g1");
+                // The queue outlives a clear while it waits, and the dropped free-spins popup
+                // leaves no flag behind that would keep the next popup open.
+                game.Run("call PopupManager ShowUniversalPopup Sure?");
+                game.Run("call PopupManager ShowFreeSpins false x2");
+                game.Run("call PopupManager ForceCloseAllPopups");
+                game.Run("call PopupManager UniversalPopupNoBtn");
+                game.Run("call PopupManager ShowBigWin 90 false");
+                Assert.True(game.Shows("_bigWinPopup/_valueTxt", "\"90\""));
+                game.Run("call PopupManager CloseOpenedPopup");
+                Assert.DoesNotContain(game.Screen(), l => l.Contains("_bigWinPopup"));
+
                 game.Run("click _SpinBtn");
                 game.Run("wait 5");
                 Assert.True(game.Shows("_bigWinPopup/_valueTxt", "\"180\""));

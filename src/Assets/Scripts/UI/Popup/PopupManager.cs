@@ -194,6 +194,9 @@ namespace Assets.Scripts.UI.Popup
         private IEnumerator ShowPopups()
         {
             WinCombos winCombos = FindObjectOfType<WinCombos>();
+            // Started from Awake, where isActiveAndEnabled is still false; it is true from the
+            // first frame.
+            yield return null;
 
             while (isActiveAndEnabled)
             {
@@ -211,10 +214,12 @@ namespace Assets.Scripts.UI.Popup
                         while (!winCombos.SimpleMayCancelled || !winCombos.SpecialsMayCancelled) yield return new WaitForEndOfFrame();
                     }
                     while (_unversalPopupShowed) yield return new WaitForEndOfFrame();
+                    // A direct open such as ShowFacebookSendGift sets the flag, so the queue waits
+                    // for that popup to close.
+                    while (_waitForPopupClose) yield return new WaitForEndOfFrame();
+                    // ForceCloseAllPopups may have emptied the queue during these waits.
+                    if (_popupsForShow.Count == 0) continue;
 
-                    // Cleared before the pick so that a flag left set by a direct open such as
-                    // ShowFacebookSendGift cannot hold up the queue.
-                    _waitForPopupClose = false;
                     lock (_popupsForShow)
                     {
                         // Picks the highest Priorety; among equal priorities the one queued first
@@ -537,10 +542,13 @@ namespace Assets.Scripts.UI.Popup
         }
 
         /// <summary>
-        /// Already open popups stay open. Only the queue and the wait flag are reset.
+        /// Already open popups stay open. Only the queue, the wait flag and the flags of the
+        /// free-spins and bonus-game popups dropped from the queue are reset.
         /// </summary>
         public void ForceCloseAllPopups()
         {
+            if (_popupsForShow.Contains(_startFreeSpinsPopup)) HasFreeSpinsPopup = false;
+            if (_popupsForShow.Contains(_startBonusGamePopup)) HasBonusGamePopup = false;
             _popupsForShow.Clear();
             _waitForPopupClose = false;
         }
