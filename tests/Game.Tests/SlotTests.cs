@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.Scripts.Components.BarSpinning;
 using Assets.Scripts.Network.Protocol;
+using Assets.Scripts.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -193,6 +194,17 @@ namespace Game.Tests
                 Assert.True(game.Shows("_megaWinPopup/_valueTxt", "\"500\""));
                 game.Run("wait 6");
                 Assert.DoesNotContain(game.Screen(), l => l.Contains("_megaWinPopup"));
+
+                // A big-win sound stopped before its loop starts stays stopped when a win sound follows.
+                var sounds = GameSession.Find<SoundsForUI>();
+                UnityEngine.EngineRuntime.RunOnMainThread(() =>
+                {
+                    sounds.PlaySound(SoundsForUI.SoundType.BigWin);
+                    sounds.StopPlaySound(SoundsForUI.SoundType.BigWin);
+                    sounds.PlaySound(SoundsForUI.SoundType.Win);
+                });
+                UnityEngine.EngineRuntime.Run(1.5f);
+                Assert.False(sounds.transform.Find("_bigWinLoop").GetComponent<UnityEngine.AudioSource>().isPlaying);
             }
         }
 

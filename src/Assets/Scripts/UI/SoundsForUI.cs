@@ -125,8 +125,10 @@ namespace Assets.Scripts.UI
 
             // Set before stopping so any PlayPopupsClips coroutine still waiting skips its loop.
             // The flag is shared, so stopping one sound also cancels the pending loop of any other
-            // popup sound.
+            // popup sound. Those coroutines are stopped too, since a PlaySound within their wait
+            // clears the flag again.
             _soundWasStoped = true;
+            StopAllCoroutines();
 
             switch (sound)
             {
