@@ -30,12 +30,14 @@ namespace Assets.Scripts.UI
                     Image cellImage = cell.GetComponent<Image>();
                     if (cellImage == null)
                     {
+                        Destroy(cell);
                         continue;
                     }
-                    // A line shorter than the column count leaves the remaining columns unplaced
-                    // and unparented; those cells still get instantiated.
+                    // A line shorter than the column count leaves the remaining columns empty;
+                    // the cells made for them are destroyed again.
                     if (line.Length <= i)
                     {
+                        Destroy(cell);
                         continue;
                     }
                     // line[i] holds the row index the line passes through in column i.

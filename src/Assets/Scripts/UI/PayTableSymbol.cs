@@ -90,9 +90,8 @@ namespace Assets.Scripts.UI
             }
             if (_spineIcon != null)
             {
-                // This clears the reference only, so OnEnable no longer starts the idle animation
-                // on this object.
-                _spineIcon = null;
+                // Hides the skeleton and keeps the reference, so a later Init can show it again.
+                _spineIcon.enabled = false;
             }
         }
 

@@ -34,8 +34,17 @@ namespace Assets.Scripts.UI.FacebookUI
 			FindObjectOfType<FBHelper>().GetAvatar(fId, SetAvatarCallback);
 		}
 
+		/// <summary>
+		/// The avatar arrives asynchronously; the slot may have been destroyed by then, in which
+		/// case Unity's null check on _avatar is true.
+		/// </summary>
 		private void SetAvatarCallback(Texture2D texture)
 		{
+			if (_avatar == null)
+			{
+				return;
+			}
+
 			_avatar.texture = texture;
 		}
 

@@ -169,8 +169,7 @@ namespace Assets.Scripts.UI.Offers
 
         public void ShowOfferAgain(bool val)
         {
-            // The argument is ignored; the flag is always set to 0.
-            PlayerPrefs.SetInt(_offerName + "_isEnabled", 0);
+            PlayerPrefs.SetInt(_offerName + "_isEnabled", val ? 1 : 0);
         }
 
     }

@@ -93,7 +93,7 @@ namespace Assets.Scripts.UI.Popup
         private IEnumerator CloseAfterSec()
         {
             yield return new WaitForSeconds(1f);
-            PopupManager.Instance.CloseById(PopupType, this);
+            // Close reaches the manager through ForceClose, once.
             Close();
         }
         public void Init(int value, bool autoClose)

@@ -50,9 +50,11 @@ namespace Assets.Scripts.UI.Popup
             }
 
             // The button shows its active state one second after it appears, using ad availability
-            // read at that moment.
+            // read at that moment for both its look and its interactability.
             yield return new WaitForSeconds(1);
-            _watchAdsBtn.SetBool("IsActive", FindObjectOfType<RewardedVideoController>().IsAvaibleForMults);
+            bool avaible = FindObjectOfType<RewardedVideoController>().IsAvaibleForMults;
+            _watchAdsBtn.gameObject.GetComponent<Button>().interactable = avaible;
+            _watchAdsBtn.SetBool("IsActive", avaible);
         }
     }
 }
