@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.Scripts.Components.BarSpinning;
 using Assets.Scripts.Network.Protocol;
+using Assets.Scripts.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -173,6 +174,17 @@ namespace Game.Tests
             using (var game = new GameSession(g => g.UseSpins(BigWin)))
             {
                 game.OpenTheme("g1");
+                // The queue outlives a clear while it waits, and the dropped free-spins popup
+                // leaves no flag behind that would keep the next popup open.
+                game.Run("call PopupManager ShowUniversalPopup Sure?");
+                game.Run("call PopupManager ShowFreeSpins false x2");
+                game.Run("call PopupManager ForceCloseAllPopups");
+                game.Run("call PopupManager UniversalPopupNoBtn");
+                game.Run("call PopupManager ShowBigWin 90 false");
+                Assert.True(game.Shows("_bigWinPopup/_valueTxt", "\"90\""));
+                game.Run("call PopupManager CloseOpenedPopup");
+                Assert.DoesNotContain(game.Screen(), l => l.Contains("_bigWinPopup"));
+
                 game.Run("click _SpinBtn");
                 game.Run("wait 5");
                 Assert.True(game.Shows("_bigWinPopup/_valueTxt", "\"180\""));
@@ -185,6 +197,17 @@ namespace Game.Tests
                 Assert.True(game.Shows("_megaWinPopup/_valueTxt", "\"500\""));
                 game.Run("wait 6");
                 Assert.DoesNotContain(game.Screen(), l => l.Contains("_megaWinPopup"));
+
+                // A big-win sound stopped before its loop starts stays stopped when a win sound follows.
+                var sounds = GameSession.Find<SoundsForUI>();
+                UnityEngine.EngineRuntime.RunOnMainThread(() =>
+                {
+                    sounds.PlaySound(SoundsForUI.SoundType.BigWin);
+                    sounds.StopPlaySound(SoundsForUI.SoundType.BigWin);
+                    sounds.PlaySound(SoundsForUI.SoundType.Win);
+                });
+                UnityEngine.EngineRuntime.Run(1.5f);
+                Assert.False(sounds.transform.Find("_bigWinLoop").GetComponent<UnityEngine.AudioSource>().isPlaying);
             }
         }
 
