@@ -221,6 +221,7 @@ namespace Game.Tests
                 {
                     UnityEngine.Random.InitState(round == 0 ? 9 : 7);
                     StartBonus(game);
+                    Assert.Equal(15, Enumerable.Range(0, 15).Select(i => Player.Commands.Find("UntilItStop/" + i).transform.position).Distinct().Count());
                     var shares = new System.Collections.Generic.List<int>();
                     for (int i = 0; i < 15 && !game.Screen().Any(l => l.Contains("\"Stop!\"")); i++)
                     {
@@ -257,6 +258,17 @@ namespace Game.Tests
                     .Select(t => t.text).First(t => t.Length > 0)).ToArray();
 
                 Assert.Equal(180, int.Parse(cells[0]) * int.Parse(cells[1].Substring(1)) * int.Parse(cells[2].Substring(1)));
+            }
+            // A win of 20 splits only as 4 x1 x5: no pair whose product does not divide it.
+            using (var game = new GameSession(g => { g.UseSpins(Bonus, 0); g.EditData("SpinResult.json", s => s.Replace("\"usedBet\": 9", "\"usedBet\": 1")); }))
+            {
+                game.OpenTheme("g4");
+                UnityEngine.Random.InitState(1);
+                StartBonus(game);
+                foreach (var i in new[] { 2, 6, 12 }) game.Run("touch " + i);
+
+                Assert.Equal(new[] { "4", "x1", "x5" }, new[] { 2, 6, 12 }.Select(i => Player.Commands.Find("TwoMultiplier/" + i)
+                    .GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).First(t => t.Length > 0)));
             }
         }
 
