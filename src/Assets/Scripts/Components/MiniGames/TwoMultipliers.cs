@@ -272,12 +272,12 @@ namespace Assets.Scripts.Components.MiniGames
         }
 
         /// <summary>
-        /// Ignores clicks on cells already opened and on cells outside the row expected next.
-        /// Indices 0 to 4 are row 1, 5 to 9 are row 2, and 10 to 14 are row 3.
+        /// Ignores clicks on cells already opened, after the third pick, and on cells outside the
+        /// row expected next. Indices 0 to 4 are row 1, 5 to 9 are row 2, and 10 to 14 are row 3.
         /// </summary>
         private void OnSlotBtnClick(int i)
         {
-            if (_clickedSlots.Contains(i))
+            if (_clickedSlots.Contains(i) || _clicksCount >= 3)
             {
                 return;
             }
