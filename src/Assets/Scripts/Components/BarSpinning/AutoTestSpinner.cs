@@ -29,6 +29,7 @@ namespace Assets.Scripts.Components.BarSpinning
             _statusTxt.text = "Prepare";
             _spinsWaveTxt.text = "0/0";
             _clicksTimeTxt.text = string.Empty;
+            _currentWave = 0;
 
             if (_cachedSlotsUi == null)
             {
