@@ -246,6 +246,7 @@ namespace Assets.Scripts.Components.BarSpinning
                 _newWinSpineStates = true;
                 _newStikedSpineStates = true;
                 _hasStickyAnim = false;
+                _hasBounceAnim = false;
                 HasSwitchAnim = false;
 
                 for (int i = 0; i < animations.Length; i++)
@@ -273,8 +274,6 @@ namespace Assets.Scripts.Components.BarSpinning
                     }
                     if (animations[i].Name.Equals("Bounce"))
                     {
-                        // The bounce flag is never reset in this method, so after a skin that had
-                        // "Bounce" it stays true for later skins that lack it.
                         _hasBounceAnim = true;
                     }
                     if (animations[i].Name.Equals("ToWild"))
@@ -966,7 +965,7 @@ namespace Assets.Scripts.Components.BarSpinning
         {
             // Raises the symbol one order above its default so it draws over its neighbours, then
             // plays WinLoop once.
-            if (_spineRenderer != null)
+            if (_spineAnimation.skeletonDataAsset != null)
             {
                 _spineRenderer.sortingOrder = _defaultSpineSortingOrder + 1;
             }
