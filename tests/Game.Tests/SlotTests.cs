@@ -204,6 +204,24 @@ namespace Game.Tests
                 game.Run("call BetsBlock MaxBet");
                 Assert.True(game.Shows("BetsBlock/_currentBetText", "Bet per line 10"));
             }
+            // Reaching the last level: it has no next level, and the theme spins on.
+            using (var game = new GameSession(g =>
+            {
+                g.UseSpins(LevelUp);
+                g.EditData("SpinResult.json", s => s.Replace("\"currentLevelIndex\": 1", "\"currentLevelIndex\": 3"));
+            }))
+            {
+                game.OpenTheme("g1");
+                game.Run("click _SpinBtn");
+                game.Run("wait 4");
+                Assert.True(game.Shows("PopupManager/LevelUpPopup/_valueTxt", "\"4\""));
+                game.Run("call LevelUpPopup Close");
+                game.Run("wait 3");
+
+                Assert.True(game.Shows("PlayerInfo/_levelText", "\"4\""));
+                game.Run("click _SpinBtn");
+                Assert.Equal(2, game.Requests("SpinResult").Length);
+            }
         }
 
         [Fact]

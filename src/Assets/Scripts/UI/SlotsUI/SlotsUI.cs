@@ -761,9 +761,8 @@ namespace Assets.Scripts.UI.SlotsUI
 			{
 				Debug.LogError(new Exception("No levels avaible!"));
 			}
-			// This reads levels[currentLevelIndex + 1], so the index must be at least one below
-			// the last level.
-			SharedData.SetPlayerLevel(levels[currentLevelIndex], levels[currentLevelIndex + 1]);
+			// The last level is its own next level, as at loading.
+			SharedData.SetPlayerLevel(levels[currentLevelIndex], levels[Math.Min(currentLevelIndex + 1, levels.Count - 1)]);
 			CollectPrizeCoinsRequest request = new CollectPrizeCoinsRequest();
 			request.prizecoinsId = newLevelData.basePrize.prizecoinsId;
 			WebRequestManager.Instance.Send<CollectPrizeCoinsRequest>(Commands.CollectPrizeCoinsById, request);
