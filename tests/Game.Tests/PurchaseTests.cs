@@ -167,6 +167,18 @@ namespace Game.Tests
                 game.Run("wait 5");
                 Assert.False(GameSession.Find<BuyCoinsPopup>().transform.Find("_watchAdsBtn").gameObject.activeSelf);
             }
+            // Without an ads configuration the cashier opens, a video at hand, its ad button hidden, and closes.
+            Chartboost.StandInHasVideo = true;
+            using (var game = new GameSession(g => g.EditContent("GetAppStartupData", c => c["ads"].Parent.Remove())))
+            {
+                OpenCashier(game);
+
+                Assert.True(GameSession.Find<BuyCoinsPopup>().Opened);
+                Assert.True(game.Shows("_productsHolder/c1/_priceTxt", "$0.99"));
+                Assert.False(GameSession.Find<BuyCoinsPopup>().transform.Find("_watchAdsBtn").gameObject.activeSelf);
+                game.Run("call PopupManager CloseBuyCoins");
+                Assert.False(game.Shows("PopupManager/BuyCoinsPopup", "[popup]"));
+            }
         }
 
         [Fact]

@@ -158,9 +158,9 @@ namespace Assets.Scripts.UI
 
         private void OnRewardedVideoAvaible()
         {
-            // Assumes the ads configuration has already arrived; OnEnable can call this before
-            // WaitAdsConfig finishes.
-            if(!SharedData.AdsConfiguration.enableCashierAds)
+            // Before the ads configuration arrives the button stays hidden; the controller reports
+            // the video again on its next check.
+            if(SharedData.AdsConfiguration == null || !SharedData.AdsConfiguration.enableCashierAds)
                 return;
             _watchAdsBtn.SetActive(true);
         }
@@ -213,10 +213,10 @@ namespace Assets.Scripts.UI
             PopupManager.Instance.OnClickForClose();
             base.Open();
             _spinnerObject.gameObject.SetActive(true);
-            // Reads AdsConfiguration directly, unlike OnEnable, so it must not be null when Open
-            // runs.
-            _coinsForAds.text = LocaleHelper.ToCoins(SharedData.AdsConfiguration.shownRewardMultiplier *
-                                                     SharedData.GetDefaultBet());
+            // Without the ads configuration yet, WaitAdsConfig, started by OnEnable, sets the text.
+            if (SharedData.AdsConfiguration != null)
+                _coinsForAds.text = LocaleHelper.ToCoins(SharedData.AdsConfiguration.shownRewardMultiplier *
+                                                         SharedData.GetDefaultBet());
             if(FindObjectOfType<BaseBarSpinner>() != null)
             {
                 FindObjectOfType<BaseBarSpinner>().PauseSpinning();
