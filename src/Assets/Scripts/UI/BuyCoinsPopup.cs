@@ -322,8 +322,11 @@ namespace Assets.Scripts.UI
                 .SetEventAction("rewarded.bonus.badge.pressed"));
 
             _getBonusBtn.SetInteger("btnState", 0);
-            // Handlers are added per tap and both removed when either one fires, so each ad
-            // attempt grants the bonus exactly once.
+            // Each handler is removed before it is added, so a repeated tap, such as one after an
+            // unfinished video, leaves one of each; both are removed when either one fires, so
+            // each ad attempt grants the bonus exactly once.
+            Chartboost.didFailToLoadRewardedVideo -= ChartboostOnDidFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
             Chartboost.didFailToLoadRewardedVideo += ChartboostOnDidFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += ChartboostOnDidCompleteRewardedVideo;
             Chartboost.showRewardedVideo(CBLocation.Default);

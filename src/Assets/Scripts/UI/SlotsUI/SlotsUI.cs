@@ -806,6 +806,8 @@ namespace Assets.Scripts.UI.SlotsUI
 												.SetEventCategory("LevelUp")
 												.SetEventAction("rewarded.badge.pressed"));
 
+			// Removed first, so a tap after an unfinished video does not add the handler twice.
+			Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
 			Chartboost.didCompleteRewardedVideo += ChartboostOnDidCompleteRewardedVideo;
 			Chartboost.showRewardedVideo(CBLocation.Default);
 		}
