@@ -211,7 +211,12 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
                     _winTxtAnimator.SetInteger("state", 4);
                     _winTxtAnimator.SetBool("showWin", fsData.totalWin > 0);
                     _titleText.text = "Total Win";
-                    _allWin = fsData.totalWin;
+                    // An auto-spin total stays; the free-spin total joins it when the round ends.
+                    if (!_currentStates.IsSet(SlotMachineState.AutoSpins))
+                    {
+                        _allWin = fsData.totalWin;
+                    }
+
                     _freeSpinsBalance = fsData.totalWin;
                     _freeSpinsCredited = fsData.totalWin;
                     // A total below 0.01 counts as no win, so tips are shown in place of "0".
@@ -352,7 +357,7 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
                     _balanceEndExpUi.SetBalanceTxtWhithEffects(_balanceEndExpUi.Balance + increaseBalance);
                 }
 
-                _currentWinText.text = LocaleHelper.ToCoins(Mathf.RoundToInt(maxValue));
+                _currentWinText.text = LocaleHelper.ToCoins(maxValue);
                 _cachedSounds.StopPlaySound(SoundsForUI.SoundType.MoneyFalls);
             }
             else
