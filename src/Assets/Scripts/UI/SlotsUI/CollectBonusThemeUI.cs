@@ -102,7 +102,7 @@ namespace Assets.Scripts.UI.SlotsUI
                 _barsToFly.Clear();
                 // The tokens are destroyed 0.2 s after the flight ends, which gives the last frame
                 // of the tween time to finish.
-                StartCoroutine(DestroyFlyingBars());
+                StartCoroutine(DestroyFlyingBars(_flyingBars));
             }
         }
 
@@ -131,14 +131,14 @@ namespace Assets.Scripts.UI.SlotsUI
             text.text = string.Empty;
         }
 
-        private IEnumerator DestroyFlyingBars()
+        private IEnumerator DestroyFlyingBars(List<GameObject> flyingBars)
         {
             yield return new WaitForSeconds(_crystallFlyingDuration + 0.2f);
-            foreach (var bar in _flyingBars)
+            foreach (var bar in flyingBars)
             {
                 Destroy(bar);
             }
-            _flyingBars.Clear();
+            flyingBars.Clear();
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Assets.Scripts.UI.SlotsUI
 
                 float scoreMultiplier = Time.deltaTime / _increaseCoinsEffectTime;
                 float scoreAdd = score * scoreMultiplier;
-                currentValue += Mathf.CeilToInt(scoreAdd);
+                currentValue += Math.Max(1, Mathf.CeilToInt(scoreAdd));
 
                 _bonusGameCoins.text = LocaleHelper.ToCoinsShort(currentValue);
                 yield return new WaitForEndOfFrame();

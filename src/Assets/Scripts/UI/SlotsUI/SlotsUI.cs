@@ -104,8 +104,7 @@ namespace Assets.Scripts.UI.SlotsUI
 		}
 
 		/// <summary>
-		/// This method removes the handlers Init added, except the auto-spinner OnStarted handler
-		/// and the PopupClosed handler.
+		/// This method removes the handlers Init added.
 		/// </summary>
 		public void Reset()
 		{
@@ -114,7 +113,9 @@ namespace Assets.Scripts.UI.SlotsUI
 			_SpinBtn.OnHold                           -= SpinBtnOnHold;
 			_cachedAutoSpinner.Spin                   -= OnAutoSpinsSpin;
 			_cachedAutoSpinner.Complete               -= OnAutoSpinsComplete;
+			_cachedAutoSpinner.OnStarted              -= OnAutoSpinsStarted;
 			FindObjectOfType<FreeSpinsController>().FreeSpinsStateChanged -= OnFreeSpinsStateChanged;
+			PopupManager.Instance.PopupClosed         -= ClosePopup;
 
 			PopupManager.Instance.OnClickForClose();
 			FindObjectOfType<FreeSpinsController>().Reset();

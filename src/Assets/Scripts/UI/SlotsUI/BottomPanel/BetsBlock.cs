@@ -181,7 +181,7 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
         public void UnlockBetsBtns()
         {
             // Only enables buttons; a disabled state at either end of the range is left as is.
-            if (_betIndx != 0)
+            if (_avaibleBets != null && _betIndx != 0)
                 _minusBetBtn.interactable = true;
 
             // Skipped after Reset has cleared the bets array.
@@ -336,10 +336,10 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
             // current one.
             var bet = SharedData.GetLevelByName(fsData[0].value.levelName).bets[fsData[0].value.betIndex];
 
-            _currentBetText.text = _anteBet > 0 ? "Bet per line " + LocaleHelper.ToCoins(_avaibleBets[_betIndx]) + "+feature" : "Bet per line " + LocaleHelper.ToCoins(_avaibleBets[_betIndx]);
+            _currentBetText.text = _anteBet > 0 ? "Bet per line " + LocaleHelper.ToCoins(bet) + "+feature" : "Bet per line " + LocaleHelper.ToCoins(bet);
             // Here _bet already includes the ante, unlike elsewhere where the ante is added only
             // to the displayed text.
-            _bet = _linesCount * bet + _anteBet * _avaibleBets[_betIndx];
+            _bet = _linesCount * bet + _anteBet * bet;
             _totalBetText.text = LocaleHelper.ToCoins(_bet);
         }
         #endregion
