@@ -167,7 +167,8 @@ namespace Game.Tests
                 game.Run("wait 5");
                 Assert.False(GameSession.Find<BuyCoinsPopup>().transform.Find("_watchAdsBtn").gameObject.activeSelf);
             }
-            // A video cached before the startup data brings the ads settings waits for them.
+            // A video cached before the startup data brings the ads settings waits for them, and
+            // the cashier opens without them, its ad button hidden, and closes.
             var prefs = Directory.CreateTempSubdirectory("prefs").FullName;
             File.WriteAllText(Path.Combine(prefs, "PlayerPrefs.json"), "{\"LastRewardedVideoIn\": \"" + System.DateTime.Now.Ticks + "\"}");
             Chartboost.StandInHasVideo = true;
@@ -176,6 +177,13 @@ namespace Game.Tests
                 game.Run("wait 7");
                 Assert.DoesNotContain(game.Log, l => l.StartsWith("[Exception]"));
                 Assert.False(GameSession.Find<Assets.Scripts.Components.RewardedVideoController>().IsAvaible);
+
+                OpenCashier(game);
+                Assert.True(GameSession.Find<BuyCoinsPopup>().Opened);
+                Assert.True(game.Shows("_productsHolder/c1/_priceTxt", "$0.99"));
+                Assert.False(GameSession.Find<BuyCoinsPopup>().transform.Find("_watchAdsBtn").gameObject.activeSelf);
+                game.Run("call PopupManager CloseBuyCoins");
+                Assert.False(game.Shows("PopupManager/BuyCoinsPopup", "[popup]"));
             }
         }
 

@@ -158,9 +158,9 @@ namespace Assets.Scripts.UI
 
         private void OnRewardedVideoAvaible()
         {
-            // Assumes the ads configuration has already arrived; OnEnable can call this before
-            // WaitAdsConfig finishes.
-            if(!SharedData.AdsConfiguration.enableCashierAds)
+            // Before the ads configuration arrives the button stays hidden; the controller reports
+            // the video again on its next check.
+            if(SharedData.AdsConfiguration == null || !SharedData.AdsConfiguration.enableCashierAds)
                 return;
             _watchAdsBtn.SetActive(true);
         }
@@ -213,10 +213,10 @@ namespace Assets.Scripts.UI
             PopupManager.Instance.OnClickForClose();
             base.Open();
             _spinnerObject.gameObject.SetActive(true);
-            // Reads AdsConfiguration directly, unlike OnEnable, so it must not be null when Open
-            // runs.
-            _coinsForAds.text = LocaleHelper.ToCoins(SharedData.AdsConfiguration.shownRewardMultiplier *
-                                                     SharedData.GetDefaultBet());
+            // Without the ads configuration yet, WaitAdsConfig, started by OnEnable, sets the text.
+            if (SharedData.AdsConfiguration != null)
+                _coinsForAds.text = LocaleHelper.ToCoins(SharedData.AdsConfiguration.shownRewardMultiplier *
+                                                         SharedData.GetDefaultBet());
             if(FindObjectOfType<BaseBarSpinner>() != null)
             {
                 FindObjectOfType<BaseBarSpinner>().PauseSpinning();
@@ -322,8 +322,11 @@ namespace Assets.Scripts.UI
                 .SetEventAction("rewarded.bonus.badge.pressed"));
 
             _getBonusBtn.SetInteger("btnState", 0);
-            // Handlers are added per tap and both removed when either one fires, so each ad
-            // attempt grants the bonus exactly once.
+            // Each handler is removed before it is added, so a repeated tap, such as one after an
+            // unfinished video, leaves one of each; both are removed when either one fires, so
+            // each ad attempt grants the bonus exactly once.
+            Chartboost.didFailToLoadRewardedVideo -= ChartboostOnDidFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
             Chartboost.didFailToLoadRewardedVideo += ChartboostOnDidFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += ChartboostOnDidCompleteRewardedVideo;
             Chartboost.showRewardedVideo(CBLocation.Default);

@@ -104,8 +104,7 @@ namespace Assets.Scripts.UI.SlotsUI
 		}
 
 		/// <summary>
-		/// This method removes the handlers Init added, except the auto-spinner OnStarted handler
-		/// and the PopupClosed handler.
+		/// This method removes the handlers Init added.
 		/// </summary>
 		public void Reset()
 		{
@@ -114,7 +113,9 @@ namespace Assets.Scripts.UI.SlotsUI
 			_SpinBtn.OnHold                           -= SpinBtnOnHold;
 			_cachedAutoSpinner.Spin                   -= OnAutoSpinsSpin;
 			_cachedAutoSpinner.Complete               -= OnAutoSpinsComplete;
+			_cachedAutoSpinner.OnStarted              -= OnAutoSpinsStarted;
 			FindObjectOfType<FreeSpinsController>().FreeSpinsStateChanged -= OnFreeSpinsStateChanged;
+			PopupManager.Instance.PopupClosed         -= ClosePopup;
 
 			PopupManager.Instance.OnClickForClose();
 			FindObjectOfType<FreeSpinsController>().Reset();
@@ -761,9 +762,8 @@ namespace Assets.Scripts.UI.SlotsUI
 			{
 				Debug.LogError(new Exception("No levels avaible!"));
 			}
-			// This reads levels[currentLevelIndex + 1], so the index must be at least one below
-			// the last level.
-			SharedData.SetPlayerLevel(levels[currentLevelIndex], levels[currentLevelIndex + 1]);
+			// The last level is its own next level, as at loading.
+			SharedData.SetPlayerLevel(levels[currentLevelIndex], levels[Math.Min(currentLevelIndex + 1, levels.Count - 1)]);
 			CollectPrizeCoinsRequest request = new CollectPrizeCoinsRequest();
 			request.prizecoinsId = newLevelData.basePrize.prizecoinsId;
 			WebRequestManager.Instance.Send<CollectPrizeCoinsRequest>(Commands.CollectPrizeCoinsById, request);
@@ -807,6 +807,8 @@ namespace Assets.Scripts.UI.SlotsUI
 												.SetEventCategory("LevelUp")
 												.SetEventAction("rewarded.badge.pressed"));
 
+			// Removed first, so a tap after an unfinished video does not add the handler twice.
+			Chartboost.didCompleteRewardedVideo -= ChartboostOnDidCompleteRewardedVideo;
 			Chartboost.didCompleteRewardedVideo += ChartboostOnDidCompleteRewardedVideo;
 			Chartboost.showRewardedVideo(CBLocation.Default);
 		}
