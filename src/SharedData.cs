@@ -214,8 +214,8 @@ public static class SharedData
             Debug.LogError("GetWinSpecialsPrizes win_specials for " + themeId + " not found");
             return null;
         }
-        // Find returns null when no special matches, and reading .prizes then throws.
-        var prizes_ = winSpecialsList.Find(ws => { return ws.symbolType.Equals(specialName); }).prizes;
+        // Find returns null when no special matches, which leaves no prizes.
+        var prizes_ = winSpecialsList.Find(ws => { return ws.symbolType.Equals(specialName); })?.prizes;
         if (prizes_ == null || prizes_.Count == 0)
         {
             Debug.LogError("GetWinSpecialsPrizes prizes for " + themeId + " and special " + specialName + " not found");

@@ -143,6 +143,19 @@ namespace Game.Tests
                 Assert.True(game.RunUntil(() => game.Shows("PlayerInfo/Balance", "250,171")));
                 Assert.True(game.Shows("WinsBlock/_titleText", "Win"));
             }
+            // A theme whose config has no bonus special says so and still opens its bonus game.
+            using (var game = new GameSession(g =>
+            {
+                g.UseSpins(Bonus, 0);
+                g.EditContent("GetAppStartupData", c => c["games"]["configs"][0]["winSpecials"][0]["symbolType"] = "scatter");
+            }))
+            {
+                game.OpenTheme("g1");
+                StartBonus(game);
+
+                Assert.Contains("[Error] GetWinSpecialsPrizes prizes for g1 and special bonus not found", game.Log);
+                Assert.True(game.Shows("BottomPanel(Clone)/Info", "Make your choice!"));
+            }
         }
 
         [Fact]
