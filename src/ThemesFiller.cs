@@ -141,6 +141,11 @@ public class ThemesFiller : ScrollRect
 			ShortcutExtensions46.DOAnchorPos(_iconForMove, _movePos.anchoredPosition, _iconMoveSpeed, false);
 			ShortcutExtensions.DOScale(_iconForMove, new Vector3(_iconScale.x, _iconScale.y, 1f), _iconScaleSpeed);
 		}
+		// A theme without an icon in the list has no tile to download or open it.
+		if (tIcon == null)
+		{
+			return;
+		}
 		// The switch is prepared before the download check, so both branches below start it.
 		UnityEngine.Object.FindObjectOfType<ScreensManager>().PrepareSwitchToSlots();
 		if (!tIcon.IsDownloaded)
@@ -177,10 +182,14 @@ public class ThemesFiller : ScrollRect
 
 	public override void OnBeginDrag(UnityEngine.EventSystems.PointerEventData eventData)
 	{
-		// Every icon is disabled before the scroll itself starts dragging.
-		foreach (ThemeIcon allTheme in _allThemes)
+		// Every icon is disabled before the scroll itself starts dragging; before the first games
+		// list there are none.
+		if (_allThemes != null)
 		{
-			allTheme.Disable();
+			foreach (ThemeIcon allTheme in _allThemes)
+			{
+				allTheme.Disable();
+			}
 		}
 		base.OnBeginDrag(eventData);
 	}

@@ -23,6 +23,9 @@ namespace Game.Tests
         {
             using (var game = new GameSession())
             {
+                game.Run("wait 5");
+                // A theme with no tile in the lobby opens nothing.
+                UnityEngine.EngineRuntime.RunOnMainThread(() => GameSession.Find<ThemesFiller>().MoveTheme("g9"));
                 game.OpenTheme("g1");
 
                 Assert.Single(game.Requests("PrepareGame"));
