@@ -53,6 +53,7 @@ public class SpinOMeterUI : MonoBehaviour
     private int _lastAnimState;
     private bool _waitingAnimator;
     private string _time;
+    private Coroutine _timerCoroutine;
 
     /// <summary>
     /// True from GetData until the progress response is handled.
@@ -242,6 +243,7 @@ public void ForceCloseRules()
         return;
 
     ChangeSpinometerUIState();
+    _rulesShowed = false;
 }
 
 private void ChangeSpinometerUIState()
@@ -367,7 +369,11 @@ private void SpinMeterProgressRespone(SpinMeterProgress data)
             if(data.untilFinish > 0)
             {
                 _breakTimer = false;
-                StartCoroutine(Timer());
+                // A countdown still running from an earlier response is replaced, so one timer asks
+                // again when the time is up.
+                if(_timerCoroutine != null)
+                    StopCoroutine(_timerCoroutine);
+                _timerCoroutine = StartCoroutine(Timer());
             }
         }
 
