@@ -42,9 +42,8 @@ public class FirebaseInvites : MonoBehaviour
 		// The token travels twice, in the deep link query and as a referral parameter;
 		// OnInviteReceived reads only the deep link.
 		invite.ReferralParameters.Add("token", firebaseInvitePrizeContent.token);
-		// ContinueWith gives no scheduler, so HandleSentInvite may run off the Unity main thread
-		// while it still touches UI.
-		Firebase.Invites.FirebaseInvites.SendInviteAsync(invite).ContinueWith(HandleSentInvite);
+		// HandleSentInvite opens a popup, so it is scheduled back on the Unity main thread.
+		Firebase.Invites.FirebaseInvites.SendInviteAsync(invite).ContinueWith(HandleSentInvite, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	void HandleSentInvite(Task<SendInviteResult> sendTask)
@@ -66,10 +65,10 @@ public class FirebaseInvites : MonoBehaviour
 			foreach (string id in sendTask.Result.InvitationIds)
 			{
 				Debug.Log("[FirebaseInvites] SendInvite: Invite code: " + id);
-				// Sits inside the loop, so one success popup opens per invitation id, and none
-				// when the list is empty.
-				PopupManager.Instance.ShowMessagePopup(SharedData.UITexts["InviteSendSuccessfully"]);
 			}
+			// One success popup for all the invitations, and none when nothing was sent.
+			if (invitesSent > 0)
+				PopupManager.Instance.ShowMessagePopup(SharedData.UITexts["InviteSendSuccessfully"]);
 		}
 	}
 
@@ -96,11 +95,11 @@ public class FirebaseInvites : MonoBehaviour
 				}
 			});
 		}
-		if (e.DeepLink.ToString() != string.Empty)
+		if (e.DeepLink.ToString().Contains("="))
 		{
-			// Takes the text after the first '='. A link with no '=' throws
-			// IndexOutOfRangeException, and a second '=' cuts the token short.
-			string receivedToken = e.DeepLink.ToString().Split(new char[]{'='})[1];
+			// Takes the whole text after the first '=', so a token may itself hold '=' (base64
+			// padding). A link with no '=' carries no token.
+			string receivedToken = e.DeepLink.ToString().Split(new char[]{'='}, 2)[1];
             Debug.Log("Invite received: Deep Link is " + e.DeepLink + " Token " + receivedToken);
 			StartCoroutine(SendToken(receivedToken));
 		}
