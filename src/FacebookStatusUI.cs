@@ -165,9 +165,9 @@ public class FacebookStatusUI : MonoBehaviour
 		while (PopupManager.Instance.HasOpenedPopup)
 		{
 			var t = sTime - System.DateTime.Now;
-			// Only Hours is tested, so a span of one day or more with zero leftover hours uses the
-			// short format. Example: 1h05m09s shows "01:05:09", 4m09s shows "04:09".
-			if (t.Hours > 0)
+			// An hour or more, days included, uses the long format. Example: 1h05m09s shows
+			// "01:05:09", 1d0h00m09s shows "24:00:09", 4m09s shows "04:09".
+			if (t.TotalHours >= 1)
 			{
 				giftTime = tStr + " in " + string.Format("{0:00}:{1:00}:{2:00}", (int) t.TotalHours,
 					           t.Minutes, t.Seconds);
