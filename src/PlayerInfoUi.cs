@@ -123,7 +123,9 @@ public class PlayerInfoUi : MonoBehaviour
             yield return new WaitForSeconds(0.02f);
         }
 
-        yield return _expProgressBar.DOFillAmount(maxval, 0.8f);
+        // Yielding the tween itself would wait one frame only, so the fill's time is waited.
+        _expProgressBar.DOFillAmount(maxval, 0.8f);
+        yield return new WaitForSeconds(0.8f);
 
         _fillProgressInProcess = false;
     }
