@@ -96,14 +96,14 @@ namespace Assets.Scripts.Offers
             /// <summary>
             /// Create instance of OfferSavedInfo
             /// </summary>
-            /// <param name="n">Name of Offer</param>
-            /// <param name="t">Event type</param>
-            /// <param name="i">Number of event</param>
-            public OfferSavedInfo(string n, OfferTrigger t, int i)
+            /// <param name="offerName">Name of Offer</param>
+            /// <param name="event">Event type</param>
+            /// <param name="count">Number of event</param>
+            public OfferSavedInfo(string offerName, OfferTrigger @event, int count)
             {
-                OfferName = n;
-                Event = t;
-                Count = i;
+                OfferName = offerName;
+                Event = @event;
+                Count = count;
             }
         }
 
