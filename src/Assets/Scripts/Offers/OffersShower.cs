@@ -228,9 +228,9 @@ namespace Assets.Scripts.Offers
             }
         }
 
-        private void OnError(string s)
+        private void OnError(string error)
         {
-            Debug.LogException(new Exception("Can't download offfer:\n" + s));
+            Debug.LogException(new Exception("Can't download offfer:\n" + error));
         }
 
         private void OnPopupDownloaded(object dTag)
@@ -539,19 +539,19 @@ namespace Assets.Scripts.Offers
                 return;
             }
 
-            var obj = Instantiate(popupData.Prefab);
-            obj.transform.SetParent(_popupsHolder, false);
-            var odata = (OfferData)dTag;
-            if (string.IsNullOrEmpty(odata.origin.periodicBonusName))
+            var popup = Instantiate(popupData.Prefab);
+            popup.transform.SetParent(_popupsHolder, false);
+            var offerData = (OfferData)dTag;
+            if (string.IsNullOrEmpty(offerData.origin.periodicBonusName))
             {
-                obj.GetComponent<OfferPopup>().Init(odata);
-                obj.gameObject.SetActive(false);
+                popup.GetComponent<OfferPopup>().Init(offerData);
+                popup.gameObject.SetActive(false);
             }
             else
             {
-                obj.GetComponent<DailyBonusOffer>().Init(odata);
+                popup.GetComponent<DailyBonusOffer>().Init(offerData);
             }
-            PopupManager.Instance.AddOfferToQueu(obj.GetComponent<AnimationPopup>());
+            PopupManager.Instance.AddOfferToQueu(popup.GetComponent<AnimationPopup>());
         }
 
         #endregion
