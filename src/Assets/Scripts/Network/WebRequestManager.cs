@@ -247,8 +247,8 @@ namespace Assets.Scripts.Network
                 // parsed again.
                 if (response.status == null)
                 {
-                    var obj = Deserialize<TResponse>(txt);
-                    InvokeResponseCallback(callback, cmd, obj);
+                    var content = Deserialize<TResponse>(txt);
+                    InvokeResponseCallback(callback, cmd, content);
                 }
                 else
                 {
@@ -270,7 +270,7 @@ namespace Assets.Scripts.Network
         /// <summary>
         /// Exceptions from callbacks are logged so they do not break the coroutine.
         /// </summary>
-        private void InvokeResponseCallback<TResponse>(Action<TResponse> callback, string cmd, TResponse obj)
+        private void InvokeResponseCallback<TResponse>(Action<TResponse> callback, string cmd, TResponse content)
         {
             if (callback == null) return;
 
@@ -278,7 +278,7 @@ namespace Assets.Scripts.Network
 
             try
             {
-                callback(obj);
+                callback(content);
             }
             catch (Exception e)
             {
