@@ -105,7 +105,7 @@ namespace Assets.Scripts.Network.Protocol
             /// <summary>
             /// Holds the symbols of a single reel.
             /// </summary>
-            public List<int> _;
+            public List<int> symbols;
         }
 
         public float win;
