@@ -49,15 +49,15 @@ namespace Assets.Scripts.Components.WinCombo
 			_lastBars = spoofedBars;
 		}
 
-		private void OnReelStop(int iPos, bool b, bool arg3)
+		private void OnReelStop(int reel, bool anticipationUsed, bool anticipationWon)
 		{
-			var data = SharedData.GetGameData(SharedData.ThemeId).paytable;
+			var paytable = SharedData.GetGameData(SharedData.ThemeId).paytable;
 
 			if (_lastBars != null)
 			{
 				for (int i = 0; i < _lastBars.Count; i++)
 				{
-					if (_lastBars[i].Position.column != iPos)
+					if (_lastBars[i].Position.column != reel)
 					{
 						continue;
 					}
@@ -72,26 +72,26 @@ namespace Assets.Scripts.Components.WinCombo
 						continue;
 					}
 
-					var sb = _barSpinner.GetRealBar(_lastBars[i].Position);
+					var realBar = _barSpinner.GetRealBar(_lastBars[i].Position);
 
-					if (sb != null)
+					if (realBar != null)
 					{
-						var find = data.symbols.Find(s => s.symbol == sb.ID);
+						var paytableSymbol = paytable.symbols.Find(s => s.symbol == realBar.ID);
 
-						if (find == null)
+						if (paytableSymbol == null)
 						{
 							continue;
 						}
 
-						if (string.IsNullOrEmpty(find.type))
+						if (string.IsNullOrEmpty(paytableSymbol.type))
 						{
 							continue;
 						}
 
 						// Only scatter, bonus and retrigger symbols bounce as their reel stops.
-						if (find.type == "scatter" || find.type == "bonus" || find.type == "retrigger")
+						if (paytableSymbol.type == "scatter" || paytableSymbol.type == "bonus" || paytableSymbol.type == "retrigger")
 						{
-							sb.Bounce();
+							realBar.Bounce();
 							FindObjectOfType<ReelSounds>().PlaySpecialHitSound();
 						}
 
