@@ -224,16 +224,16 @@ namespace Assets.Scripts.Components.WinCombo
 
             if (_winCombos != null && _winCombos.Count > 0 && _simpleComboShowing)
             {
-                Tweener fieldShadow = null;
+                Tweener shadowFade = null;
                 if (_fieldShadow != null && _simpleComboShowing)
                 {
-                    fieldShadow = _fieldShadow.DOFade(_shadowFadeInValue, _shadowFadeInDuration).Play();
+                    shadowFade = _fieldShadow.DOFade(_shadowFadeInValue, _shadowFadeInDuration).Play();
                 }
 
                 // Counts how many winning lines each sounding symbol appears on, so the symbol on
                 // the most lines provides the sound. Wilds are forced to 999 so they take
                 // priority.
-                var winBarsByIds = new Dictionary<BaseBar, int>(50);
+                var winCountByBar = new Dictionary<BaseBar, int>(50);
                 foreach (var winCombo in _winCombos)
                 {
                     for (var i = 0; i < winCombo.WinBars.Count; ++i)
@@ -243,21 +243,21 @@ namespace Assets.Scripts.Components.WinCombo
                             if (winCombo.WinBars[i].WinLoopAudioClip != null ||
                                 winCombo.WinBars[i].WinStartAudioClip != null)
                             {
-                                if (!winBarsByIds.ContainsKey(winCombo.WinBars[i]))
+                                if (!winCountByBar.ContainsKey(winCombo.WinBars[i]))
                                 {
-                                    winBarsByIds.Add(winCombo.WinBars[i], 0);
+                                    winCountByBar.Add(winCombo.WinBars[i], 0);
                                 }
-                                winBarsByIds[winCombo.WinBars[i]] = winBarsByIds[winCombo.WinBars[i]] + 1;
+                                winCountByBar[winCombo.WinBars[i]] = winCountByBar[winCombo.WinBars[i]] + 1;
 
                                 // Assumes every symbol id exists in the paytable. If Find returns
-                                // null, reading data.type throws.
-                                var data = SharedData.GetGameData(SharedData.ThemeId).paytable.symbols.Find(delegate(PayTableSymbolData s)
+                                // null, reading paytableSymbol.type throws.
+                                var paytableSymbol = SharedData.GetGameData(SharedData.ThemeId).paytable.symbols.Find(delegate(PayTableSymbolData s)
                                 {
                                     return s.symbol == winCombo.WinBars[i].ID;
                                 });
-                                if (data.type != null && data.type.Equals("wild"))
+                                if (paytableSymbol.type != null && paytableSymbol.type.Equals("wild"))
                                 {
-                                    winBarsByIds[winCombo.WinBars[i]] = 999;
+                                    winCountByBar[winCombo.WinBars[i]] = 999;
                                 }
                             }
 
@@ -269,11 +269,11 @@ namespace Assets.Scripts.Components.WinCombo
                     }
                 }
 
-                if (winBarsByIds.Count > 0)
+                if (winCountByBar.Count > 0)
                 {
                     // Keeps the pair with the highest count. Because of <=, ties go to the later
                     // entry, so with counts A=2, B=2 the sound is B's.
-                    var winBar = winBarsByIds.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
+                    var winBar = winCountByBar.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
                     if (winBar != null)
                         _cachedWinComboSounds.Play(winBar.WinStartAudioClip, winBar.WinLoopAudioClip);
                 }
@@ -289,8 +289,8 @@ namespace Assets.Scripts.Components.WinCombo
                     yield return new WaitForSeconds(0.1f);
                     if (!_simpleComboShowing)
                     {
-                        if (fieldShadow != null)
-                            fieldShadow.Kill(false);
+                        if (shadowFade != null)
+                            shadowFade.Kill(false);
                         break;
                     }
                 }
@@ -313,7 +313,7 @@ namespace Assets.Scripts.Components.WinCombo
                 }
 
                 if (_fieldShadow != null)
-                    fieldShadow = _fieldShadow.DOFade(0.0f, _shadowFadeOutDuration).Play();
+                    shadowFade = _fieldShadow.DOFade(0.0f, _shadowFadeOutDuration).Play();
 
                 foreach (var winCombo in _winCombos)
                 {
@@ -344,14 +344,14 @@ namespace Assets.Scripts.Components.WinCombo
                 // Specials cannot be cancelled until their minimum time has elapsed.
                 SpecialsMayCancelled = false;
 
-                Tweener fieldShadow = null;
+                Tweener shadowFade = null;
                 oneLoopTime = 0.0f;
                 if (_fieldShadow != null && _specialComboShowing)
                 {
-                    fieldShadow = _fieldShadow.DOFade(_shadowFadeInValue, _shadowFadeInDuration).Play();
+                    shadowFade = _fieldShadow.DOFade(_shadowFadeInValue, _shadowFadeInDuration).Play();
                 }
 
-                var winBarsByIds = new Dictionary<BaseBar, int>(50);
+                var winCountByBar = new Dictionary<BaseBar, int>(50);
                 foreach (var winCombo in _winSpecialsCombos)
                 {
                     for (var i = 0; i < winCombo.WinBars.Count; ++i)
@@ -361,11 +361,11 @@ namespace Assets.Scripts.Components.WinCombo
                             if (winCombo.WinBars[i].WinLoopAudioClip != null ||
                                 winCombo.WinBars[i].WinStartAudioClip != null)
                             {
-                                if (!winBarsByIds.ContainsKey(winCombo.WinBars[i]))
+                                if (!winCountByBar.ContainsKey(winCombo.WinBars[i]))
                                 {
-                                    winBarsByIds.Add(winCombo.WinBars[i], 0);
+                                    winCountByBar.Add(winCombo.WinBars[i], 0);
                                 }
-                                winBarsByIds[winCombo.WinBars[i]] = winBarsByIds[winCombo.WinBars[i]] + 1;
+                                winCountByBar[winCombo.WinBars[i]] = winCountByBar[winCombo.WinBars[i]] + 1;
                             }
 
                             winCombo.WinBars[i].PlayWinAnimation(winCombo.OnLine);
@@ -376,9 +376,9 @@ namespace Assets.Scripts.Components.WinCombo
                     }
                 }
 
-                if (winBarsByIds.Count > 0)
+                if (winCountByBar.Count > 0)
                 {
-                    var winBar = winBarsByIds.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
+                    var winBar = winCountByBar.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
                     if (winBar != null)
                         _cachedWinComboSounds.Play(winBar.WinStartAudioClip, winBar.WinLoopAudioClip);
                 }
@@ -393,8 +393,8 @@ namespace Assets.Scripts.Components.WinCombo
                     yield return new WaitForSeconds(0.1f);
                     if (!_specialComboShowing)
                     {
-                        if (fieldShadow != null)
-                            fieldShadow.Kill(false);
+                        if (shadowFade != null)
+                            shadowFade.Kill(false);
                         break;
                     }
                 }
