@@ -11,8 +11,8 @@ namespace Assets.Scripts.Components.MiniGames.UI
     public class ToogleGroup : MonoBehaviour
     {
         /// <summary>
-        /// The public Indx is the lookup key for Match3UI. The private _indx counts how many
-        /// toggles have been checked.
+        /// The public Indx is the lookup key for Match3UI. The private _checkedCount counts how
+        /// many toggles have been checked.
         /// </summary>
         public int Indx;
 
@@ -21,7 +21,7 @@ namespace Assets.Scripts.Components.MiniGames.UI
         [SerializeField]
         private TextMeshProUGUI _slotText;
 
-        private int _indx;
+        private int _checkedCount;
 
         public void SetupSlot(MiniGameResultType wintype, float count)
         {
@@ -37,11 +37,11 @@ namespace Assets.Scripts.Components.MiniGames.UI
         public void CheckNext()
         {
             // Once every toggle is on, further calls do nothing.
-            if (_indx >= _toogles.Length)
+            if (_checkedCount >= _toogles.Length)
                 return;
 
-            _toogles[_indx].isOn = true;
-            _indx++;
+            _toogles[_checkedCount].isOn = true;
+            _checkedCount++;
         }
     }
 }
