@@ -517,21 +517,21 @@ namespace Assets.Scripts.Components.BarSpinning
             // SpiteSettings is a struct, so Find returns a copy with a null Renderer when nothing
             // matches. That null is the "not found" check below. Changing the copy's renderer
             // still changes the shared Renderer object.
-            var tmp = _animationRenderers.ToList().Find(r => r.Renderer.name.Equals(rendereName));
-            if (tmp.Renderer == null)
+            var settings = _animationRenderers.ToList().Find(r => r.Renderer.name.Equals(rendereName));
+            if (settings.Renderer == null)
             {
                 return;
             }
 
             if (_onWinOnLine)
             {
-                tmp.Renderer.sortingLayerName = tmp.WinLayerName;
-                tmp.Renderer.sortingOrder = tmp.StartWinSortingOrder;
+                settings.Renderer.sortingLayerName = settings.WinLayerName;
+                settings.Renderer.sortingOrder = settings.StartWinSortingOrder;
             }
             else
             {
-                tmp.Renderer.sortingLayerName = tmp.NoLineLayerName;
-                tmp.Renderer.sortingOrder = tmp.StartNoLineSortingOrder;
+                settings.Renderer.sortingLayerName = settings.NoLineLayerName;
+                settings.Renderer.sortingOrder = settings.StartNoLineSortingOrder;
             }
         }
 
@@ -562,13 +562,13 @@ namespace Assets.Scripts.Components.BarSpinning
 
         public void ChangeLayerToDefault(string rendereName)
         {
-            var tmp = _animationRenderers.ToList().Find(r => r.Renderer.name.Equals(rendereName));
-            if (tmp.Renderer == null)
+            var settings = _animationRenderers.ToList().Find(r => r.Renderer.name.Equals(rendereName));
+            if (settings.Renderer == null)
             {
                 return;
             }
-            tmp.Renderer.sortingLayerName = tmp.DefaultLayerName;
-            tmp.Renderer.sortingOrder = tmp.StartSortingOrder;
+            settings.Renderer.sortingLayerName = settings.DefaultLayerName;
+            settings.Renderer.sortingOrder = settings.StartSortingOrder;
         }
 
         public void ChangeLayerToDefaultOnIcon()
