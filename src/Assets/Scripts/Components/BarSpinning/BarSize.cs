@@ -27,8 +27,8 @@ namespace Assets.Scripts.Components.BarSpinning
 
             // The cast throws InvalidCastException when obj is not a BarSize, rather than
             // returning false.
-            BarSize d = (BarSize) obj;
-            return Colums == d.Colums && Rows == d.Rows;
+            BarSize other = (BarSize) obj;
+            return Colums == other.Colums && Rows == other.Rows;
         }
     }
 }
