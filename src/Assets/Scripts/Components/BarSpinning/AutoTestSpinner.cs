@@ -38,7 +38,7 @@ namespace Assets.Scripts.Components.BarSpinning
 
             if (_barsSystem == null)
             {
-                _barsSystem = FindObjectOfType<BaseBarSpinner>() as IBarsSystem;
+                _barsSystem = FindObjectOfType<BaseBarSpinner>();
             }
 
             StartCoroutine(RunSpins());
