@@ -79,10 +79,9 @@ namespace Assets.Scripts.Components
 
         private void SetDate(string key, DateTime value)
         {
-            var date = value.Ticks;
             // Ticks are stored as a decimal string because PlayerPrefs has no 64-bit integer
             // setter.
-            PlayerPrefs.SetString(key, date.ToString());
+            PlayerPrefs.SetString(key, value.Ticks.ToString());
         }
 
         private DateTime GetDate(string key)
