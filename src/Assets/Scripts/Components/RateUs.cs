@@ -86,15 +86,15 @@ namespace Assets.Scripts.Components
 
         private DateTime GetDate(string key)
         {
-            var dateLong = PlayerPrefs.GetString(key);
-            long result = 0;
-            if (long.TryParse(dateLong, out result))
+            var storedTicks = PlayerPrefs.GetString(key);
+            long ticks = 0;
+            if (long.TryParse(storedTicks, out ticks))
             {
-                return new DateTime(result);
+                return new DateTime(ticks);
             }
             else
             {
-                Debug.LogWarning("GetDate for " + key + " error: " + dateLong);
+                Debug.LogWarning("GetDate for " + key + " error: " + storedTicks);
                 // Unreadable or absent keys yield DateTime.MaxValue, which callers treat as "never
                 // set"; DateTime.Now minus it gives a large negative span.
                 return DateTime.MaxValue;
