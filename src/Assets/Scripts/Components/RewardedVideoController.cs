@@ -86,7 +86,7 @@ namespace Assets.Scripts.Components
             }
         }
 
-        private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int i)
+        private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int reward)
         {
             
             Debug.Log("[RewardedVideoController] Finished");
