@@ -35,12 +35,12 @@ namespace Assets.Scripts.Components
             _fbHelper.InviteFailed += FbHelperOnInviteFailed;
         }
 
-        private void FbHelperOnInviteFailed(string s)
+        private void FbHelperOnInviteFailed(string error)
         {
-            Debug.LogError("FbHelperOnInviteFailed " + s);
+            Debug.LogError("FbHelperOnInviteFailed " + error);
         }
 
-        private void FbHelperOnInviteComplete(string s)
+        private void FbHelperOnInviteComplete(string rawResult)
         {
         }
 
@@ -64,16 +64,16 @@ namespace Assets.Scripts.Components
             }
         }
 
-        private void FbHelperOnLogInFailed(string s)
+        private void FbHelperOnLogInFailed(string error)
         {
-            Error(s);
+            Error(error);
         }
 
         private void FbHelperOnLogInSuccess()
         {
-            var rq = new SocialAccountRequest();
-            rq.token = _fbHelper.Token;
-            WebRequestManager.Instance.Send<SocialAccountRequest, LoginFacebookRespone>(Commands.GetSocialAccount, rq,
+            var request = new SocialAccountRequest();
+            request.token = _fbHelper.Token;
+            WebRequestManager.Instance.Send<SocialAccountRequest, LoginFacebookRespone>(Commands.GetSocialAccount, request,
                 LoginFacebookRespone);
 #if !UNITY_EDITOR
             Analytics.CustomEvent("FBConnect.Successfull");
@@ -106,17 +106,17 @@ namespace Assets.Scripts.Components
             }
             if (loginFacebookRespone.account.giftCooldowns != null)
             {
-                foreach (var data in loginFacebookRespone.account.giftCooldowns )
+                foreach (var cooldown in loginFacebookRespone.account.giftCooldowns )
                 {
-                    if (data.timeTillReady != 0)
+                    if (cooldown.timeTillReady != 0)
                     {
-                        if (!SendFriendsDelay.ContainsKey(data.userId))
+                        if (!SendFriendsDelay.ContainsKey(cooldown.userId))
                         {
-                            SendFriendsDelay.Add(data.userId, DateTime.Now + TimeSpan.FromMilliseconds(data.timeTillReady));
+                            SendFriendsDelay.Add(cooldown.userId, DateTime.Now + TimeSpan.FromMilliseconds(cooldown.timeTillReady));
                         }
                         else
                         {
-                            SendFriendsDelay[data.userId] = DateTime.Now + TimeSpan.FromMilliseconds(data.timeTillReady);
+                            SendFriendsDelay[cooldown.userId] = DateTime.Now + TimeSpan.FromMilliseconds(cooldown.timeTillReady);
                         }
                     }
                 }
