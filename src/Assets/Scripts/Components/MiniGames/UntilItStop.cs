@@ -70,16 +70,16 @@ namespace Assets.Scripts.Components.MiniGames
                             break;
                     }
 
-                    var go = Instantiate(prefab);
+                    var cell = Instantiate(prefab);
 
-                    var shift = go.GetComponent<BoxCollider2D>().bounds.size;
-                    go.name = lastCellIndx.ToString();
+                    var shift = cell.GetComponent<BoxCollider2D>().bounds.size;
+                    cell.name = lastCellIndx.ToString();
 
-                    go.SetActive(true);
-                    go.transform.SetParent(this.gameObject.transform);
-                    go.transform.localPosition = new Vector3(i * (shift.x + _slotsPadding.x), -j * (shift.y + _slotsPadding.y));
+                    cell.SetActive(true);
+                    cell.transform.SetParent(this.gameObject.transform);
+                    cell.transform.localPosition = new Vector3(i * (shift.x + _slotsPadding.x), -j * (shift.y + _slotsPadding.y));
 
-                    _slotArtInstances[lastCellIndx] = go;
+                    _slotArtInstances[lastCellIndx] = cell;
                     SwitchToIdle(lastCellIndx, true);
                     lastCellIndx++;
                 }
@@ -118,16 +118,16 @@ namespace Assets.Scripts.Components.MiniGames
             _slotArtInstances[i].GetComponent<Animator>().SetInteger("WinState", 1);
 
             // Each paying cell gets the rounded-down equal share.
-            float divisionraw = Mathf.FloorToInt(WinResultValue / _clicksForEnd);
+            float share = Mathf.FloorToInt(WinResultValue / _clicksForEnd);
 
             // The shares are added up so the last paying cell takes whatever is left and the
             // shares add up to the win. For example, 10 spins over 3 cells shows 3, 3, then
             // 3+1 = 4.
-            _win += Mathf.RoundToInt(divisionraw);
+            _win += Mathf.RoundToInt(share);
 
             if (_clicksCount == _clicksForEnd && _win != WinResultValue)
             {
-                divisionraw += WinResultValue - _win;
+                share += WinResultValue - _win;
             }
 
             var txtCount = WinResultType != MiniGameResultType.freespins ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
@@ -156,7 +156,7 @@ namespace Assets.Scripts.Components.MiniGames
                         item.enabled = true;
                 }
 
-                txtCount.text = Mathf.RoundToInt(divisionraw).ToString();
+                txtCount.text = Mathf.RoundToInt(share).ToString();
                 simpleTxt.text = WinResultType.ToString();
             }
 
