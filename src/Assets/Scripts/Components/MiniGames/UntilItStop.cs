@@ -160,7 +160,7 @@ namespace Assets.Scripts.Components.MiniGames
                 simpleTxt.text = WinResultType.ToString();
             }
 
-            if ((_clicksCount == _clicksForEnd + 1))
+            if (_clicksCount == _clicksForEnd + 1)
             {
                 Invoke("OpenOwers", _waitBeforeOpen);
             }
