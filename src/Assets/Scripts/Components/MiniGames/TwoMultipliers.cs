@@ -47,10 +47,10 @@ namespace Assets.Scripts.Components.MiniGames
             public int One;
             public int Two;
 
-            public MultsPair(int p1, int p2)
+            public MultsPair(int one, int two)
             {
-                One = p1;
-                Two = p2;
+                One = one;
+                Two = two;
             }
 
             /// <summary>
@@ -104,15 +104,15 @@ namespace Assets.Scripts.Components.MiniGames
                         break;
                 }
 
-                var go = Instantiate(prefab);
+                var cell = Instantiate(prefab);
                 // The cell name is its index. Update parses it back from the hit collider, so it
                 // must stay numeric.
-                go.name = lastCellIndx.ToString();
-                go.transform.position = cellsPosition.Cells[i].position;
-                go.SetActive(true);
-                go.transform.SetParent(this.gameObject.transform);
+                cell.name = lastCellIndx.ToString();
+                cell.transform.position = cellsPosition.Cells[i].position;
+                cell.SetActive(true);
+                cell.transform.SetParent(this.gameObject.transform);
 
-                _slotArtInstances[lastCellIndx] = go;
+                _slotArtInstances[lastCellIndx] = cell;
                 SwitchToIdle(lastCellIndx, 1, true);
                 lastCellIndx++;
             }
@@ -472,32 +472,32 @@ namespace Assets.Scripts.Components.MiniGames
 
                     if (openedRowNumber == 2)
                     {
-                        var index = _avaibleMultipliers[UnityEngine.Random.Range(0, _avaibleMultipliers.Count)];
+                        var multiplier = _avaibleMultipliers[UnityEngine.Random.Range(0, _avaibleMultipliers.Count)];
 
-                        var txt = FindChildByName(_slotArtInstances[i].transform, GetXText(index));
+                        var txt = FindChildByName(_slotArtInstances[i].transform, GetXText(multiplier));
 
                         if (txt != null)
-                            txt.text = "x" + index;
+                            txt.text = "x" + multiplier;
                         else
                         {
                             var txtSimple = GetCoinsTxt(_slotArtInstances[i].transform);
                             if (txtSimple != null)
-                                txtSimple.text = "x" + index;
+                                txtSimple.text = "x" + multiplier;
                         }
                     }
 
                     if (openedRowNumber == 3)
                     {
-                        var index = _avaibleMultipliers[UnityEngine.Random.Range(0, _avaibleMultipliers.Count)];
-                        var txt = FindChildByName(_slotArtInstances[i].transform, GetXText(index));
+                        var multiplier = _avaibleMultipliers[UnityEngine.Random.Range(0, _avaibleMultipliers.Count)];
+                        var txt = FindChildByName(_slotArtInstances[i].transform, GetXText(multiplier));
 
                         if (txt != null)
-                            txt.text = "x" + index;
+                            txt.text = "x" + multiplier;
                         else
                         {
                             var txtSimple = GetCoinsTxt(_slotArtInstances[i].transform);
                             if (txtSimple != null)
-                                txtSimple.text = "x" + index;
+                                txtSimple.text = "x" + multiplier;
                         }
                     }
 
