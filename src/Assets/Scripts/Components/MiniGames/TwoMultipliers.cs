@@ -340,7 +340,7 @@ namespace Assets.Scripts.Components.MiniGames
                 var txtCount = WinResultType != MiniGameResultType.freespins ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
                 var txt = WinResultType != MiniGameResultType.freespins ? GetCoinsTxt(_slotArtInstances[i].transform) : GetFreeSpinsTxt(_slotArtInstances[i].transform);
 
-                txtCount.text = LocaleHelper.ToCoinsShort((float)_value);
+                txtCount.text = LocaleHelper.ToCoinsShort(_value);
                 txt.text = WinResultType.ToString();
 
                 for (var j = 0; j < _slotArtInstances.Length; j++)
