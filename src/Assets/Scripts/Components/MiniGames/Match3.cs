@@ -80,24 +80,24 @@ namespace Assets.Scripts.Components.MiniGames
             var c = 0;
             for (var i = 0; i < cellsPosition.Cells.Length; i++)
             {
-                GameObject start = null;
+                GameObject prefab = null;
                 switch (FillCellsType)
                 {
                     case FillingType.OneByOne:
-                        start = PrefabsForCell[0];
+                        prefab = PrefabsForCell[0];
                         break;
                     case FillingType.Random:
-                        start = PrefabsForCell[UnityEngine.Random.Range(0, PrefabsForCell.Length)];
+                        prefab = PrefabsForCell[UnityEngine.Random.Range(0, PrefabsForCell.Length)];
                         break;
                 }
-                var obj = Instantiate(start);
+                var cell = Instantiate(prefab);
                 // The name is the cell index; Update parses the clicked collider's name back into
                 // this index, so it must stay a plain integer.
-                obj.name = c.ToString();
-                obj.transform.position = cellsPosition.Cells[i].position;
-                obj.transform.SetParent(gameObject.transform);
-                obj.SetActive(true);
-                _slotArtInstances[c] = obj;
+                cell.name = c.ToString();
+                cell.transform.position = cellsPosition.Cells[i].position;
+                cell.transform.SetParent(gameObject.transform);
+                cell.SetActive(true);
+                _slotArtInstances[c] = cell;
                 c++;
             }
 
@@ -109,17 +109,17 @@ namespace Assets.Scripts.Components.MiniGames
                 slotInfo.Indx = i;
                 slotInfo.Opens = 0;
                 slotInfo.BackSprite = _backSprites[i];
-                var pr = GetNotWinPrize();
-                slotInfo.WinResultType = pr.type;
+                var prize = GetNotWinPrize();
+                slotInfo.WinResultType = prize.type;
                 if (slotInfo.WinResultType == SpinResult.MiniGameResultType.coins)
                 {
                     // Coin decoys are scaled by the last bet so they look comparable to the real
                     // coin prize.
-                    slotInfo.WinResult = pr.current_bet_mult * SharedData.LastUsedBet;
+                    slotInfo.WinResult = prize.current_bet_mult * SharedData.LastUsedBet;
                 }
                 if(slotInfo.WinResultType == SpinResult.MiniGameResultType.freespins)
                 {
-                    slotInfo.WinResult = pr.count;
+                    slotInfo.WinResult = prize.count;
                 }
                 _fakeSlots.Add(slotInfo);
             }
