@@ -233,24 +233,24 @@ namespace Assets.Scripts.Components.MiniGames
                 isRealClick = true;
             }
 
-            var s = new SlotInfo();
+            var openedSlot = new SlotInfo();
             if (!isRealClick)
             {
                 // A decoy draws randomly from fake slots opened fewer than two times, so each
                 // decoy appears at most twice among clicked cells.
-                s = unopenedFakeSlots[UnityEngine.Random.Range(0, unopenedFakeSlots.Count)];
-                var rndIndx = _fakeSlots.IndexOf(s);
-                _fakeSlots[rndIndx].Opens++;
-                _openSlots.Add(s);
-                _miniGameUi.CheckNext(s.Indx);
+                openedSlot = unopenedFakeSlots[UnityEngine.Random.Range(0, unopenedFakeSlots.Count)];
+                var slotIndex = _fakeSlots.IndexOf(openedSlot);
+                _fakeSlots[slotIndex].Opens++;
+                _openSlots.Add(openedSlot);
+                _miniGameUi.CheckNext(openedSlot.Indx);
             }
             else
             {
-                s = new SlotInfo();
-                s.WinResultType = WinResultType;
-                s.WinResult = WinResultValue;
-                s.BackSprite = _backSprites[4];
-                _openSlots.Add(s);
+                openedSlot = new SlotInfo();
+                openedSlot.WinResultType = WinResultType;
+                openedSlot.WinResult = WinResultValue;
+                openedSlot.BackSprite = _backSprites[4];
+                _openSlots.Add(openedSlot);
                 _winSlots.Add(i);
                 _miniGameUi.CheckNext(-1);
             }
@@ -260,10 +260,10 @@ namespace Assets.Scripts.Components.MiniGames
             var backSpriteTarget = FindSpriteByName(_slotArtInstances[i].transform, "18");
             if (backSpriteTarget != null)
             {
-                backSpriteTarget.sprite = s.BackSprite;
+                backSpriteTarget.sprite = openedSlot.BackSprite;
             }
 
-            if (s.WinResultType == SpinResult.MiniGameResultType.coins)
+            if (openedSlot.WinResultType == SpinResult.MiniGameResultType.coins)
             {
                 var moneySprite = FindSpriteByName(_slotArtInstances[i].transform, "money");
                 if (moneySprite != null)
@@ -276,11 +276,11 @@ namespace Assets.Scripts.Components.MiniGames
             _slotArtInstances[i].GetComponent<Animator>().SetBool("Idle", true);
             _slotArtInstances[i].GetComponent<Animator>().SetBool("Open", true);
 
-            var textWin = (s.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
-            var textWinType = (s.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxt(_slotArtInstances[i].transform) : GetFreeSpinsTxt(_slotArtInstances[i].transform);
+            var textWin = (openedSlot.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
+            var textWinType = (openedSlot.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxt(_slotArtInstances[i].transform) : GetFreeSpinsTxt(_slotArtInstances[i].transform);
 
-            textWin.text = LocaleHelper.ToCoinsShort(s.WinResult);
-            textWinType.text = s.WinResultType.ToString();
+            textWin.text = LocaleHelper.ToCoinsShort(openedSlot.WinResult);
+            textWinType.text = openedSlot.WinResultType.ToString();
             if(_realClickSlotsCount >= 3)
             {
                 // Reveal the remaining cells after a delay so the third real prize animation can
@@ -318,8 +318,8 @@ namespace Assets.Scripts.Components.MiniGames
                         return;
                     }
 
-                    var rndIndx = _fakeSlots.IndexOf(unopenedSlot);
-                    _fakeSlots[rndIndx].Opens++;
+                    var slotIndex = _fakeSlots.IndexOf(unopenedSlot);
+                    _fakeSlots[slotIndex].Opens++;
                     var backSpriteTarget = FindSpriteByName(_slotArtInstances[i].transform, "18");
                     if (backSpriteTarget != null)
                     {
