@@ -79,23 +79,22 @@ namespace Assets.Scripts.Components
 
         private void SetDate(string key, DateTime value)
         {
-            var date = value.Ticks;
             // Ticks are stored as a decimal string because PlayerPrefs has no 64-bit integer
             // setter.
-            PlayerPrefs.SetString(key, date.ToString());
+            PlayerPrefs.SetString(key, value.Ticks.ToString());
         }
 
         private DateTime GetDate(string key)
         {
-            var dateLong = PlayerPrefs.GetString(key);
-            long result = 0;
-            if (long.TryParse(dateLong, out result))
+            var storedTicks = PlayerPrefs.GetString(key);
+            long ticks = 0;
+            if (long.TryParse(storedTicks, out ticks))
             {
-                return new DateTime(result);
+                return new DateTime(ticks);
             }
             else
             {
-                Debug.LogWarning("GetDate for " + key + " error: " + dateLong);
+                Debug.LogWarning("GetDate for " + key + " error: " + storedTicks);
                 // Unreadable or absent keys yield DateTime.MaxValue, which callers treat as "never
                 // set"; DateTime.Now minus it gives a large negative span.
                 return DateTime.MaxValue;

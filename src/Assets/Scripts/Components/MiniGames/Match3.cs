@@ -80,24 +80,24 @@ namespace Assets.Scripts.Components.MiniGames
             var c = 0;
             for (var i = 0; i < cellsPosition.Cells.Length; i++)
             {
-                GameObject start = null;
+                GameObject prefab = null;
                 switch (FillCellsType)
                 {
                     case FillingType.OneByOne:
-                        start = PrefabsForCell[0];
+                        prefab = PrefabsForCell[0];
                         break;
                     case FillingType.Random:
-                        start = PrefabsForCell[UnityEngine.Random.Range(0, PrefabsForCell.Length)];
+                        prefab = PrefabsForCell[UnityEngine.Random.Range(0, PrefabsForCell.Length)];
                         break;
                 }
-                var obj = Instantiate(start);
+                var cell = Instantiate(prefab);
                 // The name is the cell index; Update parses the clicked collider's name back into
                 // this index, so it must stay a plain integer.
-                obj.name = c.ToString();
-                obj.transform.position = cellsPosition.Cells[i].position;
-                obj.transform.SetParent(gameObject.transform);
-                obj.SetActive(true);
-                _slotArtInstances[c] = obj;
+                cell.name = c.ToString();
+                cell.transform.position = cellsPosition.Cells[i].position;
+                cell.transform.SetParent(gameObject.transform);
+                cell.SetActive(true);
+                _slotArtInstances[c] = cell;
                 c++;
             }
 
@@ -109,17 +109,17 @@ namespace Assets.Scripts.Components.MiniGames
                 slotInfo.Indx = i;
                 slotInfo.Opens = 0;
                 slotInfo.BackSprite = _backSprites[i];
-                var pr = GetNotWinPrize();
-                slotInfo.WinResultType = pr.type;
+                var prize = GetNotWinPrize();
+                slotInfo.WinResultType = prize.type;
                 if (slotInfo.WinResultType == SpinResult.MiniGameResultType.coins)
                 {
                     // Coin decoys are scaled by the last bet so they look comparable to the real
                     // coin prize.
-                    slotInfo.WinResult = pr.current_bet_mult * SharedData.LastUsedBet;
+                    slotInfo.WinResult = prize.current_bet_mult * SharedData.LastUsedBet;
                 }
                 if(slotInfo.WinResultType == SpinResult.MiniGameResultType.freespins)
                 {
-                    slotInfo.WinResult = pr.count;
+                    slotInfo.WinResult = prize.count;
                 }
                 _fakeSlots.Add(slotInfo);
             }
@@ -233,24 +233,24 @@ namespace Assets.Scripts.Components.MiniGames
                 isRealClick = true;
             }
 
-            var s = new SlotInfo();
+            var openedSlot = new SlotInfo();
             if (!isRealClick)
             {
                 // A decoy draws randomly from fake slots opened fewer than two times, so each
                 // decoy appears at most twice among clicked cells.
-                s = unopenedFakeSlots[UnityEngine.Random.Range(0, unopenedFakeSlots.Count)];
-                var rndIndx = _fakeSlots.IndexOf(s);
-                _fakeSlots[rndIndx].Opens++;
-                _openSlots.Add(s);
-                _miniGameUi.CheckNext(s.Indx);
+                openedSlot = unopenedFakeSlots[UnityEngine.Random.Range(0, unopenedFakeSlots.Count)];
+                var slotIndex = _fakeSlots.IndexOf(openedSlot);
+                _fakeSlots[slotIndex].Opens++;
+                _openSlots.Add(openedSlot);
+                _miniGameUi.CheckNext(openedSlot.Indx);
             }
             else
             {
-                s = new SlotInfo();
-                s.WinResultType = WinResultType;
-                s.WinResult = WinResultValue;
-                s.BackSprite = _backSprites[4];
-                _openSlots.Add(s);
+                openedSlot = new SlotInfo();
+                openedSlot.WinResultType = WinResultType;
+                openedSlot.WinResult = WinResultValue;
+                openedSlot.BackSprite = _backSprites[4];
+                _openSlots.Add(openedSlot);
                 _winSlots.Add(i);
                 _miniGameUi.CheckNext(-1);
             }
@@ -260,10 +260,10 @@ namespace Assets.Scripts.Components.MiniGames
             var backSpriteTarget = FindSpriteByName(_slotArtInstances[i].transform, "18");
             if (backSpriteTarget != null)
             {
-                backSpriteTarget.sprite = s.BackSprite;
+                backSpriteTarget.sprite = openedSlot.BackSprite;
             }
 
-            if (s.WinResultType == SpinResult.MiniGameResultType.coins)
+            if (openedSlot.WinResultType == SpinResult.MiniGameResultType.coins)
             {
                 var moneySprite = FindSpriteByName(_slotArtInstances[i].transform, "money");
                 if (moneySprite != null)
@@ -276,11 +276,11 @@ namespace Assets.Scripts.Components.MiniGames
             _slotArtInstances[i].GetComponent<Animator>().SetBool("Idle", true);
             _slotArtInstances[i].GetComponent<Animator>().SetBool("Open", true);
 
-            var textWin = (s.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
-            var textWinType = (s.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxt(_slotArtInstances[i].transform) : GetFreeSpinsTxt(_slotArtInstances[i].transform);
+            var textWin = (openedSlot.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxtCount(_slotArtInstances[i].transform) : GetFreeSpinsTxtCount(_slotArtInstances[i].transform);
+            var textWinType = (openedSlot.WinResultType != SpinResult.MiniGameResultType.freespins) ? GetCoinsTxt(_slotArtInstances[i].transform) : GetFreeSpinsTxt(_slotArtInstances[i].transform);
 
-            textWin.text = LocaleHelper.ToCoinsShort(s.WinResult);
-            textWinType.text = s.WinResultType.ToString();
+            textWin.text = LocaleHelper.ToCoinsShort(openedSlot.WinResult);
+            textWinType.text = openedSlot.WinResultType.ToString();
             if(_realClickSlotsCount >= 3)
             {
                 // Reveal the remaining cells after a delay so the third real prize animation can
@@ -318,8 +318,8 @@ namespace Assets.Scripts.Components.MiniGames
                         return;
                     }
 
-                    var rndIndx = _fakeSlots.IndexOf(unopenedSlot);
-                    _fakeSlots[rndIndx].Opens++;
+                    var slotIndex = _fakeSlots.IndexOf(unopenedSlot);
+                    _fakeSlots[slotIndex].Opens++;
                     var backSpriteTarget = FindSpriteByName(_slotArtInstances[i].transform, "18");
                     if (backSpriteTarget != null)
                     {
