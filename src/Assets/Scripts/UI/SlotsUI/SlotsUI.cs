@@ -813,7 +813,7 @@ namespace Assets.Scripts.UI.SlotsUI
 			Chartboost.showRewardedVideo(CBLocation.Default);
 		}
 
-		private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int i)
+		private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int reward)
 		{
 			Analytics.CustomEvent("LevelUp.rewarded.badge.shown");
 			GoogleAnalyticsV4.instance.LogEvent(new EventHitBuilder()
@@ -822,7 +822,7 @@ namespace Assets.Scripts.UI.SlotsUI
 
 			// Only a real video completion unsubscribes the popup-closed handler here. The -999
 			// call from Reset leaves that subscription in place.
-			if(i != -999)
+			if(reward != -999)
 				PopupManager.Instance.LevelUpPopupClosed -= InstanceOnLevelUpPopupClosed;
 
 			// Unsubscribing here means each ShowAds call gets at most one completion. A later
