@@ -435,21 +435,21 @@ namespace Assets.Scripts.UI.SlotsUI.BottomPanel
                 // A new tip shows only every "rotation" calls; the other calls just clear the
                 // text.
                 SharedData.Tips.currentRots += 1;
-                var checkign = string.Empty;
+                var nextTip = string.Empty;
                 if (SharedData.Tips.currentRots >= SharedData.Tips.rotation)
                 {
                     SharedData.Tips.currentRots = 0;
                     // Moves on to the next tip and wraps to the first one after the last.
-                    var val = SharedData.Tips.current + 1 <= SharedData.Tips.texts.Length - 1
+                    var nextIndex = SharedData.Tips.current + 1 <= SharedData.Tips.texts.Length - 1
                                   ? SharedData.Tips.current + 1
                                   : 0;
-                    SharedData.Tips.current = val;
-                    checkign = SharedData.Tips.texts[val];
+                    SharedData.Tips.current = nextIndex;
+                    nextTip = SharedData.Tips.texts[nextIndex];
                 }
 
-                if (!string.IsNullOrEmpty(checkign))
+                if (!string.IsNullOrEmpty(nextTip))
                 {
-                    StartCoroutine(WaitAndShowTip(checkign));
+                    StartCoroutine(WaitAndShowTip(nextTip));
                 }
             }
         }
