@@ -196,8 +196,7 @@ namespace Assets.Scripts.UI.SlotsUI
                     _bonusCoins = _bonusGame.jackpot;
                     // This equals current / target. For example, a target of 10 and current
                     // progress of 4 give 1 - 6/10 = 0.4.
-                    var fillAmmount = 1 - (_bonusGame.targetProgress - _bonusGame.currentProgress) / _bonusGame.targetProgress;
-                    _bonusGameProgress.fillAmount = fillAmmount;
+                    _bonusGameProgress.fillAmount = 1 - (_bonusGame.targetProgress - _bonusGame.currentProgress) / _bonusGame.targetProgress;
                     _bonusGameCoins.text = _bonusCoins > 0.5f ? LocaleHelper.ToCoinsShort(_bonusCoins) : "0";
                 }
 
@@ -229,8 +228,7 @@ namespace Assets.Scripts.UI.SlotsUI
         public void UpdateProgress(float current, float max, float coins)
         {
             _uiAnimator.SetTrigger("IsCollecting");
-            var fillAmmount = 1 - (max - current) / max;
-            _bonusGameProgress.DOFillAmount(fillAmmount, 1);
+            _bonusGameProgress.DOFillAmount(1 - (max - current) / max, 1);
 
             float currentValue = _bonusCoins;
             _bonusCoins = coins;
