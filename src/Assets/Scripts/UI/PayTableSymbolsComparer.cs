@@ -12,17 +12,17 @@ namespace Assets.Scripts.UI
     {
         public int Compare(PayTableSymbolData symbolOne, PayTableSymbolData symbolTwo)
         {
-            var maxMul1 = symbolOne.sequences.Sum(s => s.multiplier);
-            var maxMul2 = symbolTwo.sequences.Sum(s => s.multiplier);
-            if (maxMul1 == maxMul2)
+            var multiplierSum1 = symbolOne.sequences.Sum(s => s.multiplier);
+            var multiplierSum2 = symbolTwo.sequences.Sum(s => s.multiplier);
+            if (multiplierSum1 == multiplierSum2)
             {
                 return 0;
             }
-            if (maxMul1 > maxMul2)
+            if (multiplierSum1 > multiplierSum2)
             {
                 return -1;
             }
-            if (maxMul1 < maxMul2)
+            if (multiplierSum1 < multiplierSum2)
             {
                 return 1;
             }
