@@ -225,9 +225,9 @@ namespace Assets.Scripts.UI.Popup
                         // Picks the highest Priorety; among equal priorities the one queued first
                         // wins, because OrderByDescending is a stable sort. The chosen popup is
                         // taken out of the queue before it is shown.
-                        AnimationPopup pp = _popupsForShow.OrderByDescending(popup => popup.Priorety).First();
-                        _popupsForShow.Remove(pp);
-                        if (pp == null || pp.gameObject == null)
+                        AnimationPopup nextPopup = _popupsForShow.OrderByDescending(popup => popup.Priorety).First();
+                        _popupsForShow.Remove(nextPopup);
+                        if (nextPopup == null || nextPopup.gameObject == null)
                         {
                             Debug.LogError("Popup is null!");
                             continue;
@@ -243,19 +243,19 @@ namespace Assets.Scripts.UI.Popup
                         }
 
                         // A popup meant for a different screen is force-closed and never opened.
-                        if (pp.Screen == ScreensManager.Screen.Both || pp.Screen == _cachedScreensManager.CurrentScreen)
+                        if (nextPopup.Screen == ScreensManager.Screen.Both || nextPopup.Screen == _cachedScreensManager.CurrentScreen)
                         {
                             _waitForPopupClose = true;
-                            _openedPopup = pp;
-                            pp.Open();
+                            _openedPopup = nextPopup;
+                            nextPopup.Open();
 
                             if (PopupOpened != null)
                             {
-                                PopupOpened.Invoke(pp.name);
+                                PopupOpened.Invoke(nextPopup.name);
                             }
-                            _cachedSounds.PlaySound(pp.OpenSFX);
+                            _cachedSounds.PlaySound(nextPopup.OpenSFX);
                         }
-                        else pp.ForceClose();
+                        else nextPopup.ForceClose();
                     }
 
                     while (_waitForPopupClose) yield return new WaitForEndOfFrame();
