@@ -232,15 +232,15 @@ namespace Assets.Scripts.UI
                 var bet = curLevel.bets[curLevel.defaultBetIndex];
                 // The countdown text describes the next reward in the sequence, while
                 // _currentBonus and the progress bar follow the current index.
-                var nexantBonus = respone.reward.sequence[respone.reward.nextIndex];
+                var nextBonus = respone.reward.sequence[respone.reward.nextIndex];
                 _currentBonus = respone.reward.sequence[respone.reward.currentIndex];
 
-                _bonusTxtValue = (nexantBonus.type == SpinResult.MiniGameResultType.coins) ?
-                    "Get " + LocaleHelper.ToCoins(nexantBonus.defBetMult * bet) + " coins" :
-                    "Get " + nexantBonus.count + " freespins";
+                _bonusTxtValue = (nextBonus.type == SpinResult.MiniGameResultType.coins) ?
+                    "Get " + LocaleHelper.ToCoins(nextBonus.defBetMult * bet) + " coins" :
+                    "Get " + nextBonus.count + " freespins";
 
                 _bonusIndx = respone.reward.currentIndex;
-                _adsMult = nexantBonus.adsMultiplier;
+                _adsMult = nextBonus.adsMultiplier;
 
                 InitProgress();
 
