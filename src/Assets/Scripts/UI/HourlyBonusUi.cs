@@ -343,16 +343,16 @@ namespace Assets.Scripts.UI
         {
             while (!_breakTimer)
             {
-                TimeSpan raz = _bonusTime - DateTime.Now;
+                TimeSpan timeLeft = _bonusTime - DateTime.Now;
                 // Hours is the hour component only, so a remaining time of exactly a whole number
                 // of days shows as MM:SS; TotalHours supplies the full hour count otherwise.
-                if (raz.Hours > 0)
+                if (timeLeft.Hours > 0)
                     _time = _bonusTxtValue + "\nin " +
                         string.Format("{0:00}:{1:00}:{2:00}",
-                            (int)raz.TotalHours, raz.Minutes, raz.Seconds);
+                            (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds);
                 else
                     _time = _bonusTxtValue + "\nin " + string.Format("{1:00}:{2:00}",
-                               (int)raz.TotalHours, raz.Minutes, raz.Seconds);
+                               (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds);
 
                 for (int i = 0; i < _timerTexts.Length; i++)
                 {
@@ -361,7 +361,7 @@ namespace Assets.Scripts.UI
 
                 // The text is written before this check, so the last tick can show a negative
                 // countdown before the texts are hidden.
-                if (raz <= TimeSpan.Zero)
+                if (timeLeft <= TimeSpan.Zero)
                 {
                     _breakTimer = true;
 
