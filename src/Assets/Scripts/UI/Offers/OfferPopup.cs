@@ -161,10 +161,10 @@ namespace Assets.Scripts.UI.Offers
         public void CallFunction(string objCompMethod)
         {
             // Expects "objectName.Component.Method"; fewer than three dot-separated parts throws.
-            string targetTool1 = objCompMethod.Split('.')[0];
-            string component1 = objCompMethod.Split('.')[1];
-            string method1 = objCompMethod.Split('.')[2];
-            GameObject.Find(targetTool1).GetComponent(component1).SendMessage(method1);
+            string objectName = objCompMethod.Split('.')[0];
+            string componentName = objCompMethod.Split('.')[1];
+            string methodName = objCompMethod.Split('.')[2];
+            GameObject.Find(objectName).GetComponent(componentName).SendMessage(methodName);
         }
 
         public void ShowOfferAgain(bool val)
