@@ -21,8 +21,8 @@ namespace Assets.Scripts.UI.FacebookUI
 
 			foreach (var friend in friends)
 			{
-				GameObject go = Instantiate(_friendSlot, _rootObject);
-				go.GetComponent<FriendUI>().Init(friend.Key, friend.Value);
+				GameObject slot = Instantiate(_friendSlot, _rootObject);
+				slot.GetComponent<FriendUI>().Init(friend.Key, friend.Value);
 			}
 		}
 	}

@@ -19,15 +19,15 @@ namespace Assets.Scripts.UI.FacebookUI
 				Destroy(_rootObject.GetChild(a).gameObject);
 			}
 
-			float h = 0;
+			float contentHeight = 0;
 			for (int j = 0; j < gifts.Length; j++)
 			{
-				GameObject go = Instantiate(_giftSlot, _rootObject);
-				go.GetComponent<GiftUI>().Init(gifts[j], j);
-				h += 150;
+				GameObject slot = Instantiate(_giftSlot, _rootObject);
+				slot.GetComponent<GiftUI>().Init(gifts[j], j);
+				contentHeight += 150;
 			}
 
-			_rootObject.sizeDelta = new Vector2(_rootObject.rect.width, h);
+			_rootObject.sizeDelta = new Vector2(_rootObject.rect.width, contentHeight);
 		}
 
 		/// <summary>

@@ -22,8 +22,8 @@ namespace Assets.Scripts.UI.FacebookUI
 
 			for (int i = 0; i < users.Length; i++)
 			{
-				GameObject go = Instantiate(_userSlot, _rootObject);
-				go.GetComponent<LeaderboardUserUI>().Init(users[i], i + 1);
+				GameObject slot = Instantiate(_userSlot, _rootObject);
+				slot.GetComponent<LeaderboardUserUI>().Init(users[i], i + 1);
 			}
 		}
 
