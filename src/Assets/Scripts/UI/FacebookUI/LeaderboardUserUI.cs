@@ -16,11 +16,11 @@ namespace Assets.Scripts.UI.FacebookUI
 		/// <summary>
 		/// Sets IsOpen first so the row animates in even when it has no avatar to load.
 		/// </summary>
-		public void Init(LeaderboardUser user, int i)
+		public void Init(LeaderboardUser user, int place)
 		{
 			_animator.SetBool("IsOpen", true);
 
-			_place.text = i.ToString();
+			_place.text = place.ToString();
 			_name.text = user.name;
 			_score.text = user.score.ToString();
 
