@@ -232,15 +232,15 @@ namespace Assets.Scripts.UI
                 var bet = curLevel.bets[curLevel.defaultBetIndex];
                 // The countdown text describes the next reward in the sequence, while
                 // _currentBonus and the progress bar follow the current index.
-                var nexantBonus = respone.reward.sequence[respone.reward.nextIndex];
+                var nextBonus = respone.reward.sequence[respone.reward.nextIndex];
                 _currentBonus = respone.reward.sequence[respone.reward.currentIndex];
 
-                _bonusTxtValue = (nexantBonus.type == SpinResult.MiniGameResultType.coins) ?
-                    "Get " + LocaleHelper.ToCoins(nexantBonus.defBetMult * bet) + " coins" :
-                    "Get " + nexantBonus.count + " freespins";
+                _bonusTxtValue = (nextBonus.type == SpinResult.MiniGameResultType.coins) ?
+                    "Get " + LocaleHelper.ToCoins(nextBonus.defBetMult * bet) + " coins" :
+                    "Get " + nextBonus.count + " freespins";
 
                 _bonusIndx = respone.reward.currentIndex;
-                _adsMult = nexantBonus.adsMultiplier;
+                _adsMult = nextBonus.adsMultiplier;
 
                 InitProgress();
 
@@ -343,16 +343,16 @@ namespace Assets.Scripts.UI
         {
             while (!_breakTimer)
             {
-                TimeSpan raz = _bonusTime - DateTime.Now;
+                TimeSpan timeLeft = _bonusTime - DateTime.Now;
                 // Hours is the hour component only, so a remaining time of exactly a whole number
                 // of days shows as MM:SS; TotalHours supplies the full hour count otherwise.
-                if (raz.Hours > 0)
+                if (timeLeft.Hours > 0)
                     _time = _bonusTxtValue + "\nin " +
                         string.Format("{0:00}:{1:00}:{2:00}",
-                            (int)raz.TotalHours, raz.Minutes, raz.Seconds);
+                            (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds);
                 else
                     _time = _bonusTxtValue + "\nin " + string.Format("{1:00}:{2:00}",
-                               (int)raz.TotalHours, raz.Minutes, raz.Seconds);
+                               (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds);
 
                 for (int i = 0; i < _timerTexts.Length; i++)
                 {
@@ -361,7 +361,7 @@ namespace Assets.Scripts.UI
 
                 // The text is written before this check, so the last tick can show a negative
                 // countdown before the texts are hidden.
-                if (raz <= TimeSpan.Zero)
+                if (timeLeft <= TimeSpan.Zero)
                 {
                     _breakTimer = true;
 
