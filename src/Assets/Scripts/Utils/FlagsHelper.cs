@@ -10,24 +10,24 @@ namespace Assets.Scripts.Utils
     {
         public static bool IsSet<T>(this T flags, T flag) where T : struct
         {
-            int num = (int)(object)(flags);
-            int num2 = (int)(object)(flag);
+            int flagsValue = (int)(object)flags;
+            int flagValue = (int)(object)flag;
             // True if any bit of flag is set. For example, flags 0x5 with flag 0x4 gives true.
-            return (num & num2) != 0;
+            return (flagsValue & flagValue) != 0;
         }
 
         public static void Set<T>(ref this T flags, T flag) where T : struct
         {
-            int num = (int)(object)(flags);
-            int num2 = (int)(object)(flag);
-            flags = (T)(object)(num | num2);
+            int flagsValue = (int)(object)flags;
+            int flagValue = (int)(object)flag;
+            flags = (T)(object)(flagsValue | flagValue);
         }
 
         public static void Unset<T>(ref this T flags, T flag) where T : struct
         {
-            int num = (int)(object)(flags);
-            int num2 = (int)(object)(flag);
-            flags = (T)(object)(num & ~num2);
+            int flagsValue = (int)(object)flags;
+            int flagValue = (int)(object)flag;
+            flags = (T)(object)(flagsValue & ~flagValue);
         }
     }
 }
