@@ -42,7 +42,7 @@ public class ThemesFiller : ScrollRect
 
 	private List<ThemeIcon> _allThemes;
 
-	private ThemeIcon tIcon;
+	private ThemeIcon _chosenIcon;
 
 	public bool ThemesRecived { get; private set; }
 
@@ -57,9 +57,9 @@ public class ThemesFiller : ScrollRect
 			_allThemes = new List<ThemeIcon>(games.Count);
 			foreach (string gameId in games.Keys)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(_themeIconPrefab);
-				gameObject.name = gameId;
-				gameObject.transform.SetParent(_themeIconsRoot, false);
+				GameObject iconObject = UnityEngine.Object.Instantiate(_themeIconPrefab);
+				iconObject.name = gameId;
+				iconObject.transform.SetParent(_themeIconsRoot, false);
 				ThemeIconData themeIconData = SharedData.ThemeIcons.Find((ThemeIconData i) => i.ThemeId.Equals(gameId));
 				ThemeState labelState;
 				// An empty label falls back to the "Default" theme state.
@@ -76,11 +76,11 @@ public class ThemesFiller : ScrollRect
 					Debug.LogException(new Exception("Border not found for label " + statuses[gameId].label));
 				}
 				// An icon data entry with an empty ThemeId gets the default sprite.
-				Sprite icon = ((!string.IsNullOrEmpty(themeIconData.ThemeId)) ? themeIconData.Icon : _defaultIcon);
-				ThemeIcon componentInChildren = gameObject.GetComponentInChildren<ThemeIcon>();
-				componentInChildren.Init(gameId, icon, labelState, statuses[gameId].status, statuses[gameId].rangeLevel, statuses[gameId].forceDefault);
-				_allThemes.Add(componentInChildren);
-				componentInChildren.transform.parent.gameObject.SetActive(true);
+				Sprite icon = !string.IsNullOrEmpty(themeIconData.ThemeId) ? themeIconData.Icon : _defaultIcon;
+				ThemeIcon themeIcon = iconObject.GetComponentInChildren<ThemeIcon>();
+				themeIcon.Init(gameId, icon, labelState, statuses[gameId].status, statuses[gameId].rangeLevel, statuses[gameId].forceDefault);
+				_allThemes.Add(themeIcon);
+				themeIcon.transform.parent.gameObject.SetActive(true);
 			}
 		}
 		else
@@ -107,7 +107,7 @@ public class ThemesFiller : ScrollRect
 					{
 						Debug.LogException(new Exception("Border not found for label " + gameStatus.Value.label));
 					}
-					Sprite newIcon = ((!string.IsNullOrEmpty(newIconData.ThemeId)) ? newIconData.Icon : _defaultIcon);
+					Sprite newIcon = !string.IsNullOrEmpty(newIconData.ThemeId) ? newIconData.Icon : _defaultIcon;
 					themeIcon = newObject.GetComponentInChildren<ThemeIcon>();
 					themeIcon.Init(gameStatus.Key, newIcon, newLabelState, gameStatus.Value.status, gameStatus.Value.rangeLevel, gameStatus.Value.forceDefault);
 					_allThemes.Add(themeIcon);
@@ -128,31 +128,31 @@ public class ThemesFiller : ScrollRect
 
 	public void MoveTheme(string themeid)
 	{
-		tIcon = _allThemes.Find((ThemeIcon t) => t.ThemeId == themeid);
-		if (tIcon != null)
+		_chosenIcon = _allThemes.Find((ThemeIcon t) => t.ThemeId == themeid);
+		if (_chosenIcon != null)
 		{
-			_icon.sprite = tIcon.Sprite;
+			_icon.sprite = _chosenIcon.Sprite;
 			// x adds the grandparent's offset so the moving copy starts where the scrolled icon
 			// appears. y uses the parent's own value only.
-			Vector2 offset = (tIcon.transform.parent as RectTransform).anchoredPosition + (tIcon.transform.parent.parent as RectTransform).anchoredPosition;
-			_iconForMove.anchoredPosition = new Vector2(offset.x, (tIcon.transform.parent as RectTransform).anchoredPosition.y);
+			Vector2 offset = (_chosenIcon.transform.parent as RectTransform).anchoredPosition + (_chosenIcon.transform.parent.parent as RectTransform).anchoredPosition;
+			_iconForMove.anchoredPosition = new Vector2(offset.x, (_chosenIcon.transform.parent as RectTransform).anchoredPosition.y);
 			// Move and scale tweens run in parallel, lasting _iconMoveSpeed and _iconScaleSpeed
 			// seconds.
 			ShortcutExtensions46.DOAnchorPos(_iconForMove, _movePos.anchoredPosition, _iconMoveSpeed, false);
 			ShortcutExtensions.DOScale(_iconForMove, new Vector3(_iconScale.x, _iconScale.y, 1f), _iconScaleSpeed);
 		}
 		// A theme without an icon in the list has no tile to download or open it.
-		if (tIcon == null)
+		if (_chosenIcon == null)
 		{
 			return;
 		}
 		// The switch is prepared before the download check, so both branches below start it.
 		UnityEngine.Object.FindObjectOfType<ScreensManager>().PrepareSwitchToSlots();
-		if (!tIcon.IsDownloaded)
+		if (!_chosenIcon.IsDownloaded)
 		{
 			// A theme that is not yet downloaded goes through DownloadAndRun, and no PrepareGame
 			// request is sent from here.
-			tIcon.DownloadAndRun();
+			_chosenIcon.DownloadAndRun();
 			return;
 		}
 		BaseGameRequest baseGameRequest = new BaseGameRequest();
@@ -164,10 +164,10 @@ public class ThemesFiller : ScrollRect
 	{
 		base.OnDisable();
 		ThemesRecived = false;
-		if (tIcon != null)
+		if (_chosenIcon != null)
 		{
 			// Reactivates the last chosen icon when the lobby is disabled.
-			tIcon.gameObject.SetActive(true);
+			_chosenIcon.gameObject.SetActive(true);
 		}
 	}
 
@@ -186,9 +186,9 @@ public class ThemesFiller : ScrollRect
 		// list there are none.
 		if (_allThemes != null)
 		{
-			foreach (ThemeIcon allTheme in _allThemes)
+			foreach (ThemeIcon themeIcon in _allThemes)
 			{
-				allTheme.Disable();
+				themeIcon.Disable();
 			}
 		}
 		base.OnBeginDrag(eventData);
