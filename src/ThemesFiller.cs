@@ -138,8 +138,8 @@ public class ThemesFiller : ScrollRect
 			_iconForMove.anchoredPosition = new Vector2(offset.x, (_chosenIcon.transform.parent as RectTransform).anchoredPosition.y);
 			// Move and scale tweens run in parallel, lasting _iconMoveSpeed and _iconScaleSpeed
 			// seconds.
-			ShortcutExtensions46.DOAnchorPos(_iconForMove, _movePos.anchoredPosition, _iconMoveSpeed, false);
-			ShortcutExtensions.DOScale(_iconForMove, new Vector3(_iconScale.x, _iconScale.y, 1f), _iconScaleSpeed);
+			_iconForMove.DOAnchorPos(_movePos.anchoredPosition, _iconMoveSpeed, false);
+			_iconForMove.DOScale(new Vector3(_iconScale.x, _iconScale.y, 1f), _iconScaleSpeed);
 		}
 		// A theme without an icon in the list has no tile to download or open it.
 		if (_chosenIcon == null)
