@@ -318,16 +318,16 @@ public class ThemeIcon : MonoBehaviour
 		}
 	}
 
-	private void OnThemeDownloaded(object dTag)
+	private void OnThemeDownloaded(object tag)
 	{
-		if (!(dTag is string)) {
+		if (!(tag is string)) {
 			return;
 		}
 
-		var url = (string)dTag;
+		var themeId = (string)tag;
 
 		// Every tile hears every download, so only its own theme id is handled.
-		if (!_themeId.Equals(url)) {
+		if (!_themeId.Equals(themeId)) {
 			return;
 		}
 
@@ -348,13 +348,13 @@ public class ThemeIcon : MonoBehaviour
 		FindObjectOfType<AssetBundleDownloader>().QueueBundleDownload<MiniGameData>(_visualPackMiniGameUrl, true, _visualPackMiniGameUrl, DownloadProgressMg);
 	}
 
-	private void OnMiniGameDownloaded(object dTag)
+	private void OnMiniGameDownloaded(object tag)
 	{
-		if (!(dTag is string)) {
+		if (!(tag is string)) {
 			return;
 		}
 
-		var url = (string)dTag;
+		var url = (string)tag;
 
 		if (!url.Equals(_visualPackMiniGameUrl)) {
 			return;
@@ -426,15 +426,15 @@ public class ThemeIcon : MonoBehaviour
 
 	private IEnumerator WaitThemesLoading()
 	{
-		var tf = FindObjectOfType<ThemesFiller>();
-		while (!tf.ThemesRecived) {
+		var themesFiller = FindObjectOfType<ThemesFiller>();
+		while (!themesFiller.ThemesRecived) {
 			yield return new WaitForEndOfFrame();
 		}
 		
 		// The simulated tap also waits for the offers, so a default download does not start during
 		// lobby loading.
-		var le = FindObjectOfType<LobbyEmu>();
-		while (!le.OffersDownloaded) {
+		var lobby = FindObjectOfType<LobbyEmu>();
+		while (!lobby.OffersDownloaded) {
 			yield return new WaitForEndOfFrame();
 		}
 		OnBtnClick();
