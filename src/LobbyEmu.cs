@@ -231,23 +231,23 @@ public class LobbyEmu : MonoBehaviour
 
         // Levels must be sorted by needed_experience. Experience at or above the last threshold
         // keeps the last level, which is then its own next level.
-        var k = levels.Count - 1;
-        var currentLevel = levels[k];
+        var currentIndex = levels.Count - 1;
+        var currentLevel = levels[currentIndex];
 
         for (var i = 0; i < levels.Count - 1; i++)
         {
             if (_currentExp >= levels[i].needed_experience && _currentExp < levels[i + 1].needed_experience)
             {
                 currentLevel = levels[i];
-                k = i;
+                currentIndex = i;
             }
         }
         var currentLevelName = currentLevel.name;
-        var nextLevel = levels[Math.Min(k + 1, levels.Count - 1)];
+        var nextLevel = levels[Math.Min(currentIndex + 1, levels.Count - 1)];
 
         SharedData.SetPlayerLevel(currentLevel, nextLevel);
 
-        var prevLevel = k <= 0 ? null : levels[k - 1];
+        var prevLevel = currentIndex <= 0 ? null : levels[currentIndex - 1];
         _maxExp = nextLevel.needed_experience;
 
         // From the second level on, experience is shown relative to the current level. For
@@ -364,16 +364,16 @@ public class LobbyEmu : MonoBehaviour
         FindObjectOfType<AssetBundleDownloader>().QueueBundleDownload<ThemeIconsData>(path, false, "icons");
     }
 
-    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object dTag)
+    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object tag)
     {
         // The downloader raises this event for every bundle, so only the "icons" tag is handled
         // here.
-        if (!(dTag is string)) return;
-        var id = (string)dTag;
+        if (!(tag is string)) return;
+        var id = (string)tag;
         if (!id.Equals("icons")) return;
 
-        var obj = assets[0] as ThemeIconsData;
-        if (obj == null)
+        var iconsData = assets[0] as ThemeIconsData;
+        if (iconsData == null)
         {
             Debug.LogError("ThemeIconsData not loaded!");
             return;
@@ -382,8 +382,8 @@ public class LobbyEmu : MonoBehaviour
         // listening for another attempt.
         FindObjectOfType<AssetBundleDownloader>().OnAssetsDownloaded -= OnAssetsDownloaded;
 
-        SharedData.ThemeIcons = obj.ThemeIcons;
-        SharedData.ThemeStates = obj.ThemeStates;
+        SharedData.ThemeIcons = iconsData.ThemeIcons;
+        SharedData.ThemeStates = iconsData.ThemeStates;
         StartCoroutine(WaitDataForIcons());
     }
     private int _checkedThemesPack = 0;
@@ -442,8 +442,8 @@ public class LobbyEmu : MonoBehaviour
             return;
         }
 
-        var abd = FindObjectOfType<AssetBundleDownloader>();
-        abd.GetLastModifiedTime(packThemeUrl, delegate (string dataTime)
+        var downloader = FindObjectOfType<AssetBundleDownloader>();
+        downloader.GetLastModifiedTime(packThemeUrl, delegate (string dataTime)
         {
             // The counter goes up before the error check, so a failed lookup still lets loading
             // finish.
@@ -453,11 +453,11 @@ public class LobbyEmu : MonoBehaviour
                 Debug.LogError("CheckThemeCallback for " + packThemeUrl);
                 return;
             }
-            var iscomplite = abd.WebAndCacheFileIsEquals(dataTime, fileName);
+            var isSameAsCache = downloader.WebAndCacheFileIsEquals(dataTime, fileName);
 
             // When a cached pack differs from the server version, it is deleted and its downloaded
             // flag is cleared, so it will be downloaded again.
-            if (!iscomplite)
+            if (!isSameAsCache)
             {
                 if (isTheme)
                 {
@@ -469,7 +469,7 @@ public class LobbyEmu : MonoBehaviour
                     Debug.Log("Minigame pack for " + gameId + " is old, deleted");
                     PlayerPrefs.SetInt(gameId + "_MGDownloaded", 0);
                 }
-                abd.DeleteFromCache(fileName);
+                downloader.DeleteFromCache(fileName);
             }
         });
     }
