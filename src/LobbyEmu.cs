@@ -217,10 +217,10 @@ public class LobbyEmu : MonoBehaviour
     private void OnDownloadPogress(float val)
     {
         // Download progress 0..1 maps to 0.5..0.83; for example, 0.6 gives 0.5 + 0.2 = 0.7.
-        var sProgress = 0.5f + (val / 3f);
+        var targetFill = 0.5f + (val / 3f);
         // SmoothStep with t=0.1 moves the bar only part of the way toward the target on each
         // callback, which keeps the motion smooth.
-        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, sProgress, 0.1f);
+        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, targetFill, 0.1f);
     }
 
     private void LevelsInfoCallback(LevelsConfig data)
@@ -349,8 +349,8 @@ public class LobbyEmu : MonoBehaviour
     private void OnOffersDownloadPogress(float val)
     {
         // Offer progress 0..1 maps to 0.67..1.0; for example, 0.5 gives 0.83.
-        var sProgress = 0.67f + (val / 3f);
-        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, sProgress, 0.1f);
+        var targetFill = 0.67f + (val / 3f);
+        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, targetFill, 0.1f);
         _offersRecieved = val >= 1f;
         if (_offersRecieved)
             FindObjectOfType<AssetBundleDownloader>().MaxDownloads = 25;

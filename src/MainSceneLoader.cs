@@ -16,8 +16,8 @@ public class MainSceneLoader : MonoBehaviour
         {
             // Scene progress 0..1 fills only the first half of the bar (0..0.5); the lobby
             // continues from 0.5.
-            var sProgress = loadLevel.progress / 2f;
-            _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, sProgress, 0.1f);
+            var targetFill = loadLevel.progress / 2f;
+            _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, targetFill, 0.1f);
             yield return new WaitForEndOfFrame();
         }
     }
