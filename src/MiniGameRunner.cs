@@ -37,13 +37,13 @@ public class MiniGameRunner : MonoBehaviour
     /// Other downloads share this event; only the bundle tagged with the current pack URL is
     /// handled, then the handler unsubscribes so it runs once per request.
     /// </summary>
-    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object dTag)
+    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object tag)
     {
-        if (!(dTag is string)) {
+        if (!(tag is string)) {
             return;
         }
-        var assetName = dTag as string;
-        if (!_mgUrl.Equals(assetName)) {
+        var url = tag as string;
+        if (!_mgUrl.Equals(url)) {
             return;
         }
 
@@ -289,14 +289,14 @@ public class MiniGameRunner : MonoBehaviour
 		if (_savedStickedBars == null)
 			_savedStickedBars = new List<StickedBar>(30);
 
-        var sb = new StickedBar(i, j);
+        var bar = new StickedBar(i, j);
         // Duplicate positions are not stored.
-        if (_savedStickedBars.Contains(sb))
+        if (_savedStickedBars.Contains(bar))
         {
             return;
         }
 
-        _savedStickedBars.Add(sb);
+        _savedStickedBars.Add(bar);
     }
 	
 	public void DeleteStickedBar(int i, int j)
