@@ -67,36 +67,36 @@ public class ReelSounds : MonoBehaviour
         {
             // This is an integer division, so 5 reels gives 2 and the reels are laid out around
             // index 2.
-            int im2 = Mathf.CeilToInt(reelsCount / 2);
+            int middleReel = Mathf.CeilToInt(reelsCount / 2);
             // With barSizeX 2, barsOffsetByX 0 and 5 reels, x comes out as -4, -2, 0, 2, 4.
-            Vector2 nPos = new Vector2(barSizeX * (i - im2) - barsOffsetByX, 0f);
-            GameObject go = new GameObject("reelStopSound " + i);
-            go.transform.SetParent(this.transform, false);
+            Vector2 reelPosition = new Vector2(barSizeX * (i - middleReel) - barsOffsetByX, 0f);
+            GameObject stopObject = new GameObject("reelStopSound " + i);
+            stopObject.transform.SetParent(this.transform, false);
             // Position is set in world space after parenting. Stop sources sit 2.5 units below the
             // reel line, and anticipation sources sit on it.
-            go.transform.position = nPos - new Vector2(0f, 2.5f);
-            AudioSource aSource = go.AddComponent<AudioSource>();
-            aSource.playOnAwake = false;
-            aSource.loop = false;
-            aSource.clip = _reelStopClip;
-            _reelsStoped[i] = aSource;
-            GameObject goanc = new GameObject("reelAncSound " + i);
-            goanc.transform.SetParent(this.transform, false);
-            goanc.transform.position = nPos;
-            AudioSource aSourceanc = goanc.AddComponent<AudioSource>();
-            aSourceanc.playOnAwake = false;
+            stopObject.transform.position = reelPosition - new Vector2(0f, 2.5f);
+            AudioSource stopSource = stopObject.AddComponent<AudioSource>();
+            stopSource.playOnAwake = false;
+            stopSource.loop = false;
+            stopSource.clip = _reelStopClip;
+            _reelsStoped[i] = stopSource;
+            GameObject anticipationObject = new GameObject("reelAncSound " + i);
+            anticipationObject.transform.SetParent(this.transform, false);
+            anticipationObject.transform.position = reelPosition;
+            AudioSource anticipationSource = anticipationObject.AddComponent<AudioSource>();
+            anticipationSource.playOnAwake = false;
             // The anticipation sound loops until its reel stops or all sounds are stopped.
-            aSourceanc.loop = true;
-            aSourceanc.clip = _ancClip;
-            _anticipationEffects[i] = aSourceanc;
+            anticipationSource.loop = true;
+            anticipationSource.clip = _ancClip;
+            _anticipationEffects[i] = anticipationSource;
         }
     }
 
-    private void OnSpinPaused(bool b)
+    private void OnSpinPaused(bool paused)
     {
         if (!SharedData.MusicAndSoundEnable) return;
         if (_anticipationEffects == null) return;
-        if (b)
+        if (paused)
         {
             _spinStarted.Pause();
             for (int i = 0; i < _anticipationEffects.Length; i++)
