@@ -108,14 +108,14 @@ public class FacebookStatusUI : MonoBehaviour
 	/// <summary>
 	/// The bool argument is ignored; login state is read from FBHelper instead.
 	/// </summary>
-	private void OnInitComplete(bool b)
+	private void OnInitComplete(bool initialized)
 	{
 		_fbLoginBtnAnimator.SetInteger("Status", _fbHelper.IsLoggedIn == false ? 1 : 2);
 		_connectState = ConnectState.NotConnected;
 		_coinsForLogin.SetActive(true);
 	}
 
-	private void Error(string s)
+	private void Error(string message)
 	{
 		_connectState = ConnectState.Error;
 		_fbLoginBtnAnimator.SetInteger("Status", 1);
@@ -150,33 +150,33 @@ public class FacebookStatusUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows a countdown until sTime while any popup is open, and re-enables the send button once
+	/// Shows a countdown until nextGiftTime while any popup is open, and re-enables the send button once
 	/// it is reached.
 	/// </summary>
-	private IEnumerator UpdateSendGiftBtnTimer(System.DateTime sTime)
+	private IEnumerator UpdateSendGiftBtnTimer(System.DateTime nextGiftTime)
 	{
 		_giftsInfoText.text = string.Empty;
 		string giftTime = string.Empty;
-		string tStr = "Next gift to this friend will be available";
+		string nextGiftText = "Next gift to this friend will be available";
 
 		// The short delay gives the send-gift popup time to open so HasOpenedPopup is true on the
 		// first check.
 		yield return new WaitForSeconds(0.25f);
 		while (PopupManager.Instance.HasOpenedPopup)
 		{
-			var t = sTime - System.DateTime.Now;
+			var t = nextGiftTime - System.DateTime.Now;
 			// An hour or more, days included, uses the long format. Example: 1h05m09s shows
 			// "01:05:09", 1d0h00m09s shows "24:00:09", 4m09s shows "04:09".
 			if (t.TotalHours >= 1)
 			{
-				giftTime = tStr + " in " + string.Format("{0:00}:{1:00}:{2:00}", (int) t.TotalHours,
+				giftTime = nextGiftText + " in " + string.Format("{0:00}:{1:00}:{2:00}", (int) t.TotalHours,
 					           t.Minutes, t.Seconds);
 			}
 			else
 			{
 				// Index 0 is passed but not used by this format, so only minutes and seconds are
 				// shown.
-				giftTime = tStr + " in " + string.Format("{1:00}:{2:00}", (int) t.TotalHours,
+				giftTime = nextGiftText + " in " + string.Format("{1:00}:{2:00}", (int) t.TotalHours,
 					           t.Minutes, t.Seconds);
 			}
 
@@ -381,8 +381,8 @@ public class FacebookStatusUI : MonoBehaviour
 		    _fbServerController.SendFriendsDelay.ContainsKey(_giftFreindId))
 		{
 			_sendGiftButton.interactable = false;
-			System.DateTime sTime = _fbServerController.SendFriendsDelay[_giftFreindId];
-			StartCoroutine(UpdateSendGiftBtnTimer(sTime));
+			System.DateTime nextGiftTime = _fbServerController.SendFriendsDelay[_giftFreindId];
+			StartCoroutine(UpdateSendGiftBtnTimer(nextGiftTime));
 		}
 	}
 

@@ -30,7 +30,7 @@ public class SettingsUI : MonoBehaviour
         }
     }
 
-    private void OnInitComplete(bool b)
+    private void OnInitComplete(bool initialized)
     {
         _fbToogle.enabled = true;
         // The toggle is inverted, so on means logged out.
@@ -48,7 +48,7 @@ public class SettingsUI : MonoBehaviour
         _fbToogle.onValueChanged.AddListener(OnFacebookToogle);
     }
 
-    private void OnLogInFailed(string s)
+    private void OnLogInFailed(string error)
     {
         if (_fbToogle.isOn) return;
         _fbToogle.onValueChanged.RemoveAllListeners();

@@ -107,7 +107,7 @@ public class SpinOMeterUI : MonoBehaviour
             StartCoroutine(WaitUnityAnims(4));
     }
 
-    private void InstanceOnLevelUpPopupClosed(bool b)
+    private void InstanceOnLevelUpPopupClosed(bool goToNewTheme)
     {
         if(_spinoMeterAvaibleShowed)
             return;
