@@ -135,8 +135,8 @@ public class SpinOMeterUI : MonoBehaviour
         _currentSpinsCount++;
 
         // Example: 12 of 40 spins gives a fill of 0.3.
-        float f = (float)_currentSpinsCount / (float)_targetSpinsCount;
-        _progress.DOFillAmount(f, 0.25f);
+        float fill = (float)_currentSpinsCount / _targetSpinsCount;
+        _progress.DOFillAmount(fill, 0.25f);
 
         // Equality check fires the bonus popup exactly once, on the spin that reaches the target.
         if(_currentSpinsCount == _targetSpinsCount && !_breakTimer)
@@ -299,8 +299,8 @@ private void SpinMeterProgressRespone(SpinMeterProgress data)
             _targetSpinsCount  = data.targetSpinCount;
             _currentSpinsCount = data.currentSpinCount;
 
-            float f = (float)_currentSpinsCount / (float)_targetSpinsCount;
-            _progress.DOFillAmount(f, 0.25f);
+            float fill = (float)_currentSpinsCount / _targetSpinsCount;
+            _progress.DOFillAmount(fill, 0.25f);
 
             for (int i = 0; i < _fullCoinsBonusInPopup.Length; i++)
             { _fullCoinsBonusInPopup[i].text = LocaleHelper.ToCoins(data.fullPotentialPrize); }
