@@ -28,9 +28,9 @@ public class ClicksDetector : MonoBehaviour, IPointerClickHandler
         }
     }
 
-    public void SetActivePopup(GameObject o)
+    public void SetActivePopup(GameObject popup)
     {
-        _currentOpened = o.transform;
+        _currentOpened = popup.transform;
     }
 
     public void OnPointerClick(PointerEventData eventData)

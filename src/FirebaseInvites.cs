@@ -111,12 +111,12 @@ public class FirebaseInvites : MonoBehaviour
 	/// </summary>
 	IEnumerator SendToken(string token)
 	{
-		var sc = FindObjectOfType<ScreensManager> ();
+		var screensManager = FindObjectOfType<ScreensManager> ();
 		while (string.IsNullOrEmpty(SharedData.UserName))
 		{
 			yield return new WaitForSeconds (0.5f);
 		}
-		while (sc.IsLoading)
+		while (screensManager.IsLoading)
 		{
 			yield return new WaitForSeconds (0.5f);
 		}

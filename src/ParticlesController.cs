@@ -11,24 +11,24 @@ public class ParticlesController : MonoBehaviour
     /// Missing list, empty name or no match are silently ignored; the first system with that name
     /// is used.
     /// </summary>
-    public void EnableParticle(string _name)
+    public void EnableParticle(string particleName)
     {
         if (Particles == null) return;
-        if (string.IsNullOrEmpty(_name)) return;
+        if (string.IsNullOrEmpty(particleName)) return;
 
-        var particleSystem = Particles.Find(p => p != null && p.name == _name);
+        var particleSystem = Particles.Find(p => p != null && p.name == particleName);
         if (particleSystem == null)  return;
 
         // Passing true plays child particle systems too.
         particleSystem.Play(true);
     }
 
-    public void DisableParticle(string _name)
+    public void DisableParticle(string particleName)
     {
         if (Particles == null) return;
-        if (string.IsNullOrEmpty(_name)) return;
+        if (string.IsNullOrEmpty(particleName)) return;
 
-        var particleSystem = Particles.Find(p => p != null && p.name == _name);
+        var particleSystem = Particles.Find(p => p != null && p.name == particleName);
         if (particleSystem == null) return;
 
         // Passing true stops child particle systems too.
