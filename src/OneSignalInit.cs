@@ -12,7 +12,7 @@ public class OneSignalInit : MonoBehaviour
 	/// </summary>
 	public bool Enabled
 	{
-		get{ return !(PlayerPrefs.GetInt ("Pushes", 0) == 2); }
+		get{ return PlayerPrefs.GetInt ("Pushes", 0) != 2; }
 	}
 
 	void Start ()
