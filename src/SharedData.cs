@@ -176,8 +176,7 @@ public static class SharedData
     {
         // Gives a URL such as url/AssetBundles/Android/ETC2RGBA.theme/packName.
         string variation = string.Format("{0}.{1}", _variation, @for);
-        string url = string.Format("{0}/{1}/{2}/{3}/{4}", _resourcesUrl, resourceType, _usedPlatform, variation, packName);
-        return url;
+        return string.Format("{0}/{1}/{2}/{3}/{4}", _resourcesUrl, resourceType, _usedPlatform, variation, packName);
     }
 
     public static void SetGamesStatuses(Dictionary<string, GameStatus> gamesSatuses)
