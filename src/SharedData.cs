@@ -214,25 +214,25 @@ public static class SharedData
             return null;
         }
         // Find returns null when no special matches, which leaves no prizes.
-        var prizes_ = winSpecialsList.Find(ws => { return ws.symbolType.Equals(specialName); })?.prizes;
-        if (prizes_ == null || prizes_.Count == 0)
+        var specialPrizes = winSpecialsList.Find(ws => { return ws.symbolType.Equals(specialName); })?.prizes;
+        if (specialPrizes == null || specialPrizes.Count == 0)
         {
             Debug.LogError("GetWinSpecialsPrizes prizes for " + themeId + " and special " + specialName + " not found");
             return null;
         }
         // Needs a prize entry for exactly this symbol count.
-        var values = prizes_.Find(p => { return p.count == symbolsCount; });
-        if (values == null)
+        var countPrize = specialPrizes.Find(p => { return p.count == symbolsCount; });
+        if (countPrize == null)
         {
             Debug.LogError("GetWinSpecialsPrizes prize for " + themeId + " and special " + specialName +
                 " and symbolsCount " + symbolsCount + " not found!");
-            foreach (var winSpecialPrize in prizes_)
+            foreach (var winSpecialPrize in specialPrizes)
             {
                 Debug.Log("winSpecialPrize " + winSpecialPrize.count + " = " + winSpecialPrize.values);
             }
             return null;
         }
-        return values.values;
+        return countPrize.values;
     }
 
     public static void SaveFreeSpins(Dictionary<string, List<FreeSpinPortion>> freeSpinsData)
