@@ -113,18 +113,18 @@ public class PlayerInfoUi : MonoBehaviour
 
         yield return new WaitForSeconds(_waitBeforeIncreaseExp);
 
-        var maxval = 1 - (float)(max - current) / max;
+        var targetFill = 1 - (float)(max - current) / max;
 
         // A target at or below the current fill means a new level began, so the bar is emptied
         // before filling again instead of shrinking back.
-        if (_expProgressBar.fillAmount > 0f && _expProgressBar.fillAmount >= maxval)
+        if (_expProgressBar.fillAmount > 0f && _expProgressBar.fillAmount >= targetFill)
         {
             _expProgressBar.fillAmount = 0f;
             yield return new WaitForSeconds(0.02f);
         }
 
         // Yielding the tween itself would wait one frame only, so the fill's time is waited.
-        _expProgressBar.DOFillAmount(maxval, 0.8f);
+        _expProgressBar.DOFillAmount(targetFill, 0.8f);
         yield return new WaitForSeconds(0.8f);
 
         _fillProgressInProcess = false;
@@ -305,8 +305,8 @@ public class PlayerInfoUi : MonoBehaviour
         // Shows the spin result ahead of the server: coins drop by the total bet and experience
         // grows by the same amount.
         var currentBetUsed = UnityEngine.Object.FindObjectOfType<BetsBlock>().GetUsedTotalBet();
-        var _fakebalans = Balance - currentBetUsed;
-        SetBalanceTxtWhithEffects(_fakebalans);
+        var fakeBalance = Balance - currentBetUsed;
+        SetBalanceTxtWhithEffects(fakeBalance);
         UpdateFakeExp(Mathf.RoundToInt(Exp + UnityEngine.Object.FindObjectOfType<BetsBlock>().GetUsedTotalBet()));
     }
 
