@@ -72,7 +72,7 @@ public class PlayerInfoUi : MonoBehaviour
         Exp = current;
         // Share of the level filled, e.g. current 30, max 120 gives 1 - 90/120 = 0.25; values
         // outside 0..1 are clamped so the bar and text never overshoot.
-        var newExpInPercent = Mathf.Clamp01(1 - (float)(max - current) / max);
+        var newExpInPercent = Mathf.Clamp01(1 - (max - current) / max);
 
         // Only one text count-up runs at a time; a new call restarts it from the last target
         // percentage.
@@ -96,7 +96,7 @@ public class PlayerInfoUi : MonoBehaviour
     public void SetExpTxtNow(float current, long max)
     {
         Exp = current;
-        _expInPercent = 1 - Mathf.Abs((float)(max - current) / max);
+        _expInPercent = 1 - Mathf.Abs((max - current) / max);
         // A negative share, meaning current is below zero for this level, is shown as a full bar.
         if (_expInPercent < 0)
             _expInPercent = 1f;
@@ -113,7 +113,7 @@ public class PlayerInfoUi : MonoBehaviour
 
         yield return new WaitForSeconds(_waitBeforeIncreaseExp);
 
-        var targetFill = 1 - (float)(max - current) / max;
+        var targetFill = 1 - (max - current) / max;
 
         // A target at or below the current fill means a new level began, so the bar is emptied
         // before filling again instead of shrinking back.
@@ -331,7 +331,7 @@ public class PlayerInfoUi : MonoBehaviour
     {
         // Carry-over past the threshold into the new level; with no previous level only the
         // current threshold is subtracted.
-        var value = Mathf.Abs(SharedData.PlayerPrevLevel == null ? _preLvlExp - SharedData.PlayerLevel.needed_experience : _preLvlExp - SharedData.PlayerLevel.needed_experience + (float)SharedData.PlayerPrevLevel.needed_experience);
+        var value = Mathf.Abs(SharedData.PlayerPrevLevel == null ? _preLvlExp - SharedData.PlayerLevel.needed_experience : _preLvlExp - SharedData.PlayerLevel.needed_experience + SharedData.PlayerPrevLevel.needed_experience);
         SetBalanceTxtWhithEffects(Balance + SharedData.PlayerLevel.reachPrizeInCoins);
         SetExpTxt(value, SharedData.PlayerNextLevel.needed_experience - SharedData.PlayerLevel.needed_experience);
         SetLevelTxt(SharedData.PlayerLevel.name);
