@@ -35,13 +35,13 @@ public class MiniGameSounds : MonoBehaviour
 
             if (_cachedAudioSource.isPlaying)
             {
-                var tempAs = AddNewAudioSource();
-                tempAs.clip = _cellOpen;
+                var extraSource = AddNewAudioSource();
+                extraSource.clip = _cellOpen;
 
                 // The extra source is destroyed after one length of its clip.
-                StartCoroutine(this.DestoryTempAudioSource(tempAs));
+                StartCoroutine(this.DestoryTempAudioSource(extraSource));
 
-                tempAs.Play();
+                extraSource.Play();
             }
             else
             {
@@ -68,12 +68,12 @@ public class MiniGameSounds : MonoBehaviour
 
             if (_cachedAudioSource.isPlaying)
             {
-                var tempAs = AddNewAudioSource();
-                tempAs.clip = _allCellsOpen;
+                var extraSource = AddNewAudioSource();
+                extraSource.clip = _allCellsOpen;
 
-                StartCoroutine(this.DestoryTempAudioSource(tempAs));
+                StartCoroutine(this.DestoryTempAudioSource(extraSource));
 
-                tempAs.Play();
+                extraSource.Play();
             }
             else
             {
@@ -85,11 +85,11 @@ public class MiniGameSounds : MonoBehaviour
 
     private AudioSource AddNewAudioSource()
     {
-        AudioSource asource = this.gameObject.AddComponent<AudioSource>();
-        asource.playOnAwake = false;
-        asource.loop = false;
+        AudioSource source = this.gameObject.AddComponent<AudioSource>();
+        source.playOnAwake = false;
+        source.loop = false;
 
-        return asource;
+        return source;
     }
 
     private IEnumerator DestoryTempAudioSource(AudioSource temp)
