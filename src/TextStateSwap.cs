@@ -120,16 +120,16 @@ public class TextStateSwap : MonoBehaviour
 	{
 		// Captions with no Text assigned get no None entry and so never return to their scene
 		// style.
-		foreach (var textComponent in _texts) {
-			if (textComponent.Text == null) {
+		foreach (var textState in _texts) {
+			if (textState.Text == null) {
 				continue;
 			}
 
-			TextStateData textData = new TextStateData { State = ButtonState.None, Color = textComponent.Text.color, Position = textComponent.Text.rectTransform.anchoredPosition };
+			TextStateData textData = new TextStateData { State = ButtonState.None, Color = textState.Text.color, Position = textState.Text.rectTransform.anchoredPosition };
 
 			// Appended at Awake, so a None entry set in the inspector comes earlier in the list
 			// and wins the Find in applyTextMeshProStyle.
-			textComponent.States.Add(textData);
+			textState.States.Add(textData);
 
 		}
 	}
