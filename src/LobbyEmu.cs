@@ -196,7 +196,7 @@ public class LobbyEmu : MonoBehaviour
         SharedData.SessionId = Guid.NewGuid().ToString();
         PlayerPrefs.SetString("LobbyUserName", userName);
         _userName.text = "ID: " + userName;
-        _buildVersion.text = "20180326 1155";
+        _buildVersion.text = SharedData.BuildVersion;
 
         _loadingProgress.fillAmount = 0.5f;
         // The version is asked again from the beta server, which can itself answer with another
