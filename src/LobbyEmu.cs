@@ -196,7 +196,7 @@ public class LobbyEmu : MonoBehaviour
         SharedData.SessionId = Guid.NewGuid().ToString();
         PlayerPrefs.SetString("LobbyUserName", userName);
         _userName.text = "ID: " + userName;
-        _buildVersion.text = "20180326 1155";
+        _buildVersion.text = SharedData.BuildVersion;
 
         _loadingProgress.fillAmount = 0.5f;
         // The version is asked again from the beta server, which can itself answer with another
@@ -217,10 +217,10 @@ public class LobbyEmu : MonoBehaviour
     private void OnDownloadPogress(float val)
     {
         // Download progress 0..1 maps to 0.5..0.83; for example, 0.6 gives 0.5 + 0.2 = 0.7.
-        var sProgress = 0.5f + (val / 3f);
+        var targetFill = 0.5f + (val / 3f);
         // SmoothStep with t=0.1 moves the bar only part of the way toward the target on each
         // callback, which keeps the motion smooth.
-        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, sProgress, 0.1f);
+        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, targetFill, 0.1f);
     }
 
     private void LevelsInfoCallback(LevelsConfig data)
@@ -231,23 +231,23 @@ public class LobbyEmu : MonoBehaviour
 
         // Levels must be sorted by needed_experience. Experience at or above the last threshold
         // keeps the last level, which is then its own next level.
-        var k = levels.Count - 1;
-        var currentLevel = levels[k];
+        var currentIndex = levels.Count - 1;
+        var currentLevel = levels[currentIndex];
 
         for (var i = 0; i < levels.Count - 1; i++)
         {
             if (_currentExp >= levels[i].needed_experience && _currentExp < levels[i + 1].needed_experience)
             {
                 currentLevel = levels[i];
-                k = i;
+                currentIndex = i;
             }
         }
         var currentLevelName = currentLevel.name;
-        var nextLevel = levels[Math.Min(k + 1, levels.Count - 1)];
+        var nextLevel = levels[Math.Min(currentIndex + 1, levels.Count - 1)];
 
         SharedData.SetPlayerLevel(currentLevel, nextLevel);
 
-        var prevLevel = k <= 0 ? null : levels[k - 1];
+        var prevLevel = currentIndex <= 0 ? null : levels[currentIndex - 1];
         _maxExp = nextLevel.needed_experience;
 
         // From the second level on, experience is shown relative to the current level. For
@@ -349,8 +349,8 @@ public class LobbyEmu : MonoBehaviour
     private void OnOffersDownloadPogress(float val)
     {
         // Offer progress 0..1 maps to 0.67..1.0; for example, 0.5 gives 0.83.
-        var sProgress = 0.67f + (val / 3f);
-        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, sProgress, 0.1f);
+        var targetFill = 0.67f + (val / 3f);
+        _loadingProgress.fillAmount = Mathf.SmoothStep(_loadingProgress.fillAmount, targetFill, 0.1f);
         _offersRecieved = val >= 1f;
         if (_offersRecieved)
             FindObjectOfType<AssetBundleDownloader>().MaxDownloads = 25;
@@ -364,16 +364,16 @@ public class LobbyEmu : MonoBehaviour
         FindObjectOfType<AssetBundleDownloader>().QueueBundleDownload<ThemeIconsData>(path, false, "icons");
     }
 
-    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object dTag)
+    private void OnAssetsDownloaded(UnityEngine.Object[] assets, object tag)
     {
         // The downloader raises this event for every bundle, so only the "icons" tag is handled
         // here.
-        if (!(dTag is string)) return;
-        var id = (string)dTag;
+        if (!(tag is string)) return;
+        var id = (string)tag;
         if (!id.Equals("icons")) return;
 
-        var obj = assets[0] as ThemeIconsData;
-        if (obj == null)
+        var iconsData = assets[0] as ThemeIconsData;
+        if (iconsData == null)
         {
             Debug.LogError("ThemeIconsData not loaded!");
             return;
@@ -382,8 +382,8 @@ public class LobbyEmu : MonoBehaviour
         // listening for another attempt.
         FindObjectOfType<AssetBundleDownloader>().OnAssetsDownloaded -= OnAssetsDownloaded;
 
-        SharedData.ThemeIcons = obj.ThemeIcons;
-        SharedData.ThemeStates = obj.ThemeStates;
+        SharedData.ThemeIcons = iconsData.ThemeIcons;
+        SharedData.ThemeStates = iconsData.ThemeStates;
         StartCoroutine(WaitDataForIcons());
     }
     private int _checkedThemesPack = 0;
@@ -442,8 +442,8 @@ public class LobbyEmu : MonoBehaviour
             return;
         }
 
-        var abd = FindObjectOfType<AssetBundleDownloader>();
-        abd.GetLastModifiedTime(packThemeUrl, delegate (string dataTime)
+        var downloader = FindObjectOfType<AssetBundleDownloader>();
+        downloader.GetLastModifiedTime(packThemeUrl, delegate (string dataTime)
         {
             // The counter goes up before the error check, so a failed lookup still lets loading
             // finish.
@@ -453,11 +453,11 @@ public class LobbyEmu : MonoBehaviour
                 Debug.LogError("CheckThemeCallback for " + packThemeUrl);
                 return;
             }
-            var iscomplite = abd.WebAndCacheFileIsEquals(dataTime, fileName);
+            var isSameAsCache = downloader.WebAndCacheFileIsEquals(dataTime, fileName);
 
             // When a cached pack differs from the server version, it is deleted and its downloaded
             // flag is cleared, so it will be downloaded again.
-            if (!iscomplite)
+            if (!isSameAsCache)
             {
                 if (isTheme)
                 {
@@ -469,7 +469,7 @@ public class LobbyEmu : MonoBehaviour
                     Debug.Log("Minigame pack for " + gameId + " is old, deleted");
                     PlayerPrefs.SetInt(gameId + "_MGDownloaded", 0);
                 }
-                abd.DeleteFromCache(fileName);
+                downloader.DeleteFromCache(fileName);
             }
         });
     }

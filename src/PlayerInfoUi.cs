@@ -72,7 +72,7 @@ public class PlayerInfoUi : MonoBehaviour
         Exp = current;
         // Share of the level filled, e.g. current 30, max 120 gives 1 - 90/120 = 0.25; values
         // outside 0..1 are clamped so the bar and text never overshoot.
-        var newExpInPercent = Mathf.Clamp01(1 - (float)(max - current) / max);
+        var newExpInPercent = Mathf.Clamp01(1 - (max - current) / max);
 
         // Only one text count-up runs at a time; a new call restarts it from the last target
         // percentage.
@@ -96,7 +96,7 @@ public class PlayerInfoUi : MonoBehaviour
     public void SetExpTxtNow(float current, long max)
     {
         Exp = current;
-        _expInPercent = 1 - Mathf.Abs((float)(max - current) / max);
+        _expInPercent = 1 - Mathf.Abs((max - current) / max);
         // A negative share, meaning current is below zero for this level, is shown as a full bar.
         if (_expInPercent < 0)
             _expInPercent = 1f;
@@ -113,18 +113,18 @@ public class PlayerInfoUi : MonoBehaviour
 
         yield return new WaitForSeconds(_waitBeforeIncreaseExp);
 
-        var maxval = 1 - (float)(max - current) / max;
+        var targetFill = 1 - (max - current) / max;
 
         // A target at or below the current fill means a new level began, so the bar is emptied
         // before filling again instead of shrinking back.
-        if (_expProgressBar.fillAmount > 0f && _expProgressBar.fillAmount >= maxval)
+        if (_expProgressBar.fillAmount > 0f && _expProgressBar.fillAmount >= targetFill)
         {
             _expProgressBar.fillAmount = 0f;
             yield return new WaitForSeconds(0.02f);
         }
 
         // Yielding the tween itself would wait one frame only, so the fill's time is waited.
-        _expProgressBar.DOFillAmount(maxval, 0.8f);
+        _expProgressBar.DOFillAmount(targetFill, 0.8f);
         yield return new WaitForSeconds(0.8f);
 
         _fillProgressInProcess = false;
@@ -305,8 +305,8 @@ public class PlayerInfoUi : MonoBehaviour
         // Shows the spin result ahead of the server: coins drop by the total bet and experience
         // grows by the same amount.
         var currentBetUsed = UnityEngine.Object.FindObjectOfType<BetsBlock>().GetUsedTotalBet();
-        var _fakebalans = Balance - currentBetUsed;
-        SetBalanceTxtWhithEffects(_fakebalans);
+        var fakeBalance = Balance - currentBetUsed;
+        SetBalanceTxtWhithEffects(fakeBalance);
         UpdateFakeExp(Mathf.RoundToInt(Exp + UnityEngine.Object.FindObjectOfType<BetsBlock>().GetUsedTotalBet()));
     }
 
@@ -331,7 +331,7 @@ public class PlayerInfoUi : MonoBehaviour
     {
         // Carry-over past the threshold into the new level; with no previous level only the
         // current threshold is subtracted.
-        var value = Mathf.Abs(SharedData.PlayerPrevLevel == null ? _preLvlExp - SharedData.PlayerLevel.needed_experience : _preLvlExp - SharedData.PlayerLevel.needed_experience + (float)SharedData.PlayerPrevLevel.needed_experience);
+        var value = Mathf.Abs(SharedData.PlayerPrevLevel == null ? _preLvlExp - SharedData.PlayerLevel.needed_experience : _preLvlExp - SharedData.PlayerLevel.needed_experience + SharedData.PlayerPrevLevel.needed_experience);
         SetBalanceTxtWhithEffects(Balance + SharedData.PlayerLevel.reachPrizeInCoins);
         SetExpTxt(value, SharedData.PlayerNextLevel.needed_experience - SharedData.PlayerLevel.needed_experience);
         SetLevelTxt(SharedData.PlayerLevel.name);
