@@ -31,7 +31,7 @@ public class AutoBarSpinner : MonoBehaviour
 
     #region Properties
 
-    public int RemainingSpins { get; private set; }
+    public int SpinsDone { get; private set; }
 
     public int MaxSpins { get; private set; }
 
@@ -57,7 +57,7 @@ public class AutoBarSpinner : MonoBehaviour
     {
         _cachedWinCombos.AutoSpinsMode = true;
         MaxSpins = max;
-        RemainingSpins = count;
+        SpinsDone = count;
         _pauseTime = pauseTime;
         _autoSpinner = StartCoroutine(RunAutoSpins());
     }
@@ -74,21 +74,21 @@ public class AutoBarSpinner : MonoBehaviour
         }
         // Setting the counters equal makes a running coroutine end at its next check even without
         // forceStop.
-        RemainingSpins = MaxSpins;
+        SpinsDone = MaxSpins;
     }
 
     public void IncreaseSpins(int current, int max)
     {
-        // Keeps "done" in RemainingSpins, e.g. current 4 of max 10 gives 6 done.
-        RemainingSpins = max - current;
+        // current counts the spins left, e.g. current 4 of max 10 gives 6 done.
+        SpinsDone = max - current;
         MaxSpins = max;
     }
 
     private IEnumerator RunAutoSpins()
     {
-        Debug.Log("Start from " + RemainingSpins + " to " + MaxSpins + " AutoSpins; is paused? " + Pause);
+        Debug.Log("Start from " + SpinsDone + " to " + MaxSpins + " AutoSpins; is paused? " + Pause);
         // if first spin should not start
-        if (MaxSpins == RemainingSpins)
+        if (MaxSpins == SpinsDone)
         {
             if (SpinsComplete != null)
             {
@@ -96,8 +96,8 @@ public class AutoBarSpinner : MonoBehaviour
             }
             yield break;
         }
-        // RemainingSpins actually counts spins done and rises toward MaxSpins; the series ends
-        // when they are equal, at one of the checks below.
+        // SpinsDone rises toward MaxSpins; the series ends when they are equal, at one of the
+        // checks below.
         while (true)
         {
             while (Pause)
@@ -115,7 +115,7 @@ public class AutoBarSpinner : MonoBehaviour
                 yield return new WaitForEndOfFrame();
             }
             // Counted before the spin starts so the check after it sees this spin as done.
-            RemainingSpins++;
+            SpinsDone++;
 
             _barsSystem.StartSpinning();
             if (Spin != null)
@@ -162,7 +162,7 @@ public class AutoBarSpinner : MonoBehaviour
     private bool CheckSpinsComplete()
     {
         // if current auto spin is the last for auto spins
-        if (RemainingSpins >= MaxSpins)
+        if (SpinsDone >= MaxSpins)
         {
             _cachedWinCombos.AutoSpinsMode = false;
             if (SpinsComplete != null)

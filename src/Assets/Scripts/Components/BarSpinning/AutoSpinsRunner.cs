@@ -17,7 +17,7 @@ namespace Assets.Scripts.Components.BarSpinning
         public event Action Complete;
         public event Action ForceStoped;
         
-        public int RemainingSpins => _barSpinner.MaxSpins - _barSpinner.RemainingSpins;
+        public int RemainingSpins => _barSpinner.MaxSpins - _barSpinner.SpinsDone;
 
         private void OnEnable()
         {
@@ -36,14 +36,14 @@ namespace Assets.Scripts.Components.BarSpinning
         
         private void OnWasSpin()
         {
-            if (_barSpinner.RemainingSpins == _barSpinner.MaxSpins)
+            if (_barSpinner.SpinsDone == _barSpinner.MaxSpins)
             {
                 return;
             }
             
-            // RemainingSpins here counts up from zero, so adding one shows the number of the spin
-            // now under way, starting at "1".
-            _spinCounterText.text = (_barSpinner.RemainingSpins + 1).ToString();
+            // SpinsDone counts up from zero, so adding one shows the number of the spin now under
+            // way, starting at "1".
+            _spinCounterText.text = (_barSpinner.SpinsDone + 1).ToString();
         }
 
         private void OnSpinsComplete()
@@ -81,7 +81,7 @@ namespace Assets.Scripts.Components.BarSpinning
         public void Pause()
         {
             // With a zero count no spin has started yet, so there is nothing to pause.
-            if (_barSpinner.RemainingSpins == 0)
+            if (_barSpinner.SpinsDone == 0)
             {
                 return;
             }

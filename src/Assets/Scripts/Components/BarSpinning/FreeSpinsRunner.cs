@@ -20,12 +20,12 @@ namespace Assets.Scripts.Components.BarSpinning
 
         public bool Completed
         {
-            get { return _barSpinner.MaxSpins == _barSpinner.RemainingSpins; }
+            get { return _barSpinner.MaxSpins == _barSpinner.SpinsDone; }
         }
 
         public int Current
         {
-            get { return _barSpinner.MaxSpins - _barSpinner.RemainingSpins; }
+            get { return _barSpinner.MaxSpins - _barSpinner.SpinsDone; }
         }
 
         public int Max
@@ -49,7 +49,7 @@ namespace Assets.Scripts.Components.BarSpinning
 
         private void OnWasSpin()
         {
-            // The counter shows spins done over the total; MaxSpins 10 with RemainingSpins 7 shows
+            // The counter shows spins left over the total; MaxSpins 10 with SpinsDone 7 shows
             // "3/10".
             _counter.text = Current + "/" + _barSpinner.MaxSpins;
         }
@@ -67,7 +67,7 @@ namespace Assets.Scripts.Components.BarSpinning
         public void StartSpins(int current, int totalCount, float pauseTime)
         {
             // The label is set from the arguments before the spinner starts. For example, current
-            // 2 of totalCount 8 shows "2/8" and hands the spinner 6 spins.
+            // 2 of totalCount 8 shows "2/8" and starts the spinner at 6 done.
             _counter.text = current + "/" + totalCount;
             if (OnStarted != null) OnStarted();
             _barSpinner.StartSpins(totalCount - current, totalCount, pauseTime);
@@ -89,8 +89,8 @@ namespace Assets.Scripts.Components.BarSpinning
 
         public void Pause()
         {
-            // With no spins left there is nothing to pause, so the flag is left unchanged.
-            if (_barSpinner.RemainingSpins == 0) return;
+            // With no spin done yet there is nothing to pause, so the flag is left unchanged.
+            if (_barSpinner.SpinsDone == 0) return;
             _barSpinner.Pause = true;
         }
 
