@@ -343,7 +343,7 @@ namespace Assets.Scripts.UI
             StartCoroutine(InitCollectBtn());
         }
 
-        private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int i)
+        private void ChartboostOnDidCompleteRewardedVideo(CBLocation cbLocation, int reward)
         {
             Analytics.CustomEvent("Cashier.rewarded.bonus.badge.shown");
             GoogleAnalyticsV4.instance.LogEvent(new EventHitBuilder()
